@@ -12,6 +12,9 @@ namespace System.Runtime.Serialization.Formatters.Soap
    /// </summary>
    public class SoapFormatter
    {
+      /// <summary>Set by callers that guard the types read back; only string arrays are read.</summary>
+      public SerializationBinder Binder { get; set; }
+
       public void Serialize(IO.Stream serializationStream, object graph)
       {
          if (graph is string[] strings)

@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Soap;
+using CustomTools;
+using Xunit;
+
+namespace SurferBuddy.Tests
+{
+    public class LibraryTests
+    {
+        internal static string NewFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "sbtest-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        private static object RoundTrip(object graph)
+        {
+            var stream = new MemoryStream();
+            new SoapFormatter().Serialize(stream, graph);
+            stream.Position = 0;
+            return new SoapFormatter().Deserialize(stream);
+        }
+
+        [Fact]
+        public void SoapFormatter_RoundTripsStringArrays()
+        {
+            Assert.Equal(new[] { "000123", "Bracket <a&b>", "" }, (string[])RoundTrip(new[] { "000123", "Bracket <a&b>", null }));
+
+            var table = new string[,] { { "a", "b", "c" }, { "d", "e", "f" } };
+            var back = (string[,])RoundTrip(table);
+            Assert.Equal(2, back.GetLength(0));
+            Assert.Equal(3, back.GetLength(1));
+            Assert.Equal("f", back[1, 2]);
+            Assert.Equal("c", back[0, 2]);
+        }
+
+        [Fact]
+        public void SoapFormatter_RefusesOtherTypes()
+        {
+            Assert.Throws<NotSupportedException>(() => new SoapFormatter().Serialize(new MemoryStream(), new System.Collections.Generic.List<string>()));
+            Assert.Throws<NotSupportedException>(() => new SoapFormatter().Serialize(new MemoryStream(), null));
+        }
+
+        [Fact]
+        public void DirectoryNode_LoadsFoldersAndFilesWhenExpanded()
+        {
+            string root = NewFolder();
+            Directory.CreateDirectory(Path.Combine(root, "000200"));
+            Directory.CreateDirectory(Path.Combine(root, "000100"));
+            File.WriteAllText(Path.Combine(root, "notes.txt"), "x");
+
+            foreach (bool showFiles in new[] { true, false })
+            {
+                var tree = new FileSystemTreeView { ShowFiles = showFiles };
+                var node = new DirectoryNode(tree, new DirectoryInfo(root), SortBy.Name, false);
+                Assert.False(node.Loaded);
+
+                node.Expand();
+
+                string[] names = node.Nodes.Cast<System.Windows.Forms.TreeNode>().Select(n => n.Text).ToArray();
+                Assert.Equal(showFiles ? new[] { "000100", "000200", "notes.txt" } : new[] { "000100", "000200" }, names);
+                if (showFiles)
+                {
+                    Assert.Equal(Path.Combine(root, "notes.txt"), ((FileNode)node.Nodes[2]).FullName);
+                }
+            }
+        }
+
+        [Fact]
+        public void FileTool_ZipFilesHoldsTheFiles()
+        {
+            string folder = NewFolder();
+            string a = Path.Combine(folder, "a.png");
+            string b = Path.Combine(folder, "b.txt");
+            File.WriteAllText(a, "image");
+            File.WriteAllText(b, "text");
+            string zip = Path.Combine(folder, "images.zip");
+
+            new FileTool().ZipFiles(new[] { new FileInfo(a), new FileInfo(b) }, zip);
+
+            using (ZipArchive archive = ZipFile.OpenRead(zip))
+            {
+                Assert.Equal(new[] { "a.png", "b.txt" }, archive.Entries.Select(e => e.FullName).OrderBy(n => n).ToArray());
+                Assert.Equal("text", new StreamReader(archive.GetEntry("b.txt").Open()).ReadToEnd());
+            }
+        }
+    }
+}

@@ -1,7 +1,3 @@
-using netDxf;
-using netDxf.Blocks;
-using netDxf.Entities;
-using netDxf.Tables;
 using SurferBuddy.ActionObjects;
 using System;
 using System.Collections.Generic;
@@ -51,8 +47,8 @@ namespace SurferBuddy.PreviewControls
         /// </summary>
         private System.ComponentModel.IContainer components;
         private BackgroundWorker backgroundWorker;
-        private Timer timer;
-        private Timer timerRequest;
+        private System.Windows.Forms.Timer timer;
+        private System.Windows.Forms.Timer timerRequest;
         private VScrollBar vScrollBar;
         private HScrollBar hScrollBar;
         #endregion
@@ -117,6 +113,15 @@ namespace SurferBuddy.PreviewControls
         private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             ProcessLoadFile();
+        }
+
+        /// <summary>
+        /// A file that could not be read is reported here, on the UI thread, and the view goes on.
+        /// </summary>
+        private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+                MessageBox.Show(e.Error.Message, "This file can't open!");
         }
 
         private void timer_Tick(object sender, EventArgs e)
@@ -539,6 +544,7 @@ namespace SurferBuddy.PreviewControls
             // backgroundWorker
             // 
             this.backgroundWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.backgroundWorker_DoWork);
+            this.backgroundWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.backgroundWorker_RunWorkerCompleted);
             // 
             // timer
             // 

@@ -52,7 +52,7 @@ public class ThreeDViewer : UserControl
 
 	private GLControl glControl;
 
-	private Timer timer;
+	private System.Windows.Forms.Timer timer;
 
 	private ToolStrip toolStrip;
 
@@ -122,7 +122,7 @@ public class ThreeDViewer : UserControl
 
 	public RenderSettings renderSettings = new RenderSettings();
 
-	private Timer timerRequest;
+	private System.Windows.Forms.Timer timerRequest;
 
 	private WaitControl waitControl;
 
@@ -192,8 +192,8 @@ public class ThreeDViewer : UserControl
 		GL.Enable(EnableCap.CullFace);
 		GL.Enable(EnableCap.Blend);
 		GL.LineWidth(2f);
-		GL.Hint(HintTarget.LineSmooth, HintMode.Nicest);
-		GL.BlendFunc(BlendingFactor.SrcAlpha, BlendingFactor.OneMinusSrcAlpha);
+		GL.Hint(HintTarget.LineSmoothHint, HintMode.Nicest);
+		GL.BlendFunc(BlendingFactorSrc.SrcAlpha, BlendingFactorDest.OneMinusSrcAlpha);
 		// GL multiplies on the right, so vertices are translated first, then turned about Z, then
 		// tilted about X. The bed therefore spins about its own centre.
 		GL.Rotate(rotX, 1f, 0f, 0f);
@@ -488,6 +488,17 @@ public class ThreeDViewer : UserControl
 	private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
 	{
 		ProcessLoadFile();
+	}
+
+	/// <summary>
+	/// A file that could not be read is reported here, on the UI thread, and the view goes on.
+	/// </summary>
+	private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+	{
+		if (e.Error != null)
+		{
+			MessageBox.Show(e.Error.Message, "This file can't open!");
+		}
 	}
 
 	/// <summary>
@@ -872,6 +883,7 @@ public class ThreeDViewer : UserControl
 		this.toolStripButtonCenter.ToolTipText = "Object Center Move";
 		this.toolStripButtonCenter.Click += new System.EventHandler(toolStripButtonCenter_Click);
 		this.backgroundWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(backgroundWorker_DoWork);
+		this.backgroundWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
 		this.timerRequest.Tick += new System.EventHandler(timerRequest_Tick);
 		this.waitControl.Anchor = System.Windows.Forms.AnchorStyles.None;
 		this.waitControl.BackColor = System.Drawing.Color.DarkRed;

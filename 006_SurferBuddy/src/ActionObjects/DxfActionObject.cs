@@ -186,7 +186,7 @@ public class DxfActionObject : ActionObject
 	/// </summary>
 	private void AddArc(Segment segment, Vector3 center, float radius, float start, float sweep)
 	{
-		int steps = Math.Max(2, (int)Math.Ceiling(Math.Abs(sweep) / (Math.PI / 36.0)));
+		int steps = Math.Max(2, (int)Math.Ceiling(Math.Abs(sweep) / (Math.PI / 36.0) - 0.001));
 		Vector3 previous = center + radius * new Vector3((float)Math.Cos(start), (float)Math.Sin(start), 0f);
 		for (int i = 1; i <= steps; i++)
 		{
@@ -199,7 +199,8 @@ public class DxfActionObject : ActionObject
 
 	/// <summary>
 	/// A vertex's bulge is the tangent of a quarter of the arc's angle to the next vertex: 0 is a
-	/// straight line, 1 a half circle to the left (counter-clockwise), -1 one to the right.
+	/// straight line, 1 a half circle turning counter-clockwise (bulging to the right of the way
+	/// to the next vertex), -1 one turning clockwise.
 	/// </summary>
 	private void AddPolyline(Segment segment, List<Vector3> points, List<float> bulges, bool closed)
 	{

@@ -82,7 +82,7 @@ public class PointCloudActionObject : ActionObject
 				{
 					throw Malformed(path, lineNumber + i + 1, "a point needs " + values + " values");
 				}
-				Vector3 point = new Vector3(ParseFloat(words[firstValue[x]], path, lineNumber + i + 1), ParseFloat(words[firstValue[y]], path, lineNumber + i + 1), ParseFloat(words[firstValue[z]], path, lineNumber + i + 1));
+				Vector3 point = new Vector3(Value(words[firstValue[x]], path, lineNumber + i + 1), Value(words[firstValue[y]], path, lineNumber + i + 1), Value(words[firstValue[z]], path, lineNumber + i + 1));
 				// A packed colour written as a float is read back to its bits.
 				uint packed = rgb < 1 ? 0xFFFFFFu : types[rgb] == "F" ? BitConverter.ToUInt32(BitConverter.GetBytes(ParseFloat(words[firstValue[rgb]], path, lineNumber + i + 1)), 0) : (uint)ParseFloat(words[firstValue[rgb]], path, lineNumber + i + 1);
 				AddPoint(point, packed);
@@ -112,6 +112,14 @@ public class PointCloudActionObject : ActionObject
 		{
 			throw Malformed(path, lineNumber, "DATA '" + kind + "' is not ascii or binary");
 		}
+	}
+
+	/// <summary>
+	/// PCD writes a missing coordinate as "nan".
+	/// </summary>
+	private static float Value(string word, string path, int lineNumber)
+	{
+		return word.Equals("nan", StringComparison.OrdinalIgnoreCase) ? float.NaN : ParseFloat(word, path, lineNumber);
 	}
 
 	private static string[] Header(Dictionary<string, string[]> header, string key, string path, int lineNumber)

@@ -2,7 +2,7 @@
 // target, driven through the DevTools protocol (see CoreWebView2Environment). Its events are raised
 // on the thread that created the view (the UI thread).
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Drawing;
 using System.IO;
 using System.Text.Encodings.Web;
@@ -17,8 +17,8 @@ namespace Microsoft.Web.WebView2.Core
     {
         // Gives the page window.chrome.webview: postMessage goes out through the __webviewPost
         // binding; the host's messages come in through __post as 'message' events. Title changes
-        // go out through __webviewTitle.
-        const string MessageScript = "(function () { if (window.chrome && window.chrome.webview) return; var target = new EventTarget(); window.chrome = window.chrome || {}; window.chrome.webview = { postMessage: function (message) { window.__webviewPost(JSON.stringify(message)); }, addEventListener: target.addEventListener.bind(target), removeEventListener: target.removeEventListener.bind(target), __post: function (text) { target.dispatchEvent(new MessageEvent('message', { data: text })); } }; var title = ''; new MutationObserver(function () { if (document.title != title) window.__webviewTitle(title = document.title); }).observe(document, { subtree: true, childList: true, characterData: true }); })();";
+        // go out (from the top document) through __webviewTitle.
+        const string MessageScript = "(function () { if (window.chrome && window.chrome.webview) return; var target = new EventTarget(); window.chrome = window.chrome || {}; window.chrome.webview = { postMessage: function (message) { window.__webviewPost(JSON.stringify(message)); }, addEventListener: target.addEventListener.bind(target), removeEventListener: target.removeEventListener.bind(target), __post: function (text) { target.dispatchEvent(new MessageEvent('message', { data: text })); } }; var title = ''; if (window === window.top) new MutationObserver(function () { if (document.title != title) window.__webviewTitle(title = document.title); }).observe(document, { subtree: true, childList: true, characterData: true }); })();";
         const string FaviconScript = "(function () { var link = document.querySelector('link[rel~=\"icon\"]'); return link ? link.href : location.protocol.indexOf('http') == 0 ? location.origin + '/favicon.ico' : ''; })()";
 
         static readonly JsonSerializerOptions ResultJson = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
@@ -31,7 +31,7 @@ namespace Microsoft.Web.WebView2.Core
         bool failed;
         string source = "about:blank";
         string title = "";
-        readonly Dictionary<string, string> hostFolders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        readonly ConcurrentDictionary<string, string> hostFolders = new ConcurrentDictionary<string, string>();
         internal Action<Bitmap> FrameShown;
 
         CoreWebView2(CoreWebView2Environment environment)
@@ -288,7 +288,7 @@ namespace Microsoft.Web.WebView2.Core
                 {
                     bool main = (string)args["frameId"] == targetId;
                     var starting = new CoreWebView2NavigationStartingEventArgs(address.AbsoluteUri);
-                    var asked = new TaskCompletionSource<bool>();
+                    var asked = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
                     Raise(() =>
                     {
                         try

@@ -35,12 +35,12 @@ namespace Microsoft.Web.WebView2.Core
 
         CoreWebView2Environment() { }
 
-        /// <summary>The program's browser: started by the first view, joined by the others.</summary>
+        /// <summary>The program's browser: started by the first view, joined by the others (started again if it went away).</summary>
         internal static Task<CoreWebView2Environment> JoinAsync()
         {
             lock (starting)
             {
-                if (running == null || running.IsFaulted)
+                if (running == null || running.IsFaulted || running.IsCompleted && running.Result.socket.State != WebSocketState.Open)
                     running = StartAsync();
                 return running;
             }

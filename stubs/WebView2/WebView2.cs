@@ -252,6 +252,7 @@ namespace Microsoft.Web.WebView2.WinForms
         }
     }
 
+    /// <summary>Kept for the callers; chromium's profile is always a fresh temporary folder.</summary>
     public class CoreWebView2CreationProperties
     {
         public string UserDataFolder { get; set; }

@@ -1,5 +1,9 @@
 // .NET 5+ members that the code calls and net48 lacks, supplied as C# 14 extension members so
 // that the call sites stay as they are.
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+
 namespace System
 {
     internal static class NetCompat
@@ -7,6 +11,61 @@ namespace System
         extension(string text)
         {
             public string[] Split(char separator, StringSplitOptions options) => text.Split(new[] { separator }, options);
+            public bool EndsWith(char character) => text.Length > 0 && text[text.Length - 1] == character;
+            public bool Contains(string value, StringComparison comparison) => text.IndexOf(value, comparison) >= 0;
+        }
+
+        extension(char)
+        {
+            public static bool IsAsciiLetterOrDigit(char character) => character < 128 && char.IsLetterOrDigit(character);
+        }
+
+        extension(Math)
+        {
+            public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
+        }
+
+        extension(nint)
+        {
+            public static nint Zero => 0;
+        }
+
+        extension(nint value)
+        {
+            public int ToInt32() => (int)value;
+        }
+
+        extension(File)
+        {
+            public static void Move(string source, string destination, bool overwrite)
+            {
+                if (overwrite && File.Exists(destination)) File.Delete(destination);
+                File.Move(source, destination);
+            }
+        }
+
+        extension(Process process)
+        {
+            public bool WaitForExit(TimeSpan timeout) => process.WaitForExit((int)timeout.TotalMilliseconds);
+            // net48 cannot end the child processes too; only the process itself is ended.
+            public void Kill(bool entireProcessTree) => process.Kill();
+        }
+
+        extension<TKey, TValue>(Dictionary<TKey, TValue> dictionary)
+        {
+            public bool Remove(TKey key, out TValue value) => dictionary.TryGetValue(key, out value) && dictionary.Remove(key);
+        }
+
+        extension(Windows.Forms.TextBox box)
+        {
+            // net48's TextBox shows no placeholder; the hint text is dropped.
+            public string PlaceholderText { get => string.Empty; set { } }
+        }
+
+        extension(Windows.Forms.FolderBrowserDialog dialog)
+        {
+            // net48's folder dialog has no title of its own; the description shows inside it.
+            public bool UseDescriptionForTitle { get => false; set { } }
         }
     }
 }

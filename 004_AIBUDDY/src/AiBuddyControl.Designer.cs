@@ -278,7 +278,7 @@ partial class AiBuddyControl
     public string? OpenProjectWith(string provider, string folder, string filePath)
     {
         if (this.InvokeRequired)
-            return this.Invoke(new Func<string?>(() => OpenProjectWith(provider, folder, filePath)));
+            return (string?)this.Invoke(new Func<string?>(() => OpenProjectWith(provider, folder, filePath)));
         if (!_uiReady) StartUi();
         if (!Directory.Exists(folder)) return "The folder was not found: " + folder;
         string fullFolder = Path.GetFullPath(folder);
@@ -298,7 +298,7 @@ partial class AiBuddyControl
     private string? AskCaptured(string provider, string folder, string prompt, string? filePath = null)
     {
         if (this.InvokeRequired)
-            return this.Invoke(new Func<string?>(() => AskCaptured(provider, folder, prompt, filePath)));
+            return (string?)this.Invoke(new Func<string?>(() => AskCaptured(provider, folder, prompt, filePath)));
         if (!_uiReady) StartUi();
         if (provider == "claude")
         {

@@ -129,7 +129,7 @@ internal static class ConsoleKeyHook
         // Only key-downs are forwarded, auto-repeats included, while key-ups are swallowed as
         // well. The guest therefore never sees half a keystroke.
         if (down)
-            PostMessage(_form, ForwardMessage, virtualKey, focused);
+            PostMessage(_form, ForwardMessage, (IntPtr)virtualKey, focused);
         // Returning nonzero keeps the key from reaching the focused window and any later hooks.
         return (IntPtr)1;
     }

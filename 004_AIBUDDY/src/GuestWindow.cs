@@ -451,13 +451,13 @@ namespace AI_BUDDY
                     nint.Zero);
                 ownsHandle = true;
                 // A failed CreateFile returns -1, so both zero and -1 count as no handle.
-                if (outputHandle == nint.Zero || outputHandle == new nint(-1))
+                if (outputHandle == nint.Zero || outputHandle == (nint)(-1))
                 {
                     outputHandle = GetStdHandle(StdOutputHandle);
                     ownsHandle = false;
                 }
 
-                if (outputHandle == nint.Zero || outputHandle == new nint(-1))
+                if (outputHandle == nint.Zero || outputHandle == (nint)(-1))
                     return false;
 
                 return TryApplyConsoleFonts(outputHandle, consoleWindow, pointSize);
@@ -695,7 +695,7 @@ namespace AI_BUDDY
 
             // WM_SIZE carries the width in the low word and the height in the high word: 800 × 600
             // becomes 0x02580320.
-            var lParam = new nint(((height & 0xFFFF) << 16) | (width & 0xFFFF));
+            var lParam = (nint)(((height & 0xFFFF) << 16) | (width & 0xFFFF));
             PostMessage(consoleWindow, WmSize, nint.Zero, lParam);
         }
 
@@ -733,13 +733,13 @@ namespace AI_BUDDY
                     0,
                     nint.Zero);
                 ownsHandle = true;
-                if (outputHandle == nint.Zero || outputHandle == new nint(-1))
+                if (outputHandle == nint.Zero || outputHandle == (nint)(-1))
                 {
                     outputHandle = GetStdHandle(StdOutputHandle);
                     ownsHandle = false;
                 }
 
-                if (outputHandle == nint.Zero || outputHandle == new nint(-1))
+                if (outputHandle == nint.Zero || outputHandle == (nint)(-1))
                     return false;
 
                 return TryApplyConsoleGrid(outputHandle, consoleWindow, left, top,
@@ -966,7 +966,7 @@ namespace AI_BUDDY
             var tree = new HashSet<int> { rootProcessId };
             var edges = new List<(int Pid, int Parent)>();
             var snapshot = CreateToolhelp32Snapshot(Th32CsSnapProcess, 0);
-            if (snapshot == nint.Zero || snapshot == new nint(-1))
+            if (snapshot == nint.Zero || snapshot == (nint)(-1))
                 return tree;
 
             try
@@ -1077,14 +1077,14 @@ namespace AI_BUDDY
             // bits there.
             if (IntPtr.Size == 8)
                 return GetWindowLongPtr64(windowHandle, index);
-            return new nint(GetWindowLong32(windowHandle, index));
+            return (nint)(GetWindowLong32(windowHandle, index));
         }
 
         private static nint SetWindowLongPtr(nint windowHandle, int index, nint newValue)
         {
             if (IntPtr.Size == 8)
                 return SetWindowLongPtr64(windowHandle, index, newValue);
-            return new nint(SetWindowLong32(windowHandle, index, newValue.ToInt32()));
+            return (nint)(SetWindowLong32(windowHandle, index, newValue.ToInt32()));
         }
 
         private delegate bool EnumWindowsProc(nint windowHandle, nint lParam);

@@ -282,7 +282,7 @@ namespace SurferBuddy
         /// </summary>
         private static string DescriptionFromProperties(string partFolder)
         {
-            string path = Path.Combine(partFolder, "properties");
+            string path = Path.Combine(partFolder, "Properties");
             if (!File.Exists(path))
             {
                 return "";

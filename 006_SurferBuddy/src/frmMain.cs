@@ -375,7 +375,7 @@ namespace SurferBuddy
 
         /// <summary>
         /// Runs a job off the window's thread, then shows its message and runs after on the
-        /// window's thread. One job runs at a time; Stop asks Scan and Make files to stop.
+        /// window's thread; the task ends when that is done. One job runs at a time; Stop asks Scan and Make files to stop.
         /// </summary>
         private Task RunJob(string name, Func<string> job, Action after = null)
         {
@@ -387,7 +387,7 @@ namespace SurferBuddy
             {
                 button.Enabled = false;
             }
-            return Task.Run(job).ContinueWith(task =>
+            return Task.Run(job).ContinueWith(task => Invoke(new Action(() =>
             {
                 ShowMessage(task.IsFaulted ? name + " failed. " + task.Exception.InnerException.Message : task.Result);
                 if (!task.IsFaulted && after != null)
@@ -399,7 +399,7 @@ namespace SurferBuddy
                 {
                     button.Enabled = true;
                 }
-            }, TaskScheduler.FromCurrentSynchronizationContext());
+            })));
         }
 
         #endregion
@@ -482,10 +482,12 @@ namespace SurferBuddy
             btnMakeFiles = new ToolStripButton("Make files", null, (s, e) => MakeAssemblyFiles());
             btnStop = new ToolStripButton("Stop", null, (s, e) => stopRequested = true) { Enabled = false };
             ToolStrip toolStripJobs = new ToolStrip();
-            toolStripJobs.Items.AddRange(new ToolStripItem[] { btnAiEvaluate, btnAnimate, btnCreateBom, btnExplosion3D, btnScan, btnMakeFiles, btnStop });
-            toolStripJobs.LayoutStyle = ToolStripLayoutStyle.Flow;
+            toolStripJobs.Items.AddRange(new ToolStripItem[] { btnAiEvaluate, btnAnimate, btnCreateBom, btnExplosion3D });
+            ToolStrip toolStripList = new ToolStrip();
+            toolStripList.Items.AddRange(new ToolStripItem[] { btnScan, btnMakeFiles, btnStop });
             SplitContainer split = new SplitContainer { Dock = DockStyle.Fill };
             split.Panel1.Controls.Add(treeViewParts);
+            split.Panel1.Controls.Add(toolStripList);
             split.Panel1.Controls.Add(toolStripJobs);
 
             carousel = new CarouselControl();

@@ -1,0 +1,204 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using CustomTools;
+using SurferBuddy;
+using SurferBuddy.Panels;
+using Xunit;
+
+namespace SurferBuddy.Tests
+{
+    /// <summary>
+    /// Each test builds frmMain as Main does and shows it, on a component folder of its own.
+    /// The registry and appDataPath live under the test host's own HOME (test.runsettings).
+    /// </summary>
+    public class SurferBuddyTests
+    {
+        /// <summary>A component folder with a part of one assembly, one of two, and one of none.</summary>
+        private static string NewComponentFolder()
+        {
+            string root = LibraryTests.NewFolder();
+            Directory.CreateDirectory(Path.Combine(root, "400100", "sub"));
+            File.WriteAllText(Path.Combine(root, "400100", "sub", "Top.AD_ASM"), "asm");
+            Directory.CreateDirectory(Path.Combine(root, "400200"));
+            File.WriteAllText(Path.Combine(root, "400200", "A.AD_ASM"), "asm");
+            File.WriteAllText(Path.Combine(root, "400200", "B.AD_ASM"), "asm");
+            Directory.CreateDirectory(Path.Combine(root, "000100"));
+            File.WriteAllText(Path.Combine(root, "000100", "notes.txt"), "notes");
+            return root;
+        }
+
+        private static frmMain Start(string componentFolder)
+        {
+            RegSettings.SurferBuddy["ComponentFolder"] = componentFolder;
+            frmMain form = new frmMain();
+            form.Show();
+            Application.DoEvents();
+            return form;
+        }
+
+        private static void Wait(Task task)
+        {
+            while (!task.IsCompleted)
+            {
+                Application.DoEvents();
+            }
+        }
+
+        private static TreeNode Part(frmMain form, string part)
+        {
+            return form.treeViewParts.Nodes[0].Nodes.Cast<TreeNode>().First(node => node.Text == part);
+        }
+
+        [Fact]
+        public void Start_ListsTheComponentFolderAndLoads()
+        {
+            string root = NewComponentFolder();
+            using (frmMain form = Start(root))
+            {
+                Assert.Same(form, frmMain.main);
+                Assert.True(form.IsLoadCompleted);
+                TreeNode rootNode = form.treeViewParts.Nodes.Cast<TreeNode>().Single();
+                Assert.Equal(new[] { "000100", "400100", "400200" }, rootNode.Nodes.Cast<TreeNode>().Select(node => node.Text));
+
+                TreeNode part = Part(form, "000100");
+                part.Expand();
+                Assert.Equal("notes.txt", Assert.IsType<FileNode>(part.Nodes.Cast<TreeNode>().Single()).Text);
+            }
+        }
+
+        [Fact]
+        public void Start_WithoutTheComponentFolder_SaysSo()
+        {
+            string missing = Path.Combine(LibraryTests.NewFolder(), "gone");
+            using (frmMain form = Start(missing))
+            {
+                Assert.True(form.IsLoadCompleted);
+                Assert.Empty(form.treeViewParts.Nodes);
+                Assert.Equal("The component folder " + missing + " was not found.", form.labelStatus.Text);
+                Wait(form.ScanAssemblies());
+                Assert.Equal("The master component folder was not found.", form.labelStatus.Text);
+            }
+        }
+
+        [Fact]
+        public void AiEvaluateAndAnimate_AskAiBuddyWithThePartFolder()
+        {
+            string root = NewComponentFolder();
+            using (frmMain form = Start(root))
+            {
+                string askedFolder = null, askedPrompt = null;
+                AiEvaluate.CapturedBuddyAsk = (folder, prompt) => { askedFolder = folder; askedPrompt = prompt; return null; };
+
+                form.treeViewParts.SelectedNode = Part(form, "400100");
+                form.AiEvaluateSelected();
+                Assert.Equal(Path.Combine(root, "400100"), askedFolder);
+                Assert.Contains("Assembly file: " + Path.Combine(root, "400100", "sub", "Top.AD_ASM"), askedPrompt);
+                Assert.Contains("Part source folder: " + root, askedPrompt);
+                Assert.Equal("AI Evaluate was sent to AI_BUDDY.", form.labelStatus.Text);
+
+                form.AnimateSelected();
+                Assert.StartsWith("SOP EXPLOSION.", askedPrompt);
+                Assert.EndsWith("Part folder name for k=: 400100", askedPrompt);
+
+                askedPrompt = null;
+                form.treeViewParts.SelectedNode = Part(form, "400200");
+                form.AiEvaluateSelected();
+                Assert.Equal("This folder has 2 assemblies. Select the one .AD_ASM file, then AI Evaluate.", form.labelStatus.Text);
+                form.treeViewParts.SelectedNode = Part(form, "000100");
+                form.AnimateSelected();
+                Assert.Equal("No .AD_ASM file is in this folder.", form.labelStatus.Text);
+                Assert.Null(askedPrompt);
+            }
+        }
+
+        [Fact]
+        public void Scan_WritesTheAssemblyListWithDescriptionsFromProperties()
+        {
+            string root = NewComponentFolder();
+            frmMain.SerializeArray(new[] { "400100", "Gear box" }, Path.Combine(root, "400100", "Properties"));
+            File.WriteAllText(Path.Combine(root, "400100", "BOM.csv"), "bom");
+            using (frmMain form = Start(root))
+            {
+                Wait(form.ScanAssemblies());
+                Assert.Equal(new[] { "Part Number,Description,mp4,html,bom.csv,Label", "400100,Gear box,No,No,Yes,No", "400200,-,No,No,No,No" },
+                    File.ReadAllLines(Path.Combine(root, "assemblyList.csv")));
+                Assert.Equal(2, form.gridAssemblies.Rows.Count);
+                Assert.Equal("Wrote " + Path.Combine(root, "assemblyList.csv") + " with 2 assemblies.", form.labelStatus.Text);
+            }
+        }
+
+        [Fact]
+        public void MakeFiles_WithoutAnAssemblyList_SaysSo()
+        {
+            using (frmMain form = Start(NewComponentFolder()))
+            {
+                Assert.Null(form.MakeAssemblyFiles());
+                Assert.Equal("assemblyList.csv was not found in the master component folder.", form.labelStatus.Text);
+            }
+        }
+
+        [Fact]
+        public void Carousel_DoubleClickSelectsThePart()
+        {
+            string root = NewComponentFolder();
+            string image = Path.Combine(root, "400200", "view.png");
+            new System.Drawing.Bitmap(8, 8).Save(image);
+            using (frmMain form = Start(root))
+            {
+                form.carousel.AddImage(image, "400200", "Gear");
+                MethodInfo doubleClick = typeof(CarouselControl).GetMethod("CarouselControl_MouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance);
+                doubleClick.Invoke(form.carousel, new object[] { form.carousel, new MouseEventArgs(MouseButtons.Left, 2, form.carousel.Width / 2, form.carousel.Height / 2, 0) });
+                Assert.Equal("400200", form.treeViewParts.SelectedNode.Text);
+            }
+        }
+
+        [Fact]
+        public void Launcher_DoubleClickStartsTheProgramAndItemsAreKept()
+        {
+            string folder = LibraryTests.NewFolder();
+            string program = Path.Combine(folder, "launch-test.sh");
+            File.WriteAllText(program, "#!/bin/sh\necho ran > \"$(dirname \"$0\")/ran.txt\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + program).WaitForExit();
+            using (frmMain form = Start(NewComponentFolder()))
+            {
+                AppItem item = form.AddLauncher(new AppItemObject("launch-test", "Launch test", program, "http://localhost/"));
+                form.tabControlMain.SelectedTab = (TabPage)item.Parent.Parent;
+                item.buttonExecute.PerformClick();
+                item.buttonExecute.PerformClick();
+                for (int i = 0; i < 50 && !File.Exists(Path.Combine(folder, "ran.txt")); i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+                Assert.True(File.Exists(Path.Combine(folder, "ran.txt")));
+
+                form.Close();
+                Assert.Contains("launch-test,Launch test," + program + ",http://localhost/", File.ReadAllLines(Path.Combine(form.appDataPath, "AppList.csv")));
+            }
+        }
+
+        [Fact]
+        public void AddPartFromWebSite_MakesThePartAndTheNextNumberFollows()
+        {
+            string root = NewComponentFolder();
+            string download = Path.Combine(LibraryTests.NewFolder(), "photo.png");
+            new System.Drawing.Bitmap(8, 8).Save(download);
+            using (frmMain form = Start(root))
+            {
+                Assert.Equal("400201", form.GetNextAvailablePartNumber("400000"));
+                Assert.Equal("000101", form.GetNextAvailablePartNumber("000000"));
+                Assert.Equal("300001", form.GetNextAvailablePartNumber("300000"));
+
+                form.AddPartFromWebSite("300001", "Relay", "http://parts.example/relay", download, new[] { download });
+                Assert.Equal(new[] { "300001", "Relay", "http://parts.example/relay" }, frmMain.DeSerializeArray(Path.Combine(root, "300001", "Properties")));
+                Assert.True(File.Exists(Path.Combine(root, "300001", "photo.png")));
+                Assert.True(File.Exists(Path.Combine(root, "300001", "DefaultLabelImage.jpg")));
+                Assert.Equal("300001", form.treeViewParts.SelectedNode.Text);
+                Assert.Equal("300002", form.GetNextAvailablePartNumber("300000"));
+            }
+        }
+    }
+}

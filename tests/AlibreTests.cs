@@ -11,6 +11,7 @@ namespace SurferBuddy.Tests
     /// AiCreateBom.exe and AiExplosion3D.exe run from bin/ as processes on an assembly description
     /// for the AlibreX stand-in, while the stand-in Alibre Design (bin/AlibreDesign) runs.
     /// </summary>
+    [Collection("Alibre")]
     public class AlibreTests
     {
         private static readonly string Bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin"));
@@ -32,7 +33,7 @@ namespace SurferBuddy.Tests
         }
 
         /// <summary>Runs the job while the stand-in Alibre Design runs; it has registered once it prints its line.</summary>
-        private static string WithAlibre(Func<string> job)
+        internal static string WithAlibre(Func<string> job)
         {
             var start = new ProcessStartInfo(Path.Combine(Bin, "AlibreDesign")) { UseShellExecute = false, RedirectStandardOutput = true };
             using (Process alibre = Process.Start(start))
@@ -56,7 +57,7 @@ namespace SurferBuddy.Tests
         /// suppressed, and sub-assembly S400 holding P300 turned 90 degrees about Z. Each part is
         /// one triangle (0,0,0) (s,0,0) (0,s,0).
         /// </summary>
-        private static string WriteAssembly()
+        internal static string WriteAssembly()
         {
             string parts = LibraryTests.NewFolder();
             foreach (string part in new[] { "P100", "P200", "P300", "S400", "T1000" })

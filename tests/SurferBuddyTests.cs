@@ -15,6 +15,7 @@ namespace SurferBuddy.Tests
     /// Each test builds frmMain as Main does and shows it, on a component folder of its own.
     /// The registry and appDataPath live under the test host's own HOME (test.runsettings).
     /// </summary>
+    [Collection("Alibre")]
     public class SurferBuddyTests
     {
         /// <summary>A component folder with a part of one assembly, one of two, and one of none.</summary>
@@ -128,6 +129,49 @@ namespace SurferBuddy.Tests
                     File.ReadAllLines(Path.Combine(root, "assemblyList.csv")));
                 Assert.Equal(2, form.gridAssemblies.Rows.Count);
                 Assert.Equal("Wrote " + Path.Combine(root, "assemblyList.csv") + " with 2 assemblies.", form.labelStatus.Text);
+            }
+        }
+
+        [Fact]
+        public void CreateBomAndExplosion3D_WriteTheirFilesForTheSelectedAssembly()
+        {
+            string partFolder = AlibreTests.WriteAssembly();
+            using (frmMain form = Start(Path.GetDirectoryName(partFolder)))
+            {
+                form.treeViewParts.SelectedNode = Part(form, "T1000");
+                AlibreTests.WithAlibre(() =>
+                {
+                    Wait(form.CreateBomSelected());
+                    Assert.Equal("Wrote BOM.csv with 2 parts in " + partFolder + ". Skipped 1 suppressed parts.", form.labelStatus.Text);
+                    Wait(form.Explosion3DSelected());
+                    Assert.Equal("Wrote AI_Explosion3D.Html in " + partFolder + ".", form.labelStatus.Text);
+                    return null;
+                });
+                Assert.Contains("Motor Mount", File.ReadAllText(Path.Combine(partFolder, "BOM.csv")));
+                Assert.Contains("\"part\":\"P300\"", File.ReadAllText(Path.Combine(partFolder, "AI_Explosion3D.Html")));
+            }
+        }
+
+        [Fact]
+        public void MakeFiles_MakesWhatEachListedAssemblyLacks()
+        {
+            string partFolder = AlibreTests.WriteAssembly();
+            string root = Path.GetDirectoryName(partFolder);
+            using (frmMain form = Start(root))
+            {
+                var askedFolders = new System.Collections.Generic.List<string>();
+                AiEvaluate.CapturedBuddyAsk = (folder, prompt) => { askedFolders.Add(folder); return null; };
+                Wait(form.ScanAssemblies());
+                AlibreTests.WithAlibre(() =>
+                {
+                    Wait(form.MakeAssemblyFiles());
+                    return null;
+                });
+                Assert.Equal("Make files went through 2 assemblies.", form.labelStatus.Text);
+                Assert.Equal(new[] { Path.Combine(root, "S400"), partFolder }, askedFolders.OrderBy(folder => folder));
+                Assert.True(File.Exists(Path.Combine(root, "S400", "BOM.csv")));
+                Assert.True(File.Exists(Path.Combine(partFolder, "AI_Explosion3D.Html")));
+                Assert.Contains("T1000,-,No,Yes,Yes,No", File.ReadAllLines(Path.Combine(root, "assemblyList.csv")));
             }
         }
 

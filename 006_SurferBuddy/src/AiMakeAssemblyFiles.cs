@@ -119,7 +119,7 @@ namespace SurferBuddy
         }
 
         public static bool HasMp4(string partFolder) { return HasMatchingFile(partFolder, "*.mp4", ".mp4"); }
-        public static bool HasHtml(string partFolder) { return HasMatchingFile(partFolder, "*.html", ".html"); }
+        public static bool HasHtml(string partFolder) { return HasMatchingFile(partFolder, "*", ".html"); }
         public static bool HasBom(string partFolder)
         {
             if (string.IsNullOrEmpty(partFolder)) return false;

@@ -124,7 +124,7 @@ namespace SurferBuddy
                 row.PartNumber = partNumber;
                 row.Description = description;
                 row.Mp4 = YesNo(HasMatchingFile(directory, "*.mp4", ".mp4"));
-                row.Html = YesNo(HasMatchingFile(directory, "*.html", ".html"));
+                row.Html = YesNo(HasMatchingFile(directory, "*", ".html"));
                 row.BomCsv = YesNo(File.Exists(Path.Combine(directory, "BOM.csv")));
                 row.DefaultLabelImage = YesNo(File.Exists(Path.Combine(directory, "DefaultLabelImage.jpg")));
                 rows.Add(row);

@@ -201,15 +201,17 @@ namespace SurferBuddy.Tests
         }
 
         [Fact]
-        public void Launcher_DoubleClickStartsTheProgramAndItemsAreKept()
+        public void Launcher_DoubleClickStartsTheProgramAndDeleteDropsTheItem()
         {
             string folder = LibraryTests.NewFolder();
             string program = Path.Combine(folder, "launch-test.sh");
             File.WriteAllText(program, "#!/bin/sh\necho ran > \"$(dirname \"$0\")/ran.txt\"\n");
             System.Diagnostics.Process.Start("chmod", "+x " + program).WaitForExit();
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SurferBuddy", "AppList.csv"));
             using (frmMain form = Start(NewComponentFolder()))
             {
                 AppItem item = form.AddLauncher(new AppItemObject("launch-test", "Launch test", program, "http://localhost/"));
+                AppItem other = form.AddLauncher(new AppItemObject("other", "Other", "/bin/true", ""));
                 form.tabControlMain.SelectedTab = (TabPage)item.Parent.Parent;
                 item.buttonExecute.PerformClick();
                 item.buttonExecute.PerformClick();
@@ -219,8 +221,8 @@ namespace SurferBuddy.Tests
                 }
                 Assert.True(File.Exists(Path.Combine(folder, "ran.txt")));
 
-                form.Close();
-                Assert.Contains("launch-test,Launch test," + program + ",http://localhost/", File.ReadAllLines(Path.Combine(form.appDataPath, "AppList.csv")));
+                other.btnDelete.PerformClick();
+                Assert.Equal(new[] { "launch-test,Launch test," + program + ",http://localhost/" }, File.ReadAllLines(Path.Combine(form.appDataPath, "AppList.csv")));
             }
         }
 

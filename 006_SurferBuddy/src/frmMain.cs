@@ -113,6 +113,7 @@ namespace SurferBuddy
                 {
                     treeViewParts.SelectedNode = node;
                     node.EnsureVisible();
+                    treeViewParts.Focus();
                     return;
                 }
             }

@@ -7,7 +7,7 @@ namespace SurferBuddy
     public class SplashScreenForm : Form
     {
         private System.ComponentModel.IContainer components;
-        private Timer timer;
+        private System.Windows.Forms.Timer timer;
         private Font revisionFont = new Font("Arial", 20);
         private Font copyrightFont = new Font("Arial", 10);
         private Font loadFont = new Font("Arial", 10);

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Drawing;
 using OpenTK;
-using System.Speech.AudioFormat;
 using System.Reflection;
 using System.Threading;
 using System.Globalization;

@@ -19,7 +19,20 @@ namespace SurferBuddy
                     fs.CopyTo(memStream);
 
                     // Create the image from the memory stream
-                    return System.Drawing.Image.FromStream(memStream);
+                    System.Drawing.Image image = System.Drawing.Image.FromStream(memStream);
+                    // Mono's libgdiplus reads a JPEG's EXIF tags (the orientation among them) only
+                    // from a file name, so they are copied over from the file.
+                    if (image.PropertyIdList.Length == 0)
+                    {
+                        using (System.Drawing.Image tagged = System.Drawing.Image.FromFile(filePath))
+                        {
+                            foreach (System.Drawing.Imaging.PropertyItem item in tagged.PropertyItems)
+                            {
+                                image.SetPropertyItem(item);
+                            }
+                        }
+                    }
+                    return image;
                 }
             }
             catch (Exception) { }

@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using CustomTools;
 using SurferBuddy.Panels;
+using SurferBuddy.PreviewControls;
 
 namespace SurferBuddy
 {
@@ -33,6 +34,8 @@ namespace SurferBuddy
         public TabControl tabControlMain;
         public ToolStripStatusLabel labelStatus;
         public ToolStripProgressBar progressJob;
+        public QuickViewPanel quickView;
+        private TabPage tabQuickView;
         public ToolStripButton btnAiEvaluate, btnAnimate, btnCreateBom, btnExplosion3D, btnScan, btnMakeFiles, btnStop;
         private TabPage tabGallery, tabAssemblies, tabLauncher;
         private volatile bool stopRequested;
@@ -187,11 +190,15 @@ namespace SurferBuddy
         }
 
         /// <summary>
-        /// QuickView takes the file here when it joins the form; until then the path is shown.
+        /// QuickView shows the file in a tab of its own.
         /// </summary>
         public void OpenFile(string path)
         {
-            ShowMessage(path);
+            tabControlMain.SelectedTab = tabQuickView;
+            if (!quickView.LoadFile(path))
+            {
+                ShowMessage(path + " could not be shown.");
+            }
         }
 
         private void treeViewParts_NodeMouseDoubleClick(object sender, TreeNodeMouseClickEventArgs e)
@@ -510,6 +517,11 @@ namespace SurferBuddy
 
             tabControlMain = new TabControl { Dock = DockStyle.Fill };
             tabControlMain.TabPages.AddRange(new[] { tabGallery, tabAssemblies, tabLauncher });
+            quickView = new QuickViewPanel { Dock = DockStyle.Fill };
+            quickView.SendToGallery = carousel.AddImage;
+            tabQuickView = new TabPage("Quick View");
+            tabQuickView.Controls.Add(quickView);
+            tabControlMain.TabPages.Add(tabQuickView);
             split.Panel2.Controls.Add(tabControlMain);
 
             labelStatus = new ToolStripStatusLabel { Spring = true, TextAlign = ContentAlignment.MiddleLeft };

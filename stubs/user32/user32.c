@@ -1,6 +1,6 @@
 /*
  * Stand-in for Windows' user32.dll, built as libuser32.so beside AI_BUDDY.exe so that Mono finds it
- * for [DllImport("user32.dll")]. It holds the calls AI_BUDDY's start and launches reach. There are
+ * for [DllImport("user32.dll")]. It holds the calls AI_BUDDY's start and launches and SurferBuddy's QuickView reach. There are
  * no system-wide input hooks on this host: a hook is given a handle and recorded, and it is never
  * called. The display runs at 96 dpi.
  */
@@ -30,6 +30,29 @@ int UnhookWindowsHookEx(intptr_t hook)
     if (hook < 1 || hook > MAX_HOOKS || hooks[hook - 1] == 0) return 0;
     hooks[hook - 1] = 0;
     return 1;
+}
+
+/* A hook is never called here, so there is no next hook to call. */
+intptr_t CallNextHookEx(intptr_t hook, int code, intptr_t wParam, intptr_t lParam)
+{
+    return 0;
+}
+
+/* No key state is seen system-wide: every key reads as up. */
+short GetAsyncKeyState(int virtualKey)
+{
+    return 0;
+}
+
+intptr_t GetForegroundWindow(void)
+{
+    return 0;
+}
+
+/* Windows are not nested across programs here: a window is its own root. */
+intptr_t GetAncestor(intptr_t window, unsigned flags)
+{
+    return window;
 }
 
 unsigned GetDpiForSystem(void)

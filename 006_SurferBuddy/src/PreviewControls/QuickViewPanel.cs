@@ -69,7 +69,6 @@ namespace SurferBuddy.PreviewControls
         private TabControl tabControl;
         private TabPage tabPage1;
         private TabPage tabPage2;
-        private PowerPointPreview powerPointPreview1;
         private ContextMenuStrip CMSImabePreview;
         private ToolStripMenuItem TSMICopyImageToClipBoard;
         private ToolStripMenuItem TSMIOpenFileLocation;
@@ -186,7 +185,12 @@ namespace SurferBuddy.PreviewControls
         /// </summary>
         private int ScaleForDpi(int pixels)
         {
-            int dpi = DeviceDpi;
+            int dpi;
+            // Mono has no Control.DeviceDpi; the window's graphics tell the same.
+            using (Graphics graphics = CreateGraphics())
+            {
+                dpi = (int)graphics.DpiX;
+            }
             if (dpi < 96)
             {
                 dpi = 96;
@@ -330,7 +334,7 @@ namespace SurferBuddy.PreviewControls
             // 1, q is 1/1.5, so client X 300 becomes 200. A ZoomFactor of zero or less counts as
             // 1. The script replaces these coordinates with the last pointermove position whenever
             // it has one.
-            double q = 1.0 / ((htmlView.DeviceDpi / 96.0) * (htmlView.ZoomFactor > 0 ? htmlView.ZoomFactor : 1.0));
+            double q = 1.0 / ((ScaleForDpi(96) / 96.0) * (htmlView.ZoomFactor > 0 ? htmlView.ZoomFactor : 1.0));
             // Numbers are written with the invariant culture so the script always gets '.'
             // decimals. A comma decimal would split one argument into two.
             string script = "window.__sbHtmlZoom&&window.__sbHtmlZoom("
@@ -1935,7 +1939,6 @@ namespace SurferBuddy.PreviewControls
             tabPage1 = new TabPage();
             tabPage2 = new TabPage();
             CMSImabePreview = new ContextMenuStrip(components);
-            powerPointPreview1 = new PowerPointPreview();
             toolStripMenuItemCloseAllImages = new ToolStripMenuItem();
             TSMICopyImageToClipBoard = new ToolStripMenuItem();
             TSMIAddToGallery = new ToolStripMenuItem();
@@ -1964,7 +1967,6 @@ namespace SurferBuddy.PreviewControls
             tabControl.MouseMove += tabControl_MouseMove;
             // tabPage1
             tabPage1.BackColor = Color.Gray;
-            tabPage1.Controls.Add(powerPointPreview1);
             tabPage1.Location = new Point(4, 22);
             tabPage1.Name = "tabPage1";
             tabPage1.Padding = new Padding(3);
@@ -1991,13 +1993,6 @@ namespace SurferBuddy.PreviewControls
                 sendAllFilesToUSBMemoryStickToolStripMenuItem});
             CMSImabePreview.Name = "CMSImabePreview";
             CMSImabePreview.Size = new Size(479, 290);
-            // powerPointPreview1
-            powerPointPreview1.Dock = DockStyle.Fill;
-            powerPointPreview1.Location = new Point(3, 3);
-            powerPointPreview1.MinimumSize = new Size(20, 20);
-            powerPointPreview1.Name = "powerPointPreview1";
-            powerPointPreview1.Size = new Size(554, 331);
-            powerPointPreview1.TabIndex = 0;
             // toolStripMenuItemCloseAllImages
             toolStripMenuItemCloseAllImages.Image = Properties.Resources.btn_close_32x32;
             toolStripMenuItemCloseAllImages.ImageScaling = ToolStripItemImageScaling.None;

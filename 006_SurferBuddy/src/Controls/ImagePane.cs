@@ -1,0 +1,15 @@
+namespace SurferBuddy.Controls
+{
+    /// <summary>
+    /// QuickView's and the web part form's image view: 005's scrollable image panel with its
+    /// watermark, whose rotation these callers name Rotate.
+    /// </summary>
+    public class ImagePane : CustomTools.ScrollableImagePanelWithWaterMark
+    {
+        public float Rotate
+        {
+            get { return ROTATION; }
+            set { ROTATION = value; }
+        }
+    }
+}

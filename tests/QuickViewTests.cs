@@ -88,6 +88,52 @@ namespace SurferBuddy.Tests
             return path;
         }
 
+        private static string Script(WebView2 view, string script)
+        {
+            System.Threading.Tasks.Task<string> result = view.CoreWebView2.ExecuteScriptAsync(script);
+            Until(() => result.IsCompleted);
+            return System.Text.Json.JsonSerializer.Deserialize<string>(result.Result);
+        }
+
+        /// <summary>A text DXF with one line, open in the DXF editor tab once its text is in the page.</summary>
+        private static WebView2 OpenDxfEditor(frmMain form, string dxf)
+        {
+            File.WriteAllText(dxf, "0\nSECTION\n2\nENTITIES\n0\nLINE\n8\n0\n10\n0.0\n20\n0.0\n11\n100.0\n21\n50.0\n0\nENDSEC\n0\nEOF\n");
+            WebView2 view = OpenTab(form, dxf).Controls.OfType<WebView2>().Single();
+            Until(() => view.CoreWebView2 != null && (Script(view, "document.getElementById('text').value") ?? "").Contains("EOF"));
+            return view;
+        }
+
+        /// <summary>Types into the editor page as the user would: the text changes and the page says so.</summary>
+        private static void EditDxf(WebView2 view, string from, string to)
+        {
+            Script(view, "var t = document.getElementById('text'); t.value = t.value.replace('" + from + "', '" + to + "'); t.dispatchEvent(new Event('input')); ''");
+        }
+
+        /// <summary>Answers the next message box with the answer given and returns its caption.</summary>
+        private static Func<string> Answer(DialogResult answer)
+        {
+            string text = null;
+            Timer timer = new Timer { Interval = 200 };
+            timer.Tick += delegate
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(open => open.GetType().Name.Contains("MessageBox"));
+                if (box != null)
+                {
+                    timer.Stop();
+                    text = box.Text;
+                    box.DialogResult = answer;
+                }
+            };
+            timer.Start();
+            return () => text;
+        }
+
+        private static void Invoke(object target, string method, params object[] args)
+        {
+            target.GetType().GetMethod(method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(target, args);
+        }
+
         [Fact]
         public void Image_OpensInAnImagePaneTurnedByItsExifOrientation()
         {
@@ -183,6 +229,90 @@ namespace SurferBuddy.Tests
                 Assert.Equal(VIEW_TYPE.info, tab.Type);
                 WebView2 view = tab.Controls.OfType<WebView2>().Single();
                 Until(() => view.CoreWebView2 != null && view.CoreWebView2.Source.EndsWith("/AI_Explosion.mp4"));
+            }
+        }
+        [Fact]
+        public void Dxf_OpensInTheEditorAndSaveWritesTheFileWithABackup_ButNotOverAReadOnlyFile()
+        {
+            string folder = LibraryTests.NewFolder();
+            string dxf = Path.Combine(folder, "plate.dxf");
+            using (frmMain form = Start(folder))
+            {
+                WebView2 view = OpenDxfEditor(form, dxf);
+                EditDxf(view, "100.0", "120.0");
+                Script(view, "document.getElementById('save').click(); ''");
+                Until(() => File.ReadAllText(dxf).Contains("120.0"));
+                Assert.Contains("100.0", File.ReadAllText(Path.Combine(folder, "Backup", "plate.dxf_001")));
+                Until(() => Script(view, "document.getElementById('status').textContent").StartsWith("Saved plate.dxf"));
+
+                File.SetAttributes(dxf, FileAttributes.ReadOnly);
+                EditDxf(view, "120.0", "130.0");
+                Script(view, "document.getElementById('save').click(); ''");
+                Until(() => Script(view, "document.getElementById('status').textContent").StartsWith("Save failed"));
+                Assert.Contains("120.0", File.ReadAllText(dxf));
+                File.SetAttributes(dxf, FileAttributes.Normal);
+            }
+        }
+
+        [Fact]
+        public void Tabs_CloseByGlyphCtrlWAndCtrlF4_AskFirstWhenUnsaved_AndCloseAll()
+        {
+            string folder = LibraryTests.NewFolder();
+            string csv = Path.Combine(folder, "list.csv");
+            File.WriteAllText(csv, "a,b\n");
+            using (frmMain form = Start(folder))
+            {
+                TabControl tabs = Tabs(form);
+                OpenTab(form, csv);
+                Rectangle tab = tabs.GetTabRect(tabs.SelectedIndex);
+                Invoke(form.quickView, "tabControl_MouseClick", tabs, new MouseEventArgs(MouseButtons.Left, 1, tab.Right - 8, tab.Top + 8, 0));
+                Assert.Equal(0, tabs.TabCount);
+
+                OpenTab(form, csv);
+                Invoke(form.quickView, "tabControl_KeyUp", tabs, new KeyEventArgs(Keys.W | Keys.Control));
+                Assert.Equal(0, tabs.TabCount);
+
+                WebView2 view = OpenDxfEditor(form, Path.Combine(folder, "plate.dxf"));
+                EditDxf(view, "100.0", "120.0");
+                System.Collections.IDictionary editors = (System.Collections.IDictionary)typeof(QuickViewPanel)
+                    .GetField("drawingEditors", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form.quickView);
+                Until(() => editors.Values.Cast<IQuickViewEditor>().Single().PageDirty);
+                Func<string> asked = Answer(DialogResult.No);
+                Invoke(form.quickView, "tabControl_KeyUp", tabs, new KeyEventArgs(Keys.F4 | Keys.Control));
+                Assert.Equal("Quick View", asked());
+                Assert.Equal(1, tabs.TabCount);
+                asked = Answer(DialogResult.Yes);
+                Invoke(form.quickView, "tabControl_KeyUp", tabs, new KeyEventArgs(Keys.F4 | Keys.Control));
+                Assert.Equal(0, tabs.TabCount);
+
+                OpenTab(form, csv);
+                OpenTab(form, Path.Combine(folder, "plate.dxf"));
+                ContextMenuStrip menu = tabs.TabPages[0].ContextMenuStrip;
+                menu.Items.Cast<ToolStripItem>().Single(item => item.Text == "Close All").PerformClick();
+                Assert.Equal(0, tabs.TabCount);
+            }
+        }
+
+        [Fact]
+        public void Tabs_TornOffIntoAFloatWindowDockBack()
+        {
+            string folder = LibraryTests.NewFolder();
+            string csv = Path.Combine(folder, "list.csv");
+            File.WriteAllText(csv, "a,b\n");
+            using (frmMain form = Start(folder))
+            {
+                TabControl tabs = Tabs(form);
+                PreviewTabPage page = OpenTab(form, csv);
+                QuickViewFloatWindow window = (QuickViewFloatWindow)typeof(QuickViewPanel).GetMethod("TearOff", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(form.quickView, new object[] { page, tabs, new Point(400, 400) });
+                Assert.Same(page, window.Page);
+                Assert.Equal(0, tabs.TabCount);
+                Assert.True(form.quickView.LoadFile(csv));
+                Assert.Equal(0, tabs.TabCount);
+
+                form.quickView.Controls.OfType<Button>().Single(button => button.Text == "Redock all floating tabs").PerformClick();
+                Assert.Same(page, tabs.SelectedTab);
+                Assert.True(window.IsDisposed);
             }
         }
     }

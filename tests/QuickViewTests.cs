@@ -16,8 +16,10 @@ namespace SurferBuddy.Tests
     /// folder tree and the carousel do.
     /// </summary>
     [Collection("Alibre")]
-    public class QuickViewTests
+    public class QuickViewTests : IDisposable
     {
+        private readonly System.Threading.SynchronizationContext runnerContext = System.Threading.SynchronizationContext.Current;
+
         // Two pages, "Page one" and "Page two", 300 x 200 points each.
         private const string TwoPagePdf = "%PDF-1.4\n1 0 obj\n<< /Type /Catalog /Pages 2 0 R >>\nendobj\n2 0 obj\n<< /Type /Pages /Kids [3 0 R 5 0 R] /Count 2 >>\nendobj\n"
             + "3 0 obj\n<< /Type /Page /Parent 2 0 R /MediaBox [0 0 300 200] /Contents 4 0 R /Resources << /Font << /F1 7 0 R >> >> >>\nendobj\n"
@@ -41,6 +43,13 @@ namespace SurferBuddy.Tests
             }
         }
 
+        /// <summary>The next tests get the runner's context back.</summary>
+        public void Dispose()
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = true;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(runnerContext);
+        }
+
         private static frmMain Start(string componentFolder)
         {
             WindowsFormsSynchronizationContext.AutoInstall = false;
@@ -59,10 +68,10 @@ namespace SurferBuddy.Tests
             return (PreviewTabPage)Tabs(form).SelectedTab;
         }
 
-        /// <summary>Pumps the window's messages until the condition holds (30 s at most).</summary>
+        /// <summary>Pumps the window's messages until the condition holds (60 s at most).</summary>
         private static void Until(Func<bool> condition)
         {
-            DateTime end = DateTime.Now.AddSeconds(30);
+            DateTime end = DateTime.Now.AddSeconds(60);
             while (!condition() && DateTime.Now < end)
             {
                 Action posted;
@@ -183,7 +192,7 @@ namespace SurferBuddy.Tests
         }
 
         [Fact]
-        public void OfficeFilesAndCsv_OpenAnOfficeViewerTab()
+        public void OfficeFilesAndCsv_OpenedOrDropped_OpenAnOfficeViewerTab()
         {
             string folder = LibraryTests.NewFolder();
             string csv = Path.Combine(folder, "list.csv");
@@ -193,6 +202,11 @@ namespace SurferBuddy.Tests
                 PreviewTabPage tab = OpenTab(form, csv);
                 Assert.Equal(VIEW_TYPE.excel, tab.Type);
                 Assert.Equal(csv, tab.Controls.OfType<OfficeViewer>().Single().FilePath);
+
+                string word = Path.Combine(folder, "notes.docx");
+                File.WriteAllText(word, "docx");
+                Invoke(form.quickView, "tabControl_DragDrop", Tabs(form), new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { word }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+                Assert.Equal(VIEW_TYPE.word, ((PreviewTabPage)Tabs(form).SelectedTab).Type);
             }
         }
 
@@ -314,6 +328,95 @@ namespace SurferBuddy.Tests
                 Assert.Same(page, tabs.SelectedTab);
                 Assert.True(window.IsDisposed);
             }
+        }
+        /// <summary>Opens the drawing and presses its editor bar's button.</summary>
+        private static WebView2 OpenEditorFromBar(frmMain form, string drawing, string button)
+        {
+            PreviewTabPage tab = OpenTab(form, drawing);
+            WebView2 view = tab.Controls.OfType<WebView2>().Single();
+            Until(() => view.CoreWebView2 != null && view.CoreWebView2.Source.EndsWith("/" + Path.GetFileName(drawing)));
+            tab.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(item => item.Text == button).PerformClick();
+            return view;
+        }
+
+        [Fact]
+        public void DrawingEditor_SaveWritesTheDocumentsFiles()
+        {
+            string folder = LibraryTests.NewFolder();
+            string drawing = Path.Combine(folder, "123456_PLATE.html");
+            File.WriteAllText(drawing, "<html><body>DOC 123456</body></html>");
+            File.WriteAllText(Path.Combine(folder, "123456_PLATE_DATA_editor.html"), "<html><body><script>"
+                + "window.chrome.webview.postMessage(JSON.stringify({ sb: 'save', files: { '123456_holes.csv': 'x,y\\n10,20\\n' } }));</script></body></html>");
+            using (frmMain form = Start(folder))
+            {
+                OpenEditorFromBar(form, drawing, "Edit drawing 123456 PLATE DATA");
+                Until(() => File.Exists(Path.Combine(folder, "123456_holes.csv")));
+                Assert.Equal("x,y\n10,20\n", File.ReadAllText(Path.Combine(folder, "123456_holes.csv")));
+            }
+        }
+
+        [Fact]
+        public void DiagramEditor_SavesBuilds_AndANewDrawingsPropertiesGoThroughFrmMain()
+        {
+            string root = LibraryTests.NewFolder();
+            string folder = Path.Combine(root, "001000");
+            Directory.CreateDirectory(folder);
+            string diagram = Path.Combine(folder, "001000_diagram.json");
+            File.WriteAllText(diagram, "{\"format\": \"sb-diagram 1\", \"doc\": {\"number\": \"001000\", \"title\": \"Pump box\", \"rev\": \"A\", \"page\": {\"size\": \"A4\"}, \"output\": \"001000_Pump_box\"},"
+                + " \"sheets\": [{\"id\": \"S1\", \"parts\": [{\"id\": \"J1\", \"x\": 20, \"y\": 20}, {\"id\": \"K1\", \"x\": 260, \"y\": 120}], \"wires\": [{\"id\": \"W1\", \"from\": \"J1.1\", \"to\": \"K1.A1\", \"colour\": \"RD\"}]},"
+                + " {\"id\": \"S2\", \"parts\": [{\"id\": \"M1\", \"x\": 20, \"y\": 20}], \"wires\": []}]}");
+            string drawing = Path.Combine(folder, "001000_Pump_box.html");
+            File.WriteAllText(drawing, "<html><body>DOC 001000</body></html>");
+            using (frmMain form = Start(root))
+            {
+                WebView2 view = OpenEditorFromBar(form, drawing, "Edit diagram 001000");
+                Until(() => (Script(view, "document.getElementById('json').value") ?? "").Contains("Pump box"));
+                Script(view, "var j = document.getElementById('json'); j.value = j.value.replace('Pump box', 'Pump housing'); j.dispatchEvent(new Event('input')); document.getElementById('save').click(); ''");
+                Until(() => File.ReadAllText(diagram).Contains("Pump housing"));
+                Assert.Contains("Pump box", File.ReadAllText(diagram + ".bak"));
+
+                Script(view, "document.getElementById('rev').value = 'B'; document.getElementById('build').click(); ''");
+                Until(() => Script(view, "document.getElementById('status').textContent").StartsWith("DOC 001000 Rev B"));
+                Assert.True(new FileInfo(Path.Combine(folder, "001000_Pump_box.pdf")).Length > 10000);
+                Assert.Contains("<svg", File.ReadAllText(drawing));
+                Assert.Contains("S1,W1,J1.1,K1.A1,RD,", File.ReadAllText(Path.Combine(folder, "001000_wirelist.csv")));
+
+                Script(view, "document.getElementById('sheet').value = 'S2'; document.getElementById('title').value = 'Pump motor'; document.getElementById('newDoc').click(); ''");
+                Until(() => Script(view, "document.getElementById('status').textContent").StartsWith("New drawing DOC 001001"));
+                Assert.Equal(new[] { "001001", "Pump motor" }, frmMain.DeSerializeArray(Path.Combine(root, "001001", "Properties")).Take(2));
+                Assert.True(File.Exists(Path.Combine(root, "001001", "001001_Pump_motor.pdf")));
+            }
+        }
+        [Fact]
+        public void Menu_CopiesTheImageAddsItToTheGalleryAndOpensTheFileLocation()
+        {
+            string folder = LibraryTests.NewFolder();
+            // The Explorer stand-in hands the folder to xdg-open, here one that writes it down.
+            string opener = Path.Combine(LibraryTests.NewFolder(), "xdg-open");
+            File.WriteAllText(opener, "#!/bin/sh\necho \"$@\" > \"$0.txt\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + opener).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(opener) + ":" + path);
+            using (frmMain form = Start(folder))
+            {
+                // The copy is taken from the screen, xvfb-run's 640 x 480 here.
+                form.Bounds = new Rectangle(0, 0, 620, 460);
+                string photo = TurnedJpeg(folder);
+                ToolStripItem[] menu = OpenTab(form, photo).ContextMenuStrip.Items.Cast<ToolStripItem>().ToArray();
+                Clipboard.Clear();
+                menu.Single(item => item.Text == "Copy Image").PerformClick();
+                Assert.True(Clipboard.ContainsImage());
+
+                menu.Single(item => item.Text == "Add to Gallery View").PerformClick();
+                object gallery = typeof(CarouselControl).GetField("listGallery", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form.carousel);
+                GalleryImage added = ((System.Collections.Generic.List<GalleryImage>)gallery).Single();
+                Assert.Equal(photo, added.FilePath);
+
+                menu.Single(item => item.Text == "Open file location").PerformClick();
+                Until(() => File.Exists(opener + ".txt"));
+                Assert.Equal(folder, File.ReadAllText(opener + ".txt").Trim());
+            }
+            Environment.SetEnvironmentVariable("PATH", path);
         }
     }
 }

@@ -1,6 +1,7 @@
 // .NET 5+ members that the code calls and net48 lacks, supplied as C# 14 extension members so
 // that the call sites stay as they are.
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
 
@@ -51,6 +52,17 @@ namespace System
             public void Kill(bool entireProcessTree) => process.Kill();
         }
 
+        extension(ProcessStartInfo info)
+        {
+            // net48 has no argument list: each argument added is quoted onto Arguments.
+            public Collection<string> ArgumentList => new ArgumentCollection(info);
+        }
+
+        extension(Windows.Forms.Control control)
+        {
+            public object Invoke(Action method) => control.Invoke((Delegate)method);
+        }
+
         extension<TKey, TValue>(Dictionary<TKey, TValue> dictionary)
         {
             public bool Remove(TKey key, out TValue value) => dictionary.TryGetValue(key, out value) && dictionary.Remove(key);
@@ -66,6 +78,16 @@ namespace System
         {
             // net48's folder dialog has no title of its own; the description shows inside it.
             public bool UseDescriptionForTitle { get => false; set { } }
+        }
+    }
+
+    internal sealed class ArgumentCollection(ProcessStartInfo info) : Collection<string>
+    {
+        protected override void InsertItem(int index, string item)
+        {
+            base.InsertItem(index, item);
+            string quoted = item.Length > 0 && item.IndexOfAny(new[] { ' ', '\t', '"' }) < 0 ? item : "\"" + item.Replace("\"", "\\\"") + "\"";
+            info.Arguments = string.IsNullOrEmpty(info.Arguments) ? quoted : info.Arguments + " " + quoted;
         }
     }
 }

@@ -32,7 +32,7 @@ namespace SurferBuddy.Tests
             return root;
         }
 
-        private static frmMain Start(string componentFolder)
+        internal static frmMain Start(string componentFolder)
         {
             RegSettings.SurferBuddy["ComponentFolder"] = componentFolder;
             frmMain form = new frmMain();
@@ -41,7 +41,7 @@ namespace SurferBuddy.Tests
             return form;
         }
 
-        private static void Wait(Task task)
+        internal static void Wait(Task task)
         {
             while (!task.IsCompleted)
             {

@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using CustomTools;
 using SurferBuddy.Panels;
+using SurferBuddy.PreviewControls;
 
 namespace SurferBuddy
 {
@@ -33,8 +34,9 @@ namespace SurferBuddy
         public TabControl tabControlMain;
         public ToolStripStatusLabel labelStatus;
         public ToolStripProgressBar progressJob;
+        public ChromeViewPanel ChromBrowser;
         public ToolStripButton btnAiEvaluate, btnAnimate, btnCreateBom, btnExplosion3D, btnScan, btnMakeFiles, btnStop;
-        private TabPage tabGallery, tabAssemblies, tabLauncher;
+        private TabPage tabGallery, tabAssemblies, tabLauncher, tabBrowser;
         private volatile bool stopRequested;
 
         public frmMain()
@@ -454,19 +456,12 @@ namespace SurferBuddy
         }
 
         /// <summary>
-        /// The browser tab takes the address here when it joins the form; until then the system
-        /// opens it.
+        /// The browser tab takes the address.
         /// </summary>
         public void OpenUrl(string url)
         {
-            try
-            {
-                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
-            }
-            catch (Exception exception)
-            {
-                ShowMessage(exception.Message);
-            }
+            tabControlMain.SelectedTab = tabBrowser;
+            ChromBrowser.Url = url;
         }
 
         #endregion
@@ -508,8 +503,12 @@ namespace SurferBuddy
             tabLauncher.Controls.Add(panelLaunchers);
             tabLauncher.Controls.Add(btnAddLauncher);
 
+            ChromBrowser = new ChromeViewPanel { Dock = DockStyle.Fill };
+            tabBrowser = new TabPage("Browser");
+            tabBrowser.Controls.Add(ChromBrowser);
+
             tabControlMain = new TabControl { Dock = DockStyle.Fill };
-            tabControlMain.TabPages.AddRange(new[] { tabGallery, tabAssemblies, tabLauncher });
+            tabControlMain.TabPages.AddRange(new[] { tabGallery, tabAssemblies, tabLauncher, tabBrowser });
             split.Panel2.Controls.Add(tabControlMain);
 
             labelStatus = new ToolStripStatusLabel { Spring = true, TextAlign = ContentAlignment.MiddleLeft };

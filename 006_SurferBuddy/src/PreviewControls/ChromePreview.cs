@@ -244,7 +244,7 @@ namespace SurferBuddy.PreviewControls
         {
             Progressor frmProgressor = new();
             Uri uri1 = new Uri(this.Url);
-            string baseUrl = uri1.Scheme + "://" + uri1.Host;
+            string baseUrl = uri1.Scheme + "://" + uri1.Authority;
             var imageUrls = GetImageLinksFromHtml(baseUrl, HTML);
             var curlPath = Application.StartupPath + "\\curl.exe";
             string h1Content = GetH1TagContent(HTML);
@@ -252,7 +252,7 @@ namespace SurferBuddy.PreviewControls
             {
                 var count = 0;
                 var total = imageUrls.Count;
-                var downloadFolder = frmMain.main.appDataPath + "\\TempDownloads";
+                var downloadFolder = Path.Combine(frmMain.main.appDataPath, "TempDownloads");
                 if (Directory.Exists(downloadFolder))
                 {
                     Directory.Delete(downloadFolder, true);
@@ -262,7 +262,7 @@ namespace SurferBuddy.PreviewControls
                 {
                     try
                     {
-                        var toPath = downloadFolder + "\\" + Path.GetFileName(imageUrl);
+                        var toPath = Path.Combine(downloadFolder, Path.GetFileName(imageUrl));
                         Process process = new()
                         {
                             StartInfo = new ProcessStartInfo

@@ -1,10 +1,5 @@
-using AI_BUDDY;
 using CustomTools;
 using Microsoft.Win32;
-using Newtonsoft.Json;
-using netDxf;
-using netDxf.Entities;
-using netDxf.Header;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,7 +1,6 @@
 using System.Media;
 using System.Text.RegularExpressions;
 using SurferBuddy.Controls;
-using SurferBuddy_Class;
 
 namespace SurferBuddy.PreviewControls;
 
@@ -28,7 +27,7 @@ public class CreateWebPartForm : Form
     private ToolStripMenuItem uploadImageToolStripMenuItem;
     private ToolStripMenuItem uploadAllImagesToolStripMenuItem;
     public string URL { get; set; }
-    public string folder = frmMain.main.appDataPath + "\\TempDownloads";
+    public string folder = Path.Combine(frmMain.main.appDataPath, "TempDownloads");
     public string defaultImagePath = "";
     private int filterSize = 10;
 
@@ -232,7 +231,7 @@ public class CreateWebPartForm : Form
             // Same threshold as LoadDirectory, so a filtered upload matches the filtered list.
             if(!filterEnabled || new FileInfo(file).Length / 1000 >= filterSize) files.Add(file);
         }
-        frmMain.main.AddPartFromWebSite(txtNextNumber.Text, richTextBox1.Text, URL, folder+"\\"+defaultImagePath, files.ToArray());
+        frmMain.main.AddPartFromWebSite(txtNextNumber.Text, richTextBox1.Text, URL, Path.Combine(folder, defaultImagePath), files.ToArray());
         SystemSounds.Beep.Play();
         
         this.Close();

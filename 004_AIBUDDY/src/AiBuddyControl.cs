@@ -213,6 +213,13 @@ public partial class AiBuddyControl : UserControl
     /// </summary>
     protected override void OnLoad(EventArgs eventArgs)
     {
+        // Mono raises Load while the constructor reads Handle, before the control sits on a form
+        // or HostedInTab is set; the load then waits until the control is shown on a form.
+        if (HostWindow == null)
+        {
+            _loadWaitsForForm = true;
+            return;
+        }
         base.OnLoad(eventArgs);
         Form? form = HostWindow;
         if (form != null)
@@ -224,6 +231,16 @@ public partial class AiBuddyControl : UserControl
         // which call it before load when needed.
         if (_uiReady) return;
         StartUi();
+    }
+
+    private bool _loadWaitsForForm;
+
+    protected override void OnVisibleChanged(EventArgs eventArgs)
+    {
+        base.OnVisibleChanged(eventArgs);
+        if (!_loadWaitsForForm || !Visible || HostWindow == null) return;
+        _loadWaitsForForm = false;
+        OnLoad(eventArgs);
     }
 
     /// <summary>
@@ -1331,7 +1348,7 @@ public partial class AiBuddyControl : UserControl
             BigDialog.Show(this, "No project folder for the tab that is on screen. Open a project tab, or select a project on the Launcher tab.", RevisionHistory.TitleBar);
             return;
         }
-        Process.Start(new ProcessStartInfo { FileName = folder, UseShellExecute = true });
+        Process.Start(ProcessRunner.ShellOpen(folder));
     }
 
     private void btnOpenRepo_Click(object? sender, EventArgs eventArgs)
@@ -1350,7 +1367,7 @@ public partial class AiBuddyControl : UserControl
         }
         try
         {
-            Process.Start(new ProcessStartInfo { FileName = page, UseShellExecute = true });
+            Process.Start(ProcessRunner.ShellOpen(page));
         }
         catch (Exception ex)
         {

@@ -36,3 +36,15 @@ unsigned GetDpiForSystem(void)
 {
     return 96;
 }
+
+/* No native child windows of a given class live inside Mono's windows here. */
+intptr_t FindWindowEx(intptr_t parent, intptr_t childAfter, const void *className, const void *windowTitle)
+{
+    return 0;
+}
+
+/* Mono's window handles carry no parent link that native code can read. */
+intptr_t GetParent(intptr_t window)
+{
+    return 0;
+}

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using AI_BUDDY;
+using WindowsTerminalControl.WinForms;
 using Xunit;
 
 namespace SurferBuddy.Tests
@@ -68,7 +69,7 @@ namespace SurferBuddy.Tests
         }
 
         // Clicks the named button (or the button with that text) of the next modal window.
-        private void Answer(string button)
+        private void Answer(string button, Action<Form>? fill = null)
         {
             System.Windows.Forms.Timer timer = new() { Interval = 200 };
             _answers.Add(timer);
@@ -80,6 +81,7 @@ namespace SurferBuddy.Tests
                     Button? target = AllControls(open).OfType<Button>().FirstOrDefault(candidate => candidate.Name == button || candidate.Text == button);
                     if (target == null) continue;
                     timer.Dispose();
+                    fill?.Invoke(open);
                     target.PerformClick();
                     return;
                 }
@@ -121,6 +123,29 @@ namespace SurferBuddy.Tests
             Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             return log;
         }
+
+        private static void WaitFor(Func<bool> done, int seconds = 20)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!done() && watch.Elapsed.TotalSeconds < seconds) Pump(100);
+        }
+
+        // The stand-in AI command-line tools (stubs/ai-cli), first on PATH.
+        private static void UseStandInClis()
+        {
+            string stubs = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(AiBuddyControl).Assembly.Location)!, "..", "..", "stubs", "ai-cli"));
+            Environment.SetEnvironmentVariable("PATH", stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+        }
+
+        private TerminalControl Terminal(TabPage page) => (TerminalControl)page.Controls.Find("terminalControl", true).Single();
+
+        private void Type(TabPage page, string text)
+        {
+            MethodInfo keyPress = typeof(Control).GetMethod("OnKeyPress", BindingFlags.Instance | BindingFlags.NonPublic)!;
+            foreach (char character in text) keyPress.Invoke(Terminal(page), new object[] { new KeyPressEventArgs(character) });
+        }
+
+        private static bool Shows(TerminalControl terminal, string text) => terminal.ScreenText.Contains(text);
 
         private static string WaitForText(string path, string wanted, int seconds = 20)
         {
@@ -360,6 +385,172 @@ namespace SurferBuddy.Tests
                 program.Kill();
                 program.WaitForExit();
             }
+        }
+
+        [Fact]
+        public void ProviderButton_RunsTheCliInATabThatTakesTypedLinesKeepsTheTranscriptAndShowsTheLog()
+        {
+            UseStandInClis();
+            string project = LibraryTests.NewFolder();
+            Start("{\"SetupOffered\":true,\"RecentFolders\":[\"" + Json(project) + "\"]}");
+            Find<Button>("btnLaunch_codex").PerformClick();
+            TabPage tab = Find<TabControl>("tabsMain").SelectedTab;
+            Assert.StartsWith("Codex · sbtest-", tab.Text);
+            TerminalControl terminal = Terminal(tab);
+            WaitFor(() => Shows(terminal, "Stand-in AI started as codex with arguments: Read docs/session_notes.md"));
+            Type(tab, "fit the arm bracket\r");
+            WaitFor(() => Shows(terminal, "received this message: fit the arm bracket"));
+            Assert.Contains("received this message: fit the arm bracket", terminal.ScreenText);
+            Type(tab, "exit\rexit\r");
+            TextBox log = (TextBox)tab.Controls.Find("txtConversationLog", true).Single();
+            WaitFor(() => log.Text.Contains("session finished"));
+            Assert.Contains("Stand-in AI received this message: fit the arm bracket", log.Text);
+            string transcript = File.ReadAllText(Directory.GetFiles(Path.Combine(project, "docs", "conversations")).Single());
+            Assert.Contains("Stand-in AI received this message: fit the arm bracket", transcript);
+            Assert.Equal("codex", SavedSettings().LastProviderId);
+        }
+
+        [Fact]
+        public void SpecStartsWithTheNotesAndDoubleClickStartsTheLastProvider()
+        {
+            UseStandInClis();
+            string alpha = LibraryTests.NewFolder();
+            string beta = LibraryTests.NewFolder();
+            Start("{\"SetupOffered\":true,\"LastProviderId\":\"claude\",\"RecentFolders\":[\"" + Json(alpha) + "\",\"" + Json(beta) + "\"]}");
+            ListView recent = Find<ListView>("lstRecent");
+            recent.Items[1].Selected = true;
+            recent.Items[0].Selected = true;
+            Find<RichTextBox>("rtfNotes").Text = "Goal: weld the frame";
+            Find<Button>("btnLaunchSpec_codex").PerformClick();
+            TabControl tabs = Find<TabControl>("tabsMain");
+            TerminalControl spec = Terminal(tabs.SelectedTab);
+            WaitFor(() => Shows(spec, "Goal: weld the frame"));
+            Assert.Contains("Write or update docs/SPEC.md", spec.ScreenText);
+            Assert.Contains("Goal: weld the frame", spec.ScreenText);
+
+            recent.Items[1].Selected = true;
+            typeof(Control).GetMethod("OnDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(recent, new object[] { EventArgs.Empty });
+            Assert.Equal(beta, tabs.SelectedTab.Controls.OfType<ConsoleSessionHost>().Single().FolderPath);
+            WaitFor(() => Shows(Terminal(tabs.SelectedTab), "started as codex"));
+            Assert.Contains("started as codex", Terminal(tabs.SelectedTab).ScreenText);
+        }
+
+        [Fact]
+        public void MissingCliGetsTheInstallOfferAndMissingKeyGetsTheKeyDialog()
+        {
+            string project = LibraryTests.NewFolder();
+            string bin = LibraryTests.NewFolder();
+            File.WriteAllText(Path.Combine(bin, "npm"), "#!/bin/sh\necho \"$@\" >> '" + bin + "/npm.txt'\n");
+            Process.Start("chmod", "+x " + Path.Combine(bin, "npm"))!.WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            Start("{\"SetupOffered\":true,\"RecentFolders\":[\"" + Json(project) + "\"]}");
+            Assert.Equal("Install Grok", Find<Button>("btnLaunch_grok").Text);
+            Answer("btnYes");
+            Find<Button>("btnLaunch_grok").PerformClick();
+            Assert.Contains("install -g @vibe-kit/grok-cli", WaitForText(Path.Combine(bin, "npm.txt"), "grok-cli"));
+
+            UseStandInClis();
+            Answer("btnCancel");
+            Find<Button>("btnLaunch_grok").PerformClick();
+            Assert.Equal(3, Find<TabControl>("tabsMain").TabCount);
+            Answer("btnOk", dialog => dialog.Controls.Find("txtKey", true).Single().Text = "xai-123");
+            Find<Button>("btnLaunch_grok").PerformClick();
+            Assert.StartsWith("Grok · sbtest-", Find<TabControl>("tabsMain").SelectedTab.Text);
+            Assert.Equal("xai-123", ProviderKeys.Get("grok"));
+        }
+
+        [Fact]
+        public void CapturedAsksOpenOrReuseTheTabAndReturnTheProblemWhenTheyCannot()
+        {
+            string project = LibraryTests.NewFolder();
+            AiBuddyControl buddy = (AiBuddyControl)Start().Controls[0];
+            Assert.Equal("Claude Code is not installed. Install it on the Setup tab.", buddy.AskCapturedClaude(project, "check the drawing"));
+            Assert.Equal("The folder was not found: " + project + "-gone", buddy.OpenProjectWith("codex", project + "-gone", "a.txt"));
+
+            UseStandInClis();
+            Assert.Null(buddy.OpenProjectWith("codex", project, Path.Combine(project, "arm.dxf")));
+            TabControl tabs = Find<TabControl>("tabsMain");
+            TerminalControl codex = Terminal(tabs.SelectedTab);
+            WaitFor(() => Shows(codex, "arm.dxf"));
+            Assert.Contains("with arguments: \"" + Path.Combine(project, "arm.dxf") + "\"", codex.ScreenText);
+            Assert.Equal(project, SavedSettings().RecentFolders[0]);
+
+            ProviderKeys.Set("grok", "xai-1");
+            Assert.Null(buddy.AskCapturedGrok(project, "make the BOM"));
+            TabPage grok = tabs.SelectedTab;
+            Assert.Equal(Path.GetFileName(project) + " · Grok", grok.Text);
+            WaitFor(() => Shows(Terminal(grok), "started as grok"));
+            Assert.Null(buddy.AskCapturedGrok(project, "and the 3D page"));
+            Assert.Same(grok, tabs.SelectedTab);
+            WaitFor(() => Shows(Terminal(grok), "message: [from Surfer Buddy] and the 3D page"));
+            Assert.Contains("message: [from Surfer Buddy] and the 3D page", Terminal(grok).ScreenText);
+        }
+
+        [Fact]
+        public void SendToAiTypesTheTextIntoTheChosenTabs()
+        {
+            UseStandInClis();
+            string project = LibraryTests.NewFolder();
+            Start("{\"SetupOffered\":true,\"RecentFolders\":[\"" + Json(project) + "\"]}");
+            Find<Button>("btnLaunch_codex").PerformClick();
+            TerminalControl terminal = Terminal(Find<TabControl>("tabsMain").SelectedTab);
+            WaitFor(() => Shows(terminal, "started as codex"));
+            Answer("btnSend", dialog => dialog.Controls.Find("txtSendText", true).Single().Text = "use M6 bolts");
+            Find<Button>("btnSendToAi").PerformClick();
+            WaitFor(() => Shows(terminal, "message: use M6 bolts"));
+            Assert.Contains("message: use M6 bolts", terminal.ScreenText);
+        }
+
+        [Fact]
+        public void EmailNotesDeliversTheNotesToTheSmtpServer()
+        {
+            string project = LibraryTests.NewFolder();
+            int port = new Random().Next(20000, 40000);
+            ProcessStartInfo info = new("/usr/bin/aiosmtpd", "-n -l 127.0.0.1:" + port + " -c aiosmtpd.handlers.Debugging") { UseShellExecute = false, RedirectStandardOutput = true };
+            using Process sink = Process.Start(info)!;
+            System.Text.StringBuilder received = new();
+            sink.OutputDataReceived += (_, line) => { lock (received) received.AppendLine(line.Data); };
+            sink.BeginOutputReadLine();
+            Thread.Sleep(1500);
+            try
+            {
+                Start("{\"SetupOffered\":true,\"SmtpHost\":\"127.0.0.1\",\"SmtpPort\":" + port + ",\"EmailTo\":\"lead@example.com\",\"EmailFrom\":\"buddy@example.com\",\"RecentFolders\":[\"" + Json(project) + "\"]}");
+                Find<RichTextBox>("rtfNotes").Text = "Next Session:\nweld the frame";
+                Answer("btnSendEmail");
+                Find<Button>("btnEmailNotes").PerformClick();
+                WaitFor(() => { lock (received) return received.ToString().Contains("weld the frame"); });
+                lock (received)
+                {
+                    Assert.Contains("Subject: Session notes - " + Path.GetFileName(project), received.ToString());
+                    Assert.Contains("weld the frame", received.ToString());
+                }
+            }
+            finally
+            {
+                sink.Kill();
+            }
+        }
+
+        [Fact]
+        public void CloseTabEndsTheCli()
+        {
+            UseStandInClis();
+            string project = LibraryTests.NewFolder();
+            AiBuddyControl buddy = (AiBuddyControl)Start().Controls[0];
+            string file = Path.Combine(project, "close-" + Guid.NewGuid().ToString("N") + ".txt");
+            Assert.Null(buddy.OpenProjectWith("codex", project, file));
+            WaitFor(() => Shows(Terminal(Find<TabControl>("tabsMain").SelectedTab), "started as codex"));
+            Func<bool> running = () =>
+            {
+                using Process pgrep = Process.Start(new ProcessStartInfo("pgrep", "-f " + file) { UseShellExecute = false, RedirectStandardOutput = true })!;
+                pgrep.WaitForExit();
+                return pgrep.StandardOutput.ReadToEnd().Trim().Length > 0;
+            };
+            Assert.True(running());
+            Find<Button>("btnCloseTab").PerformClick();
+            Assert.Equal(3, Find<TabControl>("tabsMain").TabCount);
+            WaitFor(() => !running(), 10);
+            Assert.False(running());
         }
 
         [Fact]

@@ -29,6 +29,11 @@ internal sealed class AppSettings
     public int WindowWidth { get; set; }
     public int WindowHeight { get; set; }
     public int WindowState { get; set; }
+    /// <summary>Mail settings of Email notes.</summary>
+    public string? EmailTo { get; set; }
+    public string? EmailFrom { get; set; }
+    public string? SmtpHost { get; set; }
+    public int SmtpPort { get; set; } = 25;
 
     public static AppSettings Load()
     {

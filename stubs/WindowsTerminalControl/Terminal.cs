@@ -197,6 +197,8 @@ namespace WindowsTerminalControl.WinForms
         {
             BackColor = Color.Black;
             ForeColor = Color.Gainsboro;
+            // A font of its own: the host disposes the font it replaces.
+            Font = new Font(FontFamily.GenericMonospace, 12F);
             SetStyle(ControlStyles.Selectable | ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
         }
 

@@ -35,6 +35,7 @@ internal sealed class EmailNotesDialog : Form
         TableLayoutPanel fields = new() { Dock = DockStyle.Top, ColumnCount = 2, RowCount = 4, Height = 220, Padding = new Padding(12) };
         fields.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 200f));
         fields.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f));
+        for (int row = 0; row < 4; row++) fields.RowStyles.Add(new RowStyle(SizeType.Percent, 25f));
         foreach ((string label, Control box) in new (string, Control)[] { ("To", _to), ("From", _from), ("SMTP server", _host), ("Port", _port) })
         {
             box.Dock = DockStyle.Fill;

@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 /// Stand-in for COM's running object table, as far as Marshal.GetActiveObject reaches it (Mono does
 /// not implement that call). It sits in the global namespace, so the programs' own unqualified
 /// Marshal.GetActiveObject binds here instead of System.Runtime.InteropServices.Marshal. The
-/// stand-in Alibre Design (the AlibreDesign script beside this file) registers itself by writing
+/// stand-in Alibre Design (AlibreDesign.c beside this file) registers itself by writing
 /// its process id to &lt;temp&gt;/AlibreX.AutomationHook.rot while it runs; the hook is handed out
 /// only while that process runs.
 /// </summary>

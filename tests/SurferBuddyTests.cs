@@ -35,6 +35,10 @@ namespace SurferBuddy.Tests
         private static frmMain Start(string componentFolder)
         {
             RegSettings.SurferBuddy["ComponentFolder"] = componentFolder;
+            // AI_BUDDY's tab offers once to install the AI tools it misses, in a dialog.
+            string aiBuddySettings = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "AI_BUDDY", "settings.json");
+            Directory.CreateDirectory(Path.GetDirectoryName(aiBuddySettings));
+            File.WriteAllText(aiBuddySettings, "{\"SetupOffered\": true}");
             frmMain form = new frmMain();
             form.Show();
             Application.DoEvents();
@@ -91,6 +95,7 @@ namespace SurferBuddy.Tests
             string root = NewComponentFolder();
             using (frmMain form = Start(root))
             {
+                Assert.Same(form.aiBuddy, AiEvaluate.CapturedBuddyAsk.Target);
                 string askedFolder = null, askedPrompt = null;
                 AiEvaluate.CapturedBuddyAsk = (folder, prompt) => { askedFolder = folder; askedPrompt = prompt; return null; };
 

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Runtime.Serialization.Formatters.Soap;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using AI_BUDDY;
 using CustomTools;
 using SurferBuddy.Panels;
 
@@ -16,7 +17,7 @@ namespace SurferBuddy
 {
     /// <summary>
     /// The main window: the component folder as a tree with the AI assembly jobs above it, and
-    /// tabs for the gallery, the assembly list and the launcher. Parts are the folders under
+    /// tabs for the gallery, the assembly list, the launcher and AI_BUDDY. Parts are the folders under
     /// RegSettings' ComponentFolder, named by part number.
     /// </summary>
     public class frmMain : Form
@@ -31,10 +32,11 @@ namespace SurferBuddy
         public DataGridView gridAssemblies;
         public FlowLayoutPanel panelLaunchers;
         public TabControl tabControlMain;
+        public AiBuddyControl aiBuddy;
         public ToolStripStatusLabel labelStatus;
         public ToolStripProgressBar progressJob;
         public ToolStripButton btnAiEvaluate, btnAnimate, btnCreateBom, btnExplosion3D, btnScan, btnMakeFiles, btnStop;
-        private TabPage tabGallery, tabAssemblies, tabLauncher;
+        private TabPage tabGallery, tabAssemblies, tabLauncher, tabAiBuddy;
         private volatile bool stopRequested;
 
         public frmMain()
@@ -63,6 +65,10 @@ namespace SurferBuddy
             LoadFolderTree();
             ShowLoading("Loading the launcher");
             LoadLaunchers();
+            ShowLoading("Opening AI_BUDDY");
+            aiBuddy = new AiBuddyControl { HostedInTab = true, Dock = DockStyle.Fill };
+            tabAiBuddy.Controls.Add(aiBuddy);
+            AiEvaluate.CapturedBuddyAsk = aiBuddy.AskCapturedGrok;
             LoadingStatusString = "Ready";
             IsLoadCompleted = true;
         }
@@ -70,7 +76,22 @@ namespace SurferBuddy
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             SaveLaunchers();
+            aiBuddy?.Shutdown();
             base.OnFormClosing(e);
+        }
+
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            aiBuddy?.FitToHostPane();
+        }
+
+        private void tabControlMain_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (tabControlMain.SelectedTab == tabAiBuddy)
+            {
+                aiBuddy?.RefreshHosted();
+            }
         }
 
         private void ShowLoading(string text)
@@ -508,8 +529,10 @@ namespace SurferBuddy
             tabLauncher.Controls.Add(panelLaunchers);
             tabLauncher.Controls.Add(btnAddLauncher);
 
+            tabAiBuddy = new TabPage("AI_BUDDY");
             tabControlMain = new TabControl { Dock = DockStyle.Fill };
-            tabControlMain.TabPages.AddRange(new[] { tabGallery, tabAssemblies, tabLauncher });
+            tabControlMain.TabPages.AddRange(new[] { tabGallery, tabAssemblies, tabLauncher, tabAiBuddy });
+            tabControlMain.SelectedIndexChanged += tabControlMain_SelectedIndexChanged;
             split.Panel2.Controls.Add(tabControlMain);
 
             labelStatus = new ToolStripStatusLabel { Spring = true, TextAlign = ContentAlignment.MiddleLeft };

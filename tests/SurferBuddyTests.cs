@@ -15,7 +15,7 @@ namespace SurferBuddy.Tests
     /// Each test builds frmMain as Main does and shows it, on a component folder of its own.
     /// The registry and appDataPath live under the test host's own HOME (test.runsettings).
     /// </summary>
-    [Collection("Alibre")]
+    [Collection("Alibre")] // with AlibreTests: one Alibre Design stand-in at a time
     public class SurferBuddyTests
     {
         /// <summary>A component folder with a part of one assembly, one of two, and one of none.</summary>
@@ -40,6 +40,7 @@ namespace SurferBuddy.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(aiBuddySettings));
             File.WriteAllText(aiBuddySettings, "{\"SetupOffered\": true}");
             frmMain form = new frmMain();
+            new SplashScreenForm().Show();
             form.Show();
             Application.DoEvents();
             return form;
@@ -66,6 +67,12 @@ namespace SurferBuddy.Tests
             {
                 Assert.Same(form, frmMain.main);
                 Assert.True(form.IsLoadCompleted);
+                for (int i = 0; i < 100 && Application.OpenForms.OfType<SplashScreenForm>().Any(); i++)
+                {
+                    System.Threading.Thread.Sleep(20);
+                    Application.DoEvents();
+                }
+                Assert.Empty(Application.OpenForms.OfType<SplashScreenForm>());
                 TreeNode rootNode = form.treeViewParts.Nodes.Cast<TreeNode>().Single();
                 Assert.Equal(new[] { "000100", "400100", "400200" }, rootNode.Nodes.Cast<TreeNode>().Select(node => node.Text));
 

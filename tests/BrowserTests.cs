@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using SurferBuddy.Controls;
+using SurferBuddy.Panels;
 using SurferBuddy.PreviewControls;
 using Xunit;
 
@@ -213,6 +214,22 @@ namespace SurferBuddy.Tests
                         return shown.GetPixel(view.Width - 5, view.Height - 5).ToArgb() == Color.Red.ToArgb();
                     });
                 }
+            }
+        }
+
+        [Fact]
+        public void LauncherLink_OpensInTheBrowserTab()
+        {
+            using (Site site = new Site())
+            using (frmMain form = Start(LibraryTests.NewFolder()))
+            {
+                ChromePreview page = form.ChromBrowser.SelectedPage;
+                Until(() => page.HTML != null);
+                form.tabControlMain.SelectedIndex = 0;
+                AppItem item = form.AddLauncher(new AppItemObject("site", "Site", "/bin/true", site.Url));
+                Call(item, typeof(AppItem), "buttonGOTOURL_MouseDown", item.buttonGOTOURL, new MouseEventArgs(MouseButtons.Right, 1, 1, 1, 0));
+                Assert.Same(form.ChromBrowser.Parent, form.tabControlMain.SelectedTab);
+                Until(() => page.Url == site.Url && page.title == "Relay page");
             }
         }
 

@@ -23,7 +23,9 @@ namespace SurferBuddy
 
         public void Initialize(string title, int max)
         {
+            // The title brings a caption, which takes its height from the client area.
             Text = title;
+            ClientSize = new Size(520, 90);
             progressBar.Maximum = max;
         }
 

@@ -1,3 +1,4 @@
+using AI_BUDDY;
 using CustomTools;
 using Microsoft.Win32;
 using System;

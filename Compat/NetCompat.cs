@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 
 namespace System
 {
@@ -40,9 +41,36 @@ namespace System
         {
             public static void Move(string source, string destination, bool overwrite)
             {
+                // As on Windows, a read-only file is not replaced.
+                if (overwrite && File.Exists(destination) && (File.GetAttributes(destination) & FileAttributes.ReadOnly) != 0)
+                    throw new UnauthorizedAccessException("Access to the path '" + destination + "' is denied.");
                 if (overwrite && File.Exists(destination)) File.Delete(destination);
                 File.Move(source, destination);
             }
+        }
+
+        extension(Path)
+        {
+            // Through Uri: both are taken as folders, so a folder relative to itself is ".".
+            public static string GetRelativePath(string relativeTo, string path)
+            {
+                char separator = Path.DirectorySeparatorChar;
+                Uri from = new Uri(Path.GetFullPath(relativeTo).TrimEnd(separator) + separator);
+                Uri to = new Uri(Path.GetFullPath(path).TrimEnd(separator) + separator);
+                string relative = Uri.UnescapeDataString(from.MakeRelativeUri(to).ToString()).Replace('/', separator).TrimEnd(separator);
+                return relative.Length == 0 ? "." : relative;
+            }
+        }
+
+        extension(Encoding)
+        {
+            public static Encoding Latin1 => Encoding.GetEncoding(28591);
+        }
+
+        extension(ProcessStartInfo start)
+        {
+            // net48 has only the one Arguments string: each argument added is appended to it, quoted.
+            public Collection<string> ArgumentList => new ArgumentAppender(start);
         }
 
         extension(Process process)
@@ -50,12 +78,6 @@ namespace System
             public bool WaitForExit(TimeSpan timeout) => process.WaitForExit((int)timeout.TotalMilliseconds);
             // net48 cannot end the child processes too; only the process itself is ended.
             public void Kill(bool entireProcessTree) => process.Kill();
-        }
-
-        extension(ProcessStartInfo info)
-        {
-            // net48 has no argument list: each argument added is quoted onto Arguments.
-            public Collection<string> ArgumentList => new ArgumentCollection(info);
         }
 
         extension(Windows.Forms.Control control)
@@ -81,13 +103,19 @@ namespace System
         }
     }
 
-    internal sealed class ArgumentCollection(ProcessStartInfo info) : Collection<string>
+    internal sealed class ArgumentAppender : Collection<string>
     {
+        private readonly Diagnostics.ProcessStartInfo start;
+
+        public ArgumentAppender(Diagnostics.ProcessStartInfo start)
+        {
+            this.start = start;
+        }
+
         protected override void InsertItem(int index, string item)
         {
+            start.Arguments = (start.Arguments + " \"" + item.Replace("\"", "\\\"") + "\"").TrimStart();
             base.InsertItem(index, item);
-            string quoted = item.Length > 0 && item.IndexOfAny(new[] { ' ', '\t', '"' }) < 0 ? item : "\"" + item.Replace("\"", "\\\"") + "\"";
-            info.Arguments = string.IsNullOrEmpty(info.Arguments) ? quoted : info.Arguments + " " + quoted;
         }
     }
 }

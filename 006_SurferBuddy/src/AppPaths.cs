@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Microsoft.Web.WebView2.WinForms;
 
@@ -8,15 +7,14 @@ namespace SurferBuddy
     public static class AppPaths
     {
         /// <summary>
-        /// WebView2 keeps its profile beside the program unless told otherwise, where the user may
-        /// not write: the view keeps it in the user's local application data. Called before
-        /// EnsureCoreWebView2Async.
+        /// Points a web view's browser data at a folder the user can write (appDataPath/WebView2),
+        /// not the program's own folder. Called before EnsureCoreWebView2Async.
         /// </summary>
-        public static void UseWritableWebView2Folder(WebView2 webView)
+        public static void UseWritableWebView2Folder(WebView2 view)
         {
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SurferBuddy", "WebView2");
+            string folder = Path.Combine(frmMain.main.appDataPath, "WebView2");
             Directory.CreateDirectory(folder);
-            webView.CreationProperties = new CoreWebView2CreationProperties { UserDataFolder = folder };
+            view.CreationProperties = new CoreWebView2CreationProperties { UserDataFolder = folder };
         }
     }
 }

@@ -1,9 +1,10 @@
-using CustomTools;
-
 namespace SurferBuddy.Controls
 {
-    /// <summary>A scrollable, zoomable picture with a watermark; Rotate turns it.</summary>
-    public class ImagePane : ScrollableImagePanelWithWaterMark
+    /// <summary>
+    /// QuickView's and the web part form's image view: 005's scrollable image panel with its
+    /// watermark, whose rotation these callers name Rotate.
+    /// </summary>
+    public class ImagePane : CustomTools.ScrollableImagePanelWithWaterMark
     {
         public ImagePane()
         {

@@ -80,6 +80,11 @@ namespace System
             public void Kill(bool entireProcessTree) => process.Kill();
         }
 
+        extension(Windows.Forms.Control control)
+        {
+            public object Invoke(Action method) => control.Invoke((Delegate)method);
+        }
+
         extension<TKey, TValue>(Dictionary<TKey, TValue> dictionary)
         {
             public bool Remove(TKey key, out TValue value) => dictionary.TryGetValue(key, out value) && dictionary.Remove(key);

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Runtime.Serialization.Formatters.Soap;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using AI_BUDDY;
 using CustomTools;
 using SurferBuddy.Panels;
 using SurferBuddy.PreviewControls;
@@ -17,7 +18,7 @@ namespace SurferBuddy
 {
     /// <summary>
     /// The main window: the component folder as a tree with the AI assembly jobs above it, and
-    /// tabs for the gallery, the assembly list and the launcher. Parts are the folders under
+    /// tabs for the gallery, the assembly list, the launcher and AI_BUDDY. Parts are the folders under
     /// RegSettings' ComponentFolder, named by part number.
     /// </summary>
     public class frmMain : Form
@@ -32,12 +33,14 @@ namespace SurferBuddy
         public DataGridView gridAssemblies;
         public FlowLayoutPanel panelLaunchers;
         public TabControl tabControlMain;
+        public AiBuddyControl aiBuddy;
         public ToolStripStatusLabel labelStatus;
         public ToolStripProgressBar progressJob;
+        public ChromeViewPanel ChromBrowser;
         public QuickViewPanel quickView;
         private TabPage tabQuickView;
         public ToolStripButton btnAiEvaluate, btnAnimate, btnCreateBom, btnExplosion3D, btnScan, btnMakeFiles, btnStop;
-        private TabPage tabGallery, tabAssemblies, tabLauncher;
+        private TabPage tabGallery, tabAssemblies, tabLauncher, tabAiBuddy, tabBrowser;
         private volatile bool stopRequested;
 
         public frmMain()
@@ -66,6 +69,10 @@ namespace SurferBuddy
             LoadFolderTree();
             ShowLoading("Loading the launcher");
             LoadLaunchers();
+            ShowLoading("Opening AI_BUDDY");
+            aiBuddy = new AiBuddyControl { HostedInTab = true, Dock = DockStyle.Fill };
+            tabAiBuddy.Controls.Add(aiBuddy);
+            AiEvaluate.CapturedBuddyAsk = aiBuddy.AskCapturedGrok;
             LoadingStatusString = "Ready";
             IsLoadCompleted = true;
         }
@@ -73,7 +80,22 @@ namespace SurferBuddy
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             SaveLaunchers();
+            aiBuddy?.Shutdown();
             base.OnFormClosing(e);
+        }
+
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            aiBuddy?.FitToHostPane();
+        }
+
+        private void tabControlMain_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (tabControlMain.SelectedTab == tabAiBuddy)
+            {
+                aiBuddy?.RefreshHosted();
+            }
         }
 
         private void ShowLoading(string text)
@@ -461,19 +483,12 @@ namespace SurferBuddy
         }
 
         /// <summary>
-        /// The browser tab takes the address here when it joins the form; until then the system
-        /// opens it.
+        /// The browser tab takes the address.
         /// </summary>
         public void OpenUrl(string url)
         {
-            try
-            {
-                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
-            }
-            catch (Exception exception)
-            {
-                ShowMessage(exception.Message);
-            }
+            tabControlMain.SelectedTab = tabBrowser;
+            ChromBrowser.Url = url;
         }
 
         #endregion
@@ -515,8 +530,14 @@ namespace SurferBuddy
             tabLauncher.Controls.Add(panelLaunchers);
             tabLauncher.Controls.Add(btnAddLauncher);
 
+            ChromBrowser = new ChromeViewPanel { Dock = DockStyle.Fill };
+            tabBrowser = new TabPage("Browser");
+            tabBrowser.Controls.Add(ChromBrowser);
+
+            tabAiBuddy = new TabPage("AI_BUDDY");
             tabControlMain = new TabControl { Dock = DockStyle.Fill };
-            tabControlMain.TabPages.AddRange(new[] { tabGallery, tabAssemblies, tabLauncher });
+            tabControlMain.TabPages.AddRange(new[] { tabGallery, tabAssemblies, tabLauncher, tabAiBuddy, tabBrowser });
+            tabControlMain.SelectedIndexChanged += tabControlMain_SelectedIndexChanged;
             quickView = new QuickViewPanel { Dock = DockStyle.Fill };
             quickView.SendToGallery = carousel.AddImage;
             tabQuickView = new TabPage("Quick View");

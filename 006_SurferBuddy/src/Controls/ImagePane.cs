@@ -6,6 +6,12 @@ namespace SurferBuddy.Controls
     /// </summary>
     public class ImagePane : CustomTools.ScrollableImagePanelWithWaterMark
     {
+        public ImagePane()
+        {
+            // Scaled with the form it sits on, not again by the font the form hands down.
+            AutoScaleMode = AutoScaleMode.Inherit;
+        }
+
         public float Rotate
         {
             get { return ROTATION; }

@@ -32,7 +32,7 @@ namespace SurferBuddy.Tests
             return root;
         }
 
-        private static frmMain Start(string componentFolder)
+        internal static frmMain Start(string componentFolder)
         {
             RegSettings.SurferBuddy["ComponentFolder"] = componentFolder;
             frmMain form = new frmMain();

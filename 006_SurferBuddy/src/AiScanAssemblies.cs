@@ -437,7 +437,7 @@ namespace SurferBuddy
         /// Quotes only when the value has a comma, quote or line break. Example: a "b", c becomes
         /// "a ""b"", c".
         /// </summary>
-        private static string Csv(string value)
+        internal static string Csv(string value)
         {
             if (value == null)
             {
@@ -462,7 +462,7 @@ namespace SurferBuddy
         /// one quote. An empty line gives one empty column. Example: 12,"a, ""b""" gives [12] [a,
         /// "b"].
         /// </summary>
-        private static List<string> ParseCsvLine(string line)
+        internal static List<string> ParseCsvLine(string line)
         {
             List<string> columns = new List<string>();
             StringBuilder currentValue = new StringBuilder();

@@ -7,9 +7,11 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Soap;
+using System.Speech.Synthesis;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using CustomTools;
+using SurferBuddy.Controls;
 using SurferBuddy.Panels;
 
 namespace SurferBuddy
@@ -35,6 +37,10 @@ namespace SurferBuddy
         public ToolStripProgressBar progressJob;
         public ToolStripButton btnAiEvaluate, btnAnimate, btnCreateBom, btnExplosion3D, btnScan, btnMakeFiles, btnStop;
         private TabPage tabGallery, tabAssemblies, tabLauncher;
+        public PrintQuePanel printQuePanel;
+        public NumericUpDown NUDMaxColumnWidth;
+        private TabPage tabPrintQue;
+        private SpeechSynthesizer speaker = new SpeechSynthesizer();
         private volatile bool stopRequested;
 
         public frmMain()
@@ -59,6 +65,8 @@ namespace SurferBuddy
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
+            ShowLoading("Loading the print queue");
+            printQuePanel.LoadData();
             ShowLoading("Loading the component folder");
             LoadFolderTree();
             ShowLoading("Loading the launcher");
@@ -405,6 +413,72 @@ namespace SurferBuddy
 
         #endregion
 
+        #region Print queue
+
+        /// <summary>
+        /// The grid shows the file as a DataTable: the first line names the columns, each other
+        /// line is a row. A missing file gives an empty table, and the status line says so.
+        /// </summary>
+        public void LoadCsvFile(DataGridView grid, string path)
+        {
+            DataTable table = new DataTable();
+            if (File.Exists(path))
+            {
+                string[] lines = File.ReadAllLines(path);
+                foreach (string name in lines.Take(1).SelectMany(AiScanAssemblies.ParseCsvLine))
+                {
+                    table.Columns.Add(name);
+                }
+                foreach (string line in lines.Skip(1).Where(line => line.Length > 0))
+                {
+                    table.Rows.Add(AiScanAssemblies.ParseCsvLine(line).Take(table.Columns.Count).ToArray<object>());
+                }
+            }
+            else
+            {
+                ShowMessage(path + " was not found.");
+            }
+            grid.DataSource = table;
+            SuferbuffdyDataGrid csvGrid = grid as SuferbuffdyDataGrid;
+            if (csvGrid != null)
+            {
+                csvGrid.DataSourceCSVFile = path;
+            }
+        }
+
+        /// <summary>
+        /// Writes the column headers, then the rows in the order the grid shows them.
+        /// </summary>
+        public void SaveCsvFile(DataGridView grid, string path)
+        {
+            grid.EndEdit();
+            List<string> lines = new List<string>();
+            lines.Add(string.Join(",", grid.Columns.Cast<DataGridViewColumn>().Select(column => AiScanAssemblies.Csv(column.HeaderText))));
+            foreach (DataGridViewRow row in grid.Rows)
+            {
+                if (!row.IsNewRow)
+                {
+                    lines.Add(string.Join(",", row.Cells.Cast<DataGridViewCell>().Select(cell => AiScanAssemblies.Csv(Convert.ToString(cell.Value)))));
+                }
+            }
+            File.WriteAllLines(path, lines);
+        }
+
+        /// <summary>
+        /// The file the print queue's parts-to-order grid was loaded from.
+        /// </summary>
+        public string GetParts2OrderFileName()
+        {
+            return printQuePanel.DGVParts2Order.DataSourceCSVFile;
+        }
+
+        public void TALK(string text)
+        {
+            speaker.SpeakAsync(text);
+        }
+
+        #endregion
+
         #region Launcher
 
         /// <summary>
@@ -510,6 +584,17 @@ namespace SurferBuddy
 
             tabControlMain = new TabControl { Dock = DockStyle.Fill };
             tabControlMain.TabPages.AddRange(new[] { tabGallery, tabAssemblies, tabLauncher });
+
+            printQuePanel = new PrintQuePanel { Dock = DockStyle.Fill };
+            NUDMaxColumnWidth = new NumericUpDown { Minimum = 10, Maximum = 5000, Value = decimal.Parse(RegSettings.SurferBuddy["NUDMaxColumnWidth"]) };
+            NUDMaxColumnWidth.ValueChanged += (s, e) => RegSettings.SurferBuddy["NUDMaxColumnWidth"] = NUDMaxColumnWidth.Value.ToString();
+            FlowLayoutPanel panelPrintQue = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
+            panelPrintQue.Controls.Add(new Label { Text = "Max column width", AutoSize = true, Anchor = AnchorStyles.Left });
+            panelPrintQue.Controls.Add(NUDMaxColumnWidth);
+            tabPrintQue = new TabPage("Print Queue");
+            tabPrintQue.Controls.Add(printQuePanel);
+            tabPrintQue.Controls.Add(panelPrintQue);
+            tabControlMain.TabPages.Add(tabPrintQue);
             split.Panel2.Controls.Add(tabControlMain);
 
             labelStatus = new ToolStripStatusLabel { Spring = true, TextAlign = ContentAlignment.MiddleLeft };

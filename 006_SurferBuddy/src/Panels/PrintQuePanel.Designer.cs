@@ -213,6 +213,7 @@ namespace SurferBuddy.Panels
             this.tsbSaveCSVFilePurchasing.Size = new System.Drawing.Size(28, 28);
             this.tsbSaveCSVFilePurchasing.Text = "Save Data";
             this.tsbSaveCSVFilePurchasing.ToolTipText = "Save GRIDVIEW to Parts2Order.CSV";
+            this.tsbSaveCSVFilePurchasing.Click += new System.EventHandler(this.tsbSaveCSVFilePurchasing_Click);
             // 
             // toolStripSeparator19
             // 
@@ -382,6 +383,7 @@ namespace SurferBuddy.Panels
             this.TSBSaveToPartsOrdered.Size = new System.Drawing.Size(28, 28);
             this.TSBSaveToPartsOrdered.Text = "Save Data";
             this.TSBSaveToPartsOrdered.ToolTipText = "Save GRIDVIEW to PartsOrdered.CSV";
+            this.TSBSaveToPartsOrdered.Click += new System.EventHandler(this.TSBSaveToPartsOrdered_Click);
             // 
             // toolStripSeparator25
             // 
@@ -461,6 +463,7 @@ namespace SurferBuddy.Panels
             this.TSBSaveToPartsReceived.Size = new System.Drawing.Size(28, 28);
             this.TSBSaveToPartsReceived.Text = "Save Data";
             this.TSBSaveToPartsReceived.ToolTipText = "Save GRIDVIEW to PartsOrdered.CSV";
+            this.TSBSaveToPartsReceived.Click += new System.EventHandler(this.TSBSaveToPartsReceived_Click);
             // 
             // toolStripSeparator26
             // 

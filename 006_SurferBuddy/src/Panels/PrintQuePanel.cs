@@ -89,9 +89,9 @@ namespace SurferBuddy.Panels {
         }
 
         public string GetCSVPath(string filename) {
-            // The path is the ComponentFolder setting plus a backslash and the name. Only
-            // AddPartToPrintQue checks that the folder exists.
-            return RegSettings.SurferBuddy["ComponentFolder"] + "\\" + filename;
+            // The path is the ComponentFolder setting plus the name. Only AddPartToPrintQue checks
+            // that the folder exists.
+            return Path.Combine(RegSettings.SurferBuddy["ComponentFolder"], filename);
         }
 
         private void TSMI3dPrinterList_Click(object sender, EventArgs e) {            
@@ -139,8 +139,10 @@ namespace SurferBuddy.Panels {
                 return;
             }
 
-            // call shell execute for ITEM
-            Process.Start(new ProcessStartInfo(filePath) { UseShellExecute = true});
+            // call shell execute for ITEM; Mono's cannot open a document, xdg-open does off Windows.
+            Process.Start(Environment.OSVersion.Platform == PlatformID.Win32NT
+                ? new ProcessStartInfo(filePath) { UseShellExecute = true}
+                : new ProcessStartInfo("xdg-open", "\"" + filePath + "\""));
 
         }
 
@@ -503,7 +505,9 @@ namespace SurferBuddy.Panels {
             }
             // A row is deleted if any one of its cells is selected, not only when the whole row is
             // selected.
-            foreach (DataGridViewRow row in DGVParts2Order.Rows) {
+            // A copy without the new row: Mono's row collection may not change while it is
+            // enumerated, and the current cell may move to the new row.
+            foreach (DataGridViewRow row in DGVParts2Order.Rows.Cast<DataGridViewRow>().Where(row => !row.IsNewRow).ToList()) {
                 bool cellSelected = false;
                 foreach (DataGridViewCell cell in row.Cells) {
                     if (cell.Selected) {
@@ -586,6 +590,21 @@ namespace SurferBuddy.Panels {
         private void toolStripButtonIncreement_Click(object sender, EventArgs e)
         {
             Increase2DecreaseQty(true);
+        }
+
+        private void tsbSaveCSVFilePurchasing_Click(object sender, EventArgs e)
+        {
+            frmMain.main.SaveCsvFile(DGVParts2Order, GetCSVPath(PrintQuePath));
+        }
+
+        private void TSBSaveToPartsOrdered_Click(object sender, EventArgs e)
+        {
+            frmMain.main.SaveCsvFile(DGVPartsOrdered, GetCSVPath(PrintQueOrderedPath));
+        }
+
+        private void TSBSaveToPartsReceived_Click(object sender, EventArgs e)
+        {
+            frmMain.main.SaveCsvFile(DGVPartsReceived, GetCSVPath(PrintQueReceivedPath));
         }
 
         private void reloadBtn2_Click(object sender, EventArgs e)

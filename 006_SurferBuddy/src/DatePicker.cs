@@ -5,22 +5,25 @@ using System.Windows.Forms;
 namespace SurferBuddy
 {
     /// <summary>
-    /// A small calendar window: the day clicked goes to DateSelected as MM/dd/yyyy, and
-    /// the window closes.
+    /// A small date window: OK (or Enter) hands the date to DateSelected as MM/dd/yyyy and closes
+    /// the window. The date is typed or stepped, as Mono draws no days in a MonthCalendar.
     /// </summary>
     public class DatePicker : Form
     {
         public delegate void stringDelegate(string date);
         public stringDelegate DateSelected;
 
-        public MonthCalendar calendar;
+        public DateTimePicker date;
 
         public DatePicker()
         {
-            calendar = new MonthCalendar { MaxSelectionCount = 1, Location = new Point(0, 0) };
-            calendar.DateSelected += (s, e) => Choose(e.Start);
-            Controls.Add(calendar);
-            ClientSize = calendar.Size;
+            date = new DateTimePicker { Format = DateTimePickerFormat.Custom, CustomFormat = "MM/dd/yyyy", ShowUpDown = true, Dock = DockStyle.Top };
+            Button ok = new Button { Text = "OK", Dock = DockStyle.Bottom };
+            ok.Click += (s, e) => Choose(date.Value);
+            Controls.Add(date);
+            Controls.Add(ok);
+            AcceptButton = ok;
+            ClientSize = new Size(160, 56);
             FormBorderStyle = FormBorderStyle.FixedToolWindow;
             StartPosition = FormStartPosition.Manual;
             ShowInTaskbar = false;
@@ -28,9 +31,9 @@ namespace SurferBuddy
             Text = "Date";
         }
 
-        public void Choose(DateTime date)
+        public void Choose(DateTime day)
         {
-            DateSelected?.Invoke(date.ToString("MM/dd/yyyy"));
+            DateSelected?.Invoke(day.ToString("MM/dd/yyyy"));
             Close();
         }
     }

@@ -46,7 +46,7 @@ namespace SurferBuddy.Tests
             return form;
         }
 
-        private static void Wait(Task task)
+        internal static void Wait(Task task)
         {
             while (!task.IsCompleted)
             {

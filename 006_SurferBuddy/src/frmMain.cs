@@ -14,6 +14,7 @@ using AI_BUDDY;
 using CustomTools;
 using SurferBuddy.Controls;
 using SurferBuddy.Panels;
+using SurferBuddy.PreviewControls;
 
 namespace SurferBuddy
 {
@@ -37,8 +38,9 @@ namespace SurferBuddy
         public AiBuddyControl aiBuddy;
         public ToolStripStatusLabel labelStatus;
         public ToolStripProgressBar progressJob;
+        public ChromeViewPanel ChromBrowser;
         public ToolStripButton btnAiEvaluate, btnAnimate, btnCreateBom, btnExplosion3D, btnScan, btnMakeFiles, btnStop;
-        private TabPage tabGallery, tabAssemblies, tabLauncher, tabAiBuddy;
+        private TabPage tabGallery, tabAssemblies, tabLauncher, tabAiBuddy, tabBrowser;
         public PrintQuePanel printQuePanel;
         public NumericUpDown NUDMaxColumnWidth;
         private TabPage tabPrintQue;
@@ -549,19 +551,12 @@ namespace SurferBuddy
         }
 
         /// <summary>
-        /// The browser tab takes the address here when it joins the form; until then the system
-        /// opens it.
+        /// The browser tab takes the address.
         /// </summary>
         public void OpenUrl(string url)
         {
-            try
-            {
-                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
-            }
-            catch (Exception exception)
-            {
-                ShowMessage(exception.Message);
-            }
+            tabControlMain.SelectedTab = tabBrowser;
+            ChromBrowser.Url = url;
         }
 
         #endregion
@@ -603,9 +598,13 @@ namespace SurferBuddy
             tabLauncher.Controls.Add(panelLaunchers);
             tabLauncher.Controls.Add(btnAddLauncher);
 
+            ChromBrowser = new ChromeViewPanel { Dock = DockStyle.Fill };
+            tabBrowser = new TabPage("Browser");
+            tabBrowser.Controls.Add(ChromBrowser);
+
             tabAiBuddy = new TabPage("AI_BUDDY");
             tabControlMain = new TabControl { Dock = DockStyle.Fill };
-            tabControlMain.TabPages.AddRange(new[] { tabGallery, tabAssemblies, tabLauncher, tabAiBuddy });
+            tabControlMain.TabPages.AddRange(new[] { tabGallery, tabAssemblies, tabLauncher, tabAiBuddy, tabBrowser });
             tabControlMain.SelectedIndexChanged += tabControlMain_SelectedIndexChanged;
 
             printQuePanel = new PrintQuePanel { Dock = DockStyle.Fill };

@@ -221,8 +221,8 @@ namespace SurferBuddy.Tests
             {
                 DataGridView ordered = form.printQuePanel.DGVPartsOrdered;
                 ordered.Rows[0].Selected = true;
-                Raise(ordered.ContextMenuStrip, "OnClick", EventArgs.Empty);
                 string url = form.ChromBrowser.Url;
+                Raise(ordered.ContextMenuStrip, "OnClick", EventArgs.Empty);
                 Assert.Equal(new[] { Header }, Lines(root, "PrintQueOrdered.csv"));
                 Assert.Equal("4,100003,Bracket,11/20/26,00/00/0000,00/00/0000,,Hydra 21,12/01/2026," + url, Lines(root, "PrintQueReceived.csv")[2]);
                 Assert.EndsWith(",\"Receive\"", Lines(root, Path.Combine("100003", "PurchaseHistory.csv"))[1]);
@@ -242,8 +242,8 @@ namespace SurferBuddy.Tests
                 Assert.Equal(new[] { "Hydra 21", "System 30M", "Engine SR", "Engine HR", "", "Edit 3D printer list" }, printers.DropDownItems.Cast<ToolStripItem>().Select(item => item.Text));
 
                 panel.DGVParts2Order.Rows[1].Selected = true;
-                printers.DropDownItems[2].PerformClick();
                 string url = form.ChromBrowser.Url;
+                printers.DropDownItems[2].PerformClick();
                 Assert.Equal("1,100002,Gear cover,12/02/26,00/00/0000,00/00/0000,,Engine SR," + DateTime.Now.ToString("MM/dd/yyyy") + "," + url, Lines(root, "PrintQueOrdered.csv")[2]);
                 Assert.Equal(new[] { Header, Lines(root, "PrintQue.csv")[1] }, Lines(root, "PrintQue.csv"));
                 Assert.StartsWith("2,100001,", Lines(root, "PrintQue.csv")[1]);

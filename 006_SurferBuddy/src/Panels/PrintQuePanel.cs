@@ -273,7 +273,8 @@ namespace SurferBuddy.Panels {
                 // Modifies the passed array in place. Inner double quotes become single quotes,
                 // then the value is wrapped in double quotes so commas stay inside one field. For
                 // example, 6" bracket is written as "6' bracket".
-                string str = data[i].Replace('"', '\'');
+                // A value may be null, such as the browser's address before its first page.
+                string str = (data[i] ?? "").Replace('"', '\'');
                 data[i] = "\"" + str + "\"";
             }
 

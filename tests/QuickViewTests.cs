@@ -320,6 +320,7 @@ namespace SurferBuddy.Tests
                 QuickViewFloatWindow window = (QuickViewFloatWindow)typeof(QuickViewPanel).GetMethod("TearOff", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                     .Invoke(form.quickView, new object[] { page, tabs, new Point(400, 400) });
                 Assert.Same(page, window.Page);
+                Assert.True(window.Bounds.Contains(page.Controls[0].PointToScreen(Point.Empty)));
                 Assert.Equal(0, tabs.TabCount);
                 Assert.True(form.quickView.LoadFile(csv));
                 Assert.Equal(0, tabs.TabCount);

@@ -44,6 +44,10 @@ namespace SurferBuddy.PreviewControls
             tabs.MouseUp += FloatTabs_MouseUp;
             tabs.KeyUp += FloatTabs_KeyUp;
             Controls.Add(tabs);
+            // Mono moves a page's window only into a strip whose own window exists already, so
+            // the window and its strip are made before the page comes.
+            CreateHandle();
+            IntPtr stripWindow = tabs.Handle;
             TakePage(previewPage);
         }
 

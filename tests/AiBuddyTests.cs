@@ -33,6 +33,8 @@ namespace SurferBuddy.Tests
         public void Dispose()
         {
             foreach (System.Windows.Forms.Timer answer in _answers) answer.Dispose();
+            // Shutdown as the closing window runs it: the message server stops and the tabs' CLIs end.
+            if (_window != null && !_window.IsDisposed) ((AiBuddyControl)_window.Controls[0]).Shutdown();
             if (_window != null && !_window.IsDisposed) _window.Dispose();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
             Environment.SetEnvironmentVariable("PATH", _path);
@@ -602,6 +604,248 @@ namespace SurferBuddy.Tests
             Assert.False(plain.IsMaster);
             Assert.Equal(Path.GetFileName(master), plain.Name);
             Assert.Equal(Path.Combine(master, "AI_CHAT.md"), plain.ChatPath);
+        }
+
+        // AI_BUDDY with its message server on a free port of its own, the stand-in CLIs and a fake
+        // npm first on PATH, and the project first in the recent list.
+        private AiBuddyControl StartWithServer(string project)
+        {
+            string bin = LibraryTests.NewFolder();
+            File.WriteAllText(Path.Combine(bin, "npm"), "#!/bin/sh\necho \"$@\" >> '" + bin + "/npm.txt'\n");
+            Process.Start("chmod", "+x " + Path.Combine(bin, "npm"))!.WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            UseStandInClis();
+            System.Net.Sockets.TcpListener free = new(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return (AiBuddyControl)Start("{\"SetupOffered\":true,\"MessagePort\":" + port + ",\"RecentFolders\":[\"" + Json(project) + "\"]}").Controls[0];
+        }
+
+        // Runs the buddy tool that AI_BUDDY wrote, in the folder, as the tab with that session id
+        // would (none: from outside).
+        private static Process BuddyStart(string arguments, string folder, int? session = null)
+        {
+            ProcessStartInfo info = new(Path.Combine(MessageTools.BinFolder, "buddy"), arguments)
+            {
+                WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            info.EnvironmentVariables["AI_BUDDY_SESSION"] = session?.ToString() ?? "";
+            return Process.Start(info)!;
+        }
+
+        private static (int Code, string Output, string Error) Finish(Process tool)
+        {
+            System.Threading.Tasks.Task<string> output = tool.StandardOutput.ReadToEndAsync();
+            System.Threading.Tasks.Task<string> error = tool.StandardError.ReadToEndAsync();
+            WaitFor(() => tool.HasExited, 90);
+            if (!tool.HasExited) tool.Kill();
+            tool.WaitForExit();
+            return (tool.ExitCode, output.Result.Trim(), error.Result);
+        }
+
+        private static (int Code, string Output, string Error) Buddy(string arguments, string folder, int? session = null)
+            => Finish(BuddyStart(arguments, folder, session));
+
+        // Opens an AI tab from its launch button and waits until its stand-in CLI runs.
+        private TabPage Launch(string provider)
+        {
+            Find<Button>("btnLaunch_" + provider).PerformClick();
+            TabPage tab = Find<TabControl>("tabsMain").SelectedTab;
+            WaitFor(() => Shows(Terminal(tab), "started as " + provider));
+            return tab;
+        }
+
+        [Fact]
+        public void BuddyOpen_OpensATabAndNothingElse_ListShowsIt()
+        {
+            string project = LibraryTests.NewFolder();
+            StartWithServer(project);
+            Assert.Equal((0, "No AI tabs are open.", ""), Buddy("list", project));
+            (int code, string output, _) = Buddy("open codex", project);
+            Assert.Equal(0, code);
+            Assert.StartsWith("Opened 1 " + Path.GetFileName(project) + " · Codex", output);
+            TabControl tabs = Find<TabControl>("tabsMain");
+            Assert.Equal(4, tabs.TabCount);
+            Assert.Equal("Launcher", tabs.SelectedTab.Text);
+            Assert.Equal("1\t" + Path.GetFileName(project) + " · Codex\tcodex\t" + project, Buddy("list", project).Output);
+        }
+
+        [Fact]
+        public void BuddySend_TypesIntoTheTab_ReadReturnsItsScreen()
+        {
+            string project = LibraryTests.NewFolder();
+            StartWithServer(project);
+            TabPage tab = Launch("codex");
+            TerminalControl codex = Terminal(tab);
+            Assert.Equal((0, "Sent to 1 " + tab.Text + ".", ""), Buddy("send codex use M6 bolts", project));
+            WaitFor(() => Shows(codex, "message: [from outside AI_BUDDY] use M6 bolts"));
+            Assert.Contains("Stand-in AI received this message: [from outside AI_BUDDY] use M6 bolts", Buddy("read 1", project).Output);
+        }
+
+        [Fact]
+        public void BuddyShow_BringsTheWindowBack()
+        {
+            string project = LibraryTests.NewFolder();
+            StartWithServer(project);
+            _window!.WindowState = FormWindowState.Minimized;
+            Assert.Equal((0, "AI_BUDDY is open.", ""), Buddy("show", project));
+            Assert.Equal(FormWindowState.Normal, _window.WindowState);
+        }
+
+        [Fact]
+        public void BuddyAskFromOutside_OpensOrReusesTheTabAndTypesTheText()
+        {
+            string project = LibraryTests.NewFolder();
+            StartWithServer(project);
+            Assert.Equal(0, Buddy("ask codex fit the arm bracket", project).Code);
+            TabPage tab = Find<TabControl>("tabsMain").SelectedTab;
+            WaitFor(() => Shows(Terminal(tab), "fit the arm bracket"));
+            Assert.Contains("started as codex with arguments: fit the arm bracket", Terminal(tab).ScreenText);
+            Assert.Equal((0, "Using open tab 1 " + tab.Text + ". Typed into its tab.", ""), Buddy("ask codex weld the frame", project));
+            WaitFor(() => Shows(Terminal(tab), "message: [from Surfer Buddy] weld the frame"));
+            Assert.Contains("message: [from Surfer Buddy] weld the frame", Terminal(tab).ScreenText);
+        }
+
+        [Fact]
+        public void BuddyAskFromATab_PostsToTheChatNudgesTheTargetAndWithAWaitReturnsTheReply()
+        {
+            string project = LibraryTests.NewFolder();
+            StartWithServer(project);
+            Launch("codex");
+            Process asking = BuddyStart("ask -w 60 claude check the bracket", project, 1);
+            string chat = Path.Combine(project, "AI_CHAT.md");
+            WaitFor(() => Find<TabControl>("tabsMain").TabCount == 5 && Shows(Terminal(Find<TabControl>("tabsMain").TabPages[4]), "[chat] codex wrote to claude"));
+            Assert.Contains("message: [chat] codex wrote to claude in " + chat, Terminal(Find<TabControl>("tabsMain").TabPages[4]).ScreenText);
+            Assert.Equal((0, "Posted to " + chat + " as claude.", ""), Buddy("reply codex the bracket is fine", project, 2));
+            (int code, string answer, _) = Finish(asking);
+            Assert.Equal(0, code);
+            Assert.Matches(@"^\[.+\] claude -> codex\nthe bracket is fine$", answer);
+            Assert.Equal(new[] { "codex -> claude: check the bracket", "claude -> codex: the bracket is fine" },
+                TeamChat.Read(chat).Select(message => message.Sender + " -> " + message.Receiver + ": " + message.Text));
+        }
+
+        [Fact]
+        public void BuddyPostAndWait_WaitReturnsTheMessageForThisTab()
+        {
+            string project = LibraryTests.NewFolder();
+            StartWithServer(project);
+            Launch("codex");
+            Launch("claude");
+            Process waiting = BuddyStart("wait claude 60", project, 1);
+            Pump(1000);
+            Assert.Equal(0, Buddy("post codex the frame is welded", project, 2).Code);
+            (int code, string message, _) = Finish(waiting);
+            Assert.Equal(0, code);
+            Assert.EndsWith("claude -> codex\nthe frame is welded", message);
+            Assert.Contains("## [", File.ReadAllText(Path.Combine(project, "AI_CHAT.md")));
+        }
+
+        [Fact]
+        public void BuddyWait_SaysSoWhenItRunsOut()
+        {
+            string project = LibraryTests.NewFolder();
+            StartWithServer(project);
+            Launch("codex");
+            Stopwatch watch = Stopwatch.StartNew();
+            (int code, string output, _) = Buddy("wait 1", project, 1);
+            Assert.NotEqual(0, code);
+            Assert.StartsWith("No answer from anyone within 1 s.", output);
+            Assert.InRange(watch.Elapsed.TotalSeconds, 1, 10);
+        }
+
+        [Fact]
+        public void BuddyUpload_HandsTheFilesToTheDesktopApp()
+        {
+            string project = LibraryTests.NewFolder();
+            string data = LibraryTests.NewFolder();
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+            try
+            {
+                StartWithServer(project);
+                File.WriteAllText(Path.Combine(project, "arm.step"), "ISO-10303-21;");
+                Assert.StartsWith("The Claude desktop app is not installed", Buddy("upload arm.step", project).Output);
+                string app = Path.Combine(data, "AnthropicClaude", "claude.exe");
+                Directory.CreateDirectory(Path.GetDirectoryName(app)!);
+                File.Copy(Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(AiBuddyControl).Assembly.Location)!, "..", "..", "stubs", "ClaudeDesktop", "claude.exe")), app);
+                Process.Start("chmod", "+x " + app)!.WaitForExit();
+                Assert.Equal((0, "Handed 1 file(s) to the Claude desktop app.", ""), Buddy("upload arm.step", project));
+                string uploaded = Path.Combine(data, "AnthropicClaude", "uploads", "arm.step");
+                WaitFor(() => File.Exists(uploaded), 10);
+                Assert.Equal("ISO-10303-21;", File.ReadAllText(uploaded));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+            }
+        }
+
+        [Fact]
+        public void Buddy_WrongCommandOrMissingArgumentGetsTheUsage()
+        {
+            string project = LibraryTests.NewFolder();
+            StartWithServer(project);
+            foreach (string wrong in new[] { "frob", "send codex", "ask -w 5 codex", "upload", "" })
+            {
+                (int code, string output, string error) = Buddy(wrong, project);
+                Assert.Equal((2, ""), (code, output));
+                Assert.Contains("buddy send <to> <text>", error);
+            }
+        }
+
+        [Fact]
+        public void OpenProject_PlainLaunchesItsManager()
+        {
+            string project = LibraryTests.NewFolder();
+            File.WriteAllText(ProjectSettings.FilePath(project), "Manager: codex\n");
+            StartWithServer(project);
+            Button open = Find<Button>("btnOpenProject");
+            Assert.Equal("Open " + Path.GetFileName(project) + " with Codex (engineering manager)", open.Text);
+            open.PerformClick();
+            TabPage tab = Find<TabControl>("tabsMain").SelectedTab;
+            WaitFor(() => Shows(Terminal(tab), "started as codex"));
+            Assert.Contains("started as codex", Terminal(tab).ScreenText);
+        }
+
+        [Fact]
+        public void OpenProject_MasterOpensTheGroupWithItsChatAndPostsTheKickoff()
+        {
+            string root = LibraryTests.NewFolder();
+            string master = Directory.CreateDirectory(Path.Combine(root, "Master")).FullName;
+            Directory.CreateDirectory(Path.Combine(root, "Arm"));
+            string baseFolder = Directory.CreateDirectory(Path.Combine(root, "Base")).FullName;
+            File.WriteAllText(ProjectSettings.FilePath(master), "Name: Rover\nManager: claude\nChildren:\n- codex: ../Arm\n- ../Base\n");
+            File.WriteAllText(ProjectSettings.FilePath(baseFolder), "Manager: claude\n");
+            StartWithServer(master);
+            Find<Button>("btnOpenProject").PerformClick();
+            TabControl tabs = Find<TabControl>("tabsMain");
+            Assert.Equal("Rover", tabs.SelectedTab.Text);
+            TabControl group = Find<TabControl>("tabsGroup");
+            Assert.Equal(new[] { "Master · Claude", "Arm · Codex", "Base · Claude", "Chat" }, group.TabPages.Cast<TabPage>().Select(page => page.Text));
+            string chat = Path.Combine(master, "AI_CHAT.md");
+            Pump(15000);
+            Assert.False(File.Exists(chat));
+            WaitFor(() => File.Exists(chat) && group.TabPages.Cast<TabPage>().Take(3).All(page => Shows(Terminal(page), "[chat] AI_BUDDY wrote to all")), 20);
+            Assert.Equal("AI_BUDDY -> all", TeamChat.Read(chat).Select(message => message.Sender + " -> " + message.Receiver).Single());
+            Assert.All(group.TabPages.Cast<TabPage>().Take(3), page => Assert.Contains("[chat] AI_BUDDY wrote to all in " + chat, Terminal(page).ScreenText));
+            string shown = group.TabPages[3].Controls.Find("txtChat", true).Single().Text;
+            Assert.StartsWith("In this chat: claude, codex@Arm, claude@Base", shown);
+            Assert.Contains("Team for Rover: claude is the engineering manager.", shown);
+        }
+
+        [Fact]
+        public void ChatFile_AppendedMessagesReadBackInOrder()
+        {
+            string chat = Path.Combine(LibraryTests.NewFolder(), "docs", "TEAM.md");
+            Assert.Empty(TeamChat.Read(chat));
+            Directory.CreateDirectory(Path.GetDirectoryName(chat)!);
+            File.WriteAllText(chat, "# Rover team chat\nnotes before any message\n\n");
+            TeamChat.Append(chat, "claude", "grok@Arm", "  cut the bracket\nfrom 3 mm plate  ");
+            TeamChat.Append(chat, "grok@Arm", "claude", "done");
+            List<ChatMessage> messages = TeamChat.Read(chat);
+            Assert.Equal(new[] { ("claude", "grok@Arm", "cut the bracket\nfrom 3 mm plate"), ("grok@Arm", "claude", "done") },
+                messages.Select(message => (message.Sender, message.Receiver, message.Text.Replace("\r\n", "\n"))));
+            Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$", messages[0].Time);
         }
 
         [Fact]

@@ -34,6 +34,8 @@ internal sealed class AppSettings
     public string? EmailFrom { get; set; }
     public string? SmtpHost { get; set; }
     public int SmtpPort { get; set; } = 25;
+    /// <summary>The loopback port the buddy tool sends its commands to (MessageServer).</summary>
+    public int MessagePort { get; set; } = 47620;
 
     public static AppSettings Load()
     {

@@ -9,6 +9,7 @@ internal sealed class KeyWordsTab : TabPage
     public const string KeyWords =
         "buddy list                 One line per open AI tab: id, label, AI, folder.\r\n" +
         "buddy ask <to> <text>      Opens the AI's tab if needed and asks it; the answer comes back in the chat file.\r\n" +
+        "buddy ask -w <secs> ...    Asks the same way, then waits up to secs for the answer and shows it.\r\n" +
         "buddy open <to> [folder]   Opens the AI's tab and nothing else.\r\n" +
         "buddy send <to> <text>     Types the text into an open tab.\r\n" +
         "buddy read <to>            Shows what is on the tab's screen.\r\n" +

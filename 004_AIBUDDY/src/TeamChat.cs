@@ -3,6 +3,9 @@
  * Project_AI_Settings.md names another) where the AIs of a group post to each other. Each message
  * is a "## [time] sender -> receiver" heading followed by its text.
  */
+using System.Text;
+using System.Text.RegularExpressions;
+
 namespace AI_BUDDY;
 
 internal sealed class ChatMessage
@@ -34,6 +37,38 @@ internal static class TeamChat
             + Environment.NewLine + text.Trim() + Environment.NewLine + Environment.NewLine);
     }
 
+    /// <summary>
+    /// The messages in the chat file, oldest first; none when it does not exist yet. Text before the
+    /// first heading is no message.
+    /// </summary>
+    public static List<ChatMessage> Read(string chatPath)
+    {
+        List<ChatMessage> messages = new();
+        if (!File.Exists(chatPath)) return messages;
+        using StreamReader reader = new(new FileStream(chatPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete));
+        Match? heading = null;
+        StringBuilder text = new();
+        void Add()
+        {
+            if (heading != null)
+                messages.Add(new ChatMessage { Time = heading.Groups[1].Value, Sender = heading.Groups[2].Value, Receiver = heading.Groups[3].Value, Text = text.ToString().Trim() });
+            text.Clear();
+        }
+        for (string? line = reader.ReadLine(); line != null; line = reader.ReadLine())
+        {
+            Match match = Regex.Match(line, @"^## \[(.*?)\] (.+?) -> (.+?)\s*$");
+            if (!match.Success)
+            {
+                text.AppendLine(line);
+                continue;
+            }
+            Add();
+            heading = match;
+        }
+        Add();
+        return messages;
+    }
+
     public static string KickoffText(ProjectSettings master, string managerName)
     {
         return "Team for " + master.Name + ": " + managerName + " is the engineering manager. Each AI works in its own "
@@ -42,12 +77,18 @@ internal static class TeamChat
     }
 }
 
-// TODO(issue 6, team chat): new messages are not yet handed to waiting tabs (TryDeliver) or typed
-// into the receiving tabs; the watcher only tells the chat view that the file changed.
+/// <summary>
+/// Watches one chat file. Each message added since the last look goes to the open tabs it names
+/// ("all" names every tab but the sender's): a tab waiting for it gets it through TryDeliver, the
+/// others get NudgeLine typed in (once a tab just opened takes input). Then ChatChanged tells the
+/// chat views.
+/// </summary>
 internal sealed class ChatWatcher : IDisposable
 {
     private readonly FileSystemWatcher _watcher;
+    private readonly string _chatPath;
     private readonly Func<List<ConsoleSessionHost>> _openTabs;
+    private int _seen;
 
     public Control? UiThread { get; init; }
     public Func<ConsoleSessionHost, ChatMessage, string, bool>? TryDeliver { get; init; }
@@ -55,8 +96,10 @@ internal sealed class ChatWatcher : IDisposable
 
     public ChatWatcher(string chatPath, Func<List<ConsoleSessionHost>> openTabs)
     {
+        _chatPath = chatPath;
         _openTabs = openTabs;
         Directory.CreateDirectory(Path.GetDirectoryName(chatPath)!);
+        _seen = TeamChat.Read(chatPath).Count;
         _watcher = new FileSystemWatcher(Path.GetDirectoryName(chatPath)!, Path.GetFileName(chatPath));
         _watcher.Changed += (_, _) => RaiseChanged();
         _watcher.Created += (_, _) => RaiseChanged();
@@ -66,7 +109,30 @@ internal sealed class ChatWatcher : IDisposable
     private void RaiseChanged()
     {
         Control? ui = UiThread;
-        if (ui != null && ui.IsHandleCreated && !ui.IsDisposed) ui.BeginInvoke(new Action(() => ChatChanged?.Invoke()));
+        if (ui != null && ui.IsHandleCreated && !ui.IsDisposed) ui.BeginInvoke(new Action(() =>
+        {
+            Deliver();
+            ChatChanged?.Invoke();
+        }));
+    }
+
+    private void Deliver()
+    {
+        List<ChatMessage> messages = TeamChat.Read(_chatPath);
+        string folder = Path.GetDirectoryName(_chatPath)!;
+        foreach (ChatMessage message in messages.Skip(_seen))
+        {
+            foreach (ConsoleSessionHost tab in _openTabs())
+            {
+                string name = TeamChat.ChatNameFor(tab, folder);
+                if (string.Equals(name, message.Sender, StringComparison.OrdinalIgnoreCase)) continue;
+                if (!string.Equals(name, message.Receiver, StringComparison.OrdinalIgnoreCase)
+                    && !string.Equals(message.Receiver, "all", StringComparison.OrdinalIgnoreCase)) continue;
+                if (TryDeliver?.Invoke(tab, message, _chatPath) != true)
+                    tab.QueuePrompt(NudgeLine(message.Sender, _chatPath, message.Receiver));
+            }
+        }
+        _seen = messages.Count;
     }
 
     /// <summary>

@@ -1,0 +1,422 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using CustomTools;
+using Microsoft.Web.WebView2.WinForms;
+using SurferBuddy.Controls;
+using SurferBuddy.PreviewControls;
+using Xunit;
+
+namespace SurferBuddy.Tests
+{
+    /// <summary>
+    /// QuickView on frmMain: each test opens files of its own through frmMain.OpenFile, as the
+    /// folder tree and the carousel do.
+    /// </summary>
+    [Collection("Alibre")]
+    public class QuickViewTests : IDisposable
+    {
+        private readonly System.Threading.SynchronizationContext runnerContext = System.Threading.SynchronizationContext.Current;
+
+        // Two pages, "Page one" and "Page two", 300 x 200 points each.
+        private const string TwoPagePdf = "%PDF-1.4\n1 0 obj\n<< /Type /Catalog /Pages 2 0 R >>\nendobj\n2 0 obj\n<< /Type /Pages /Kids [3 0 R 5 0 R] /Count 2 >>\nendobj\n"
+            + "3 0 obj\n<< /Type /Page /Parent 2 0 R /MediaBox [0 0 300 200] /Contents 4 0 R /Resources << /Font << /F1 7 0 R >> >> >>\nendobj\n"
+            + "4 0 obj\n<< /Length 39 >>\nstream\nBT /F1 36 Tf 40 100 Td (Page one) Tj ET\nendstream\nendobj\n"
+            + "5 0 obj\n<< /Type /Page /Parent 2 0 R /MediaBox [0 0 300 200] /Contents 6 0 R /Resources << /Font << /F1 7 0 R >> >> >>\nendobj\n"
+            + "6 0 obj\n<< /Length 39 >>\nstream\nBT /F1 36 Tf 40 100 Td (Page two) Tj ET\nendstream\nendobj\n"
+            + "7 0 obj\n<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>\nendobj\ntrailer\n<< /Size 8 /Root 1 0 R >>\n%%EOF\n";
+
+        /// <summary>
+        /// The web views raise their events, and QuickView continues after its awaits, on the
+        /// synchronization context they start on. Mono's window context sends everything to the
+        /// one thread that first made it, so a test thread has this one instead, run by Until.
+        /// </summary>
+        private sealed class TestContext : System.Threading.SynchronizationContext
+        {
+            public readonly System.Collections.Concurrent.ConcurrentQueue<Action> Posted = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+
+            public override void Post(System.Threading.SendOrPostCallback callback, object state)
+            {
+                Posted.Enqueue(() => callback(state));
+            }
+        }
+
+        /// <summary>The next tests get the runner's context back.</summary>
+        public void Dispose()
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = true;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(runnerContext);
+        }
+
+        private static frmMain Start(string componentFolder)
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new TestContext());
+            return SurferBuddyTests.Start(componentFolder);
+        }
+
+        private static TabControl Tabs(frmMain form)
+        {
+            return form.quickView.Controls.OfType<TabControl>().Single();
+        }
+
+        private static PreviewTabPage OpenTab(frmMain form, string path)
+        {
+            form.OpenFile(path);
+            return (PreviewTabPage)Tabs(form).SelectedTab;
+        }
+
+        /// <summary>Pumps the window's messages until the condition holds (60 s at most).</summary>
+        private static void Until(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(60);
+            while (!condition() && DateTime.Now < end)
+            {
+                Action posted;
+                while (((TestContext)System.Threading.SynchronizationContext.Current).Posted.TryDequeue(out posted))
+                {
+                    posted();
+                }
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            Assert.True(condition());
+        }
+
+        /// <summary>A 30 x 10 JPEG whose EXIF orientation (6) says it is turned a quarter.</summary>
+        private static string TurnedJpeg(string folder)
+        {
+            MemoryStream jpeg = new MemoryStream();
+            new Bitmap(30, 10).Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
+            byte[] plain = jpeg.ToArray();
+            byte[] exif = { 0xFF, 0xE1, 0, 34, (byte)'E', (byte)'x', (byte)'i', (byte)'f', 0, 0, (byte)'I', (byte)'I', 42, 0, 8, 0, 0, 0, 1, 0, 0x12, 0x01, 3, 0, 1, 0, 0, 0, 6, 0, 0, 0, 0, 0, 0, 0 };
+            string path = Path.Combine(folder, "photo.jpg");
+            File.WriteAllBytes(path, plain.Take(2).Concat(exif).Concat(plain.Skip(2)).ToArray());
+            return path;
+        }
+
+        private static string Script(WebView2 view, string script)
+        {
+            System.Threading.Tasks.Task<string> result = view.CoreWebView2.ExecuteScriptAsync(script);
+            Until(() => result.IsCompleted);
+            return System.Text.Json.JsonSerializer.Deserialize<string>(result.Result);
+        }
+
+        /// <summary>A text DXF with one line, open in the DXF editor tab once its text is in the page.</summary>
+        private static WebView2 OpenDxfEditor(frmMain form, string dxf)
+        {
+            File.WriteAllText(dxf, "0\nSECTION\n2\nENTITIES\n0\nLINE\n8\n0\n10\n0.0\n20\n0.0\n11\n100.0\n21\n50.0\n0\nENDSEC\n0\nEOF\n");
+            WebView2 view = OpenTab(form, dxf).Controls.OfType<WebView2>().Single();
+            Until(() => view.CoreWebView2 != null && (Script(view, "document.getElementById('text').value") ?? "").Contains("EOF"));
+            return view;
+        }
+
+        /// <summary>Types into the editor page as the user would: the text changes and the page says so.</summary>
+        private static void EditDxf(WebView2 view, string from, string to)
+        {
+            Script(view, "var t = document.getElementById('text'); t.value = t.value.replace('" + from + "', '" + to + "'); t.dispatchEvent(new Event('input')); ''");
+        }
+
+        /// <summary>Answers the next message box with the answer given and returns its caption.</summary>
+        private static Func<string> Answer(DialogResult answer)
+        {
+            string text = null;
+            Timer timer = new Timer { Interval = 200 };
+            timer.Tick += delegate
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(open => open.GetType().Name.Contains("MessageBox"));
+                if (box != null)
+                {
+                    timer.Stop();
+                    text = box.Text;
+                    box.DialogResult = answer;
+                }
+            };
+            timer.Start();
+            return () => text;
+        }
+
+        private static void Invoke(object target, string method, params object[] args)
+        {
+            target.GetType().GetMethod(method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(target, args);
+        }
+
+        [Fact]
+        public void Image_OpensInAnImagePaneTurnedByItsExifOrientation()
+        {
+            string folder = LibraryTests.NewFolder();
+            using (frmMain form = Start(folder))
+            {
+                PreviewTabPage tab = OpenTab(form, TurnedJpeg(folder));
+                Assert.Equal(VIEW_TYPE.image, tab.Type);
+                Bitmap shown = tab.Controls.OfType<ImagePane>().Single().Image;
+                Assert.Equal(new Size(10, 30), shown.Size);
+            }
+        }
+
+        [Fact]
+        public void UnreadableImage_OpensNoTabAndSaysSo()
+        {
+            string folder = LibraryTests.NewFolder();
+            string broken = Path.Combine(folder, "broken.png");
+            File.WriteAllText(broken, "not an image");
+            using (frmMain form = Start(folder))
+            {
+                form.OpenFile(broken);
+                Assert.Equal(0, Tabs(form).TabCount);
+                Assert.Equal(broken + " could not be shown.", form.labelStatus.Text);
+            }
+        }
+
+        [Fact]
+        public void Pdf_ShowsItsPagesFromACopyThatGoesWithTheTab()
+        {
+            string folder = LibraryTests.NewFolder();
+            string pdf = Path.Combine(folder, "drawing.pdf");
+            File.WriteAllText(pdf, TwoPagePdf);
+            using (frmMain form = Start(folder))
+            {
+                PreviewTabPage tab = OpenTab(form, pdf);
+                PdfiumViewer.PdfViewer viewer = tab.Controls.OfType<PdfiumViewer.PdfViewer>().Single();
+                string copy = viewer.Document.FilePath;
+                Assert.NotEqual(pdf, copy);
+                // Two pages of 200 points at 96 dpi (267 pixels) one under the other.
+                Assert.True(viewer.AutoScrollMinSize.Height > 2 * 267, viewer.AutoScrollMinSize.ToString());
+
+                form.quickView.RemoveTabPage(tab);
+                Assert.False(File.Exists(copy));
+                Assert.True(File.Exists(pdf));
+            }
+        }
+
+        [Fact]
+        public void OfficeFilesAndCsv_OpenedOrDropped_OpenAnOfficeViewerTab()
+        {
+            string folder = LibraryTests.NewFolder();
+            string csv = Path.Combine(folder, "list.csv");
+            File.WriteAllText(csv, "a,b\n1,2\n");
+            using (frmMain form = Start(folder))
+            {
+                PreviewTabPage tab = OpenTab(form, csv);
+                Assert.Equal(VIEW_TYPE.excel, tab.Type);
+                Assert.Equal(csv, tab.Controls.OfType<OfficeViewer>().Single().FilePath);
+
+                string word = Path.Combine(folder, "notes.docx");
+                File.WriteAllText(word, "docx");
+                Invoke(form.quickView, "tabControl_DragDrop", Tabs(form), new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { word }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+                Assert.Equal(VIEW_TYPE.word, ((PreviewTabPage)Tabs(form).SelectedTab).Type);
+            }
+        }
+
+        [Fact]
+        public void Html_BalloonLinkSelectsThePartWithoutNavigating_AndSb3dIsWritten()
+        {
+            string root = LibraryTests.NewFolder();
+            Directory.CreateDirectory(Path.Combine(root, "400200"));
+            string page = Path.Combine(root, "AI_Explosion.html");
+            File.WriteAllText(page, "<html><body><a id='b' href='http://127.0.0.1:47647/select?part=400200&k=400100' target='sbstatus'>400200</a>"
+                + "<script>window.onload = function () { window.chrome.webview.postMessage('sb3d view 1 2 3'); document.getElementById('b').click(); };</script></body></html>");
+            string written = Path.Combine(Path.GetTempPath(), "SurferBuddy.explosion3d.txt");
+            File.Delete(written);
+            using (frmMain form = Start(root))
+            {
+                WebView2 view = OpenTab(form, page).Controls.OfType<WebView2>().Single();
+                Until(() => File.Exists(written));
+                Until(() => form.treeViewParts.SelectedNode != null);
+                Assert.Equal("400200", form.treeViewParts.SelectedNode.Text);
+                Assert.EndsWith("/AI_Explosion.html", view.CoreWebView2.Source);
+                Assert.Equal("sb3d view 1 2 3", File.ReadAllText(written));
+            }
+        }
+
+        [Fact]
+        public void Mp4_OpensInAWebViewTab()
+        {
+            string folder = LibraryTests.NewFolder();
+            string video = Path.Combine(folder, "AI_Explosion.mp4");
+            File.WriteAllBytes(video, new byte[16]);
+            using (frmMain form = Start(folder))
+            {
+                PreviewTabPage tab = OpenTab(form, video);
+                Assert.Equal(VIEW_TYPE.info, tab.Type);
+                WebView2 view = tab.Controls.OfType<WebView2>().Single();
+                Until(() => view.CoreWebView2 != null && view.CoreWebView2.Source.EndsWith("/AI_Explosion.mp4"));
+            }
+        }
+        [Fact]
+        public void Dxf_OpensInTheEditorAndSaveWritesTheFileWithABackup_ButNotOverAReadOnlyFile()
+        {
+            string folder = LibraryTests.NewFolder();
+            string dxf = Path.Combine(folder, "plate.dxf");
+            using (frmMain form = Start(folder))
+            {
+                WebView2 view = OpenDxfEditor(form, dxf);
+                EditDxf(view, "100.0", "120.0");
+                Script(view, "document.getElementById('save').click(); ''");
+                Until(() => File.ReadAllText(dxf).Contains("120.0"));
+                Assert.Contains("100.0", File.ReadAllText(Path.Combine(folder, "Backup", "plate.dxf_001")));
+                Until(() => Script(view, "document.getElementById('status').textContent").StartsWith("Saved plate.dxf"));
+
+                File.SetAttributes(dxf, FileAttributes.ReadOnly);
+                EditDxf(view, "120.0", "130.0");
+                Script(view, "document.getElementById('save').click(); ''");
+                Until(() => Script(view, "document.getElementById('status').textContent").StartsWith("Save failed"));
+                Assert.Contains("120.0", File.ReadAllText(dxf));
+                File.SetAttributes(dxf, FileAttributes.Normal);
+            }
+        }
+
+        [Fact]
+        public void Tabs_CloseByGlyphCtrlWAndCtrlF4_AskFirstWhenUnsaved_AndCloseAll()
+        {
+            string folder = LibraryTests.NewFolder();
+            string csv = Path.Combine(folder, "list.csv");
+            File.WriteAllText(csv, "a,b\n");
+            using (frmMain form = Start(folder))
+            {
+                TabControl tabs = Tabs(form);
+                OpenTab(form, csv);
+                Rectangle tab = tabs.GetTabRect(tabs.SelectedIndex);
+                Invoke(form.quickView, "tabControl_MouseClick", tabs, new MouseEventArgs(MouseButtons.Left, 1, tab.Right - 8, tab.Top + 8, 0));
+                Assert.Equal(0, tabs.TabCount);
+
+                OpenTab(form, csv);
+                Invoke(form.quickView, "tabControl_KeyUp", tabs, new KeyEventArgs(Keys.W | Keys.Control));
+                Assert.Equal(0, tabs.TabCount);
+
+                WebView2 view = OpenDxfEditor(form, Path.Combine(folder, "plate.dxf"));
+                EditDxf(view, "100.0", "120.0");
+                System.Collections.IDictionary editors = (System.Collections.IDictionary)typeof(QuickViewPanel)
+                    .GetField("drawingEditors", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form.quickView);
+                Until(() => editors.Values.Cast<IQuickViewEditor>().Single().PageDirty);
+                Func<string> asked = Answer(DialogResult.No);
+                Invoke(form.quickView, "tabControl_KeyUp", tabs, new KeyEventArgs(Keys.F4 | Keys.Control));
+                Assert.Equal("Quick View", asked());
+                Assert.Equal(1, tabs.TabCount);
+                asked = Answer(DialogResult.Yes);
+                Invoke(form.quickView, "tabControl_KeyUp", tabs, new KeyEventArgs(Keys.F4 | Keys.Control));
+                Assert.Equal(0, tabs.TabCount);
+
+                OpenTab(form, csv);
+                OpenTab(form, Path.Combine(folder, "plate.dxf"));
+                ContextMenuStrip menu = tabs.TabPages[0].ContextMenuStrip;
+                menu.Items.Cast<ToolStripItem>().Single(item => item.Text == "Close All").PerformClick();
+                Assert.Equal(0, tabs.TabCount);
+            }
+        }
+
+        [Fact]
+        public void Tabs_TornOffIntoAFloatWindowDockBack()
+        {
+            string folder = LibraryTests.NewFolder();
+            string csv = Path.Combine(folder, "list.csv");
+            File.WriteAllText(csv, "a,b\n");
+            using (frmMain form = Start(folder))
+            {
+                TabControl tabs = Tabs(form);
+                PreviewTabPage page = OpenTab(form, csv);
+                QuickViewFloatWindow window = (QuickViewFloatWindow)typeof(QuickViewPanel).GetMethod("TearOff", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(form.quickView, new object[] { page, tabs, new Point(400, 400) });
+                Assert.Same(page, window.Page);
+                Assert.Equal(0, tabs.TabCount);
+                Assert.True(form.quickView.LoadFile(csv));
+                Assert.Equal(0, tabs.TabCount);
+
+                form.quickView.Controls.OfType<Button>().Single(button => button.Text == "Redock all floating tabs").PerformClick();
+                Assert.Same(page, tabs.SelectedTab);
+                Assert.True(window.IsDisposed);
+            }
+        }
+        /// <summary>Opens the drawing and presses its editor bar's button.</summary>
+        private static WebView2 OpenEditorFromBar(frmMain form, string drawing, string button)
+        {
+            PreviewTabPage tab = OpenTab(form, drawing);
+            WebView2 view = tab.Controls.OfType<WebView2>().Single();
+            Until(() => view.CoreWebView2 != null && view.CoreWebView2.Source.EndsWith("/" + Path.GetFileName(drawing)));
+            tab.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(item => item.Text == button).PerformClick();
+            return view;
+        }
+
+        [Fact]
+        public void DrawingEditor_SaveWritesTheDocumentsFiles()
+        {
+            string folder = LibraryTests.NewFolder();
+            string drawing = Path.Combine(folder, "123456_PLATE.html");
+            File.WriteAllText(drawing, "<html><body>DOC 123456</body></html>");
+            File.WriteAllText(Path.Combine(folder, "123456_PLATE_DATA_editor.html"), "<html><body><script>"
+                + "window.chrome.webview.postMessage(JSON.stringify({ sb: 'save', files: { '123456_holes.csv': 'x,y\\n10,20\\n' } }));</script></body></html>");
+            using (frmMain form = Start(folder))
+            {
+                OpenEditorFromBar(form, drawing, "Edit drawing 123456 PLATE DATA");
+                Until(() => File.Exists(Path.Combine(folder, "123456_holes.csv")));
+                Assert.Equal("x,y\n10,20\n", File.ReadAllText(Path.Combine(folder, "123456_holes.csv")));
+            }
+        }
+
+        [Fact]
+        public void DiagramEditor_SavesBuilds_AndANewDrawingsPropertiesGoThroughFrmMain()
+        {
+            string root = LibraryTests.NewFolder();
+            string folder = Path.Combine(root, "001000");
+            Directory.CreateDirectory(folder);
+            string diagram = Path.Combine(folder, "001000_diagram.json");
+            File.WriteAllText(diagram, "{\"format\": \"sb-diagram 1\", \"doc\": {\"number\": \"001000\", \"title\": \"Pump box\", \"rev\": \"A\", \"page\": {\"size\": \"A4\"}, \"output\": \"001000_Pump_box\"},"
+                + " \"sheets\": [{\"id\": \"S1\", \"parts\": [{\"id\": \"J1\", \"x\": 20, \"y\": 20}, {\"id\": \"K1\", \"x\": 260, \"y\": 120}], \"wires\": [{\"id\": \"W1\", \"from\": \"J1.1\", \"to\": \"K1.A1\", \"colour\": \"RD\"}]},"
+                + " {\"id\": \"S2\", \"parts\": [{\"id\": \"M1\", \"x\": 20, \"y\": 20}], \"wires\": []}]}");
+            string drawing = Path.Combine(folder, "001000_Pump_box.html");
+            File.WriteAllText(drawing, "<html><body>DOC 001000</body></html>");
+            using (frmMain form = Start(root))
+            {
+                WebView2 view = OpenEditorFromBar(form, drawing, "Edit diagram 001000");
+                Until(() => (Script(view, "document.getElementById('json').value") ?? "").Contains("Pump box"));
+                Script(view, "var j = document.getElementById('json'); j.value = j.value.replace('Pump box', 'Pump housing'); j.dispatchEvent(new Event('input')); document.getElementById('save').click(); ''");
+                Until(() => File.ReadAllText(diagram).Contains("Pump housing"));
+                Assert.Contains("Pump box", File.ReadAllText(diagram + ".bak"));
+
+                Script(view, "document.getElementById('rev').value = 'B'; document.getElementById('build').click(); ''");
+                Until(() => Script(view, "document.getElementById('status').textContent").StartsWith("DOC 001000 Rev B"));
+                Assert.True(new FileInfo(Path.Combine(folder, "001000_Pump_box.pdf")).Length > 10000);
+                Assert.Contains("<svg", File.ReadAllText(drawing));
+                Assert.Contains("S1,W1,J1.1,K1.A1,RD,", File.ReadAllText(Path.Combine(folder, "001000_wirelist.csv")));
+
+                Script(view, "document.getElementById('sheet').value = 'S2'; document.getElementById('title').value = 'Pump motor'; document.getElementById('newDoc').click(); ''");
+                Until(() => Script(view, "document.getElementById('status').textContent").StartsWith("New drawing DOC 001001"));
+                Assert.Equal(new[] { "001001", "Pump motor" }, frmMain.DeSerializeArray(Path.Combine(root, "001001", "Properties")).Take(2));
+                Assert.True(File.Exists(Path.Combine(root, "001001", "001001_Pump_motor.pdf")));
+            }
+        }
+        [Fact]
+        public void Menu_CopiesTheImageAddsItToTheGalleryAndOpensTheFileLocation()
+        {
+            string folder = LibraryTests.NewFolder();
+            // The Explorer stand-in hands the folder to xdg-open, here one that writes it down.
+            string opener = Path.Combine(LibraryTests.NewFolder(), "xdg-open");
+            File.WriteAllText(opener, "#!/bin/sh\necho \"$@\" > \"$0.txt\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + opener).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(opener) + ":" + path);
+            using (frmMain form = Start(folder))
+            {
+                // The copy is taken from the screen, xvfb-run's 640 x 480 here.
+                form.Bounds = new Rectangle(0, 0, 620, 460);
+                string photo = TurnedJpeg(folder);
+                ToolStripItem[] menu = OpenTab(form, photo).ContextMenuStrip.Items.Cast<ToolStripItem>().ToArray();
+                Clipboard.Clear();
+                menu.Single(item => item.Text == "Copy Image").PerformClick();
+                Assert.True(Clipboard.ContainsImage());
+
+                menu.Single(item => item.Text == "Add to Gallery View").PerformClick();
+                object gallery = typeof(CarouselControl).GetField("listGallery", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form.carousel);
+                GalleryImage added = ((System.Collections.Generic.List<GalleryImage>)gallery).Single();
+                Assert.Equal(photo, added.FilePath);
+
+                menu.Single(item => item.Text == "Open file location").PerformClick();
+                Until(() => File.Exists(opener + ".txt"));
+                Assert.Equal(folder, File.ReadAllText(opener + ".txt").Trim());
+            }
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
+    }
+}

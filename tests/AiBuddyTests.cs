@@ -23,6 +23,7 @@ namespace SurferBuddy.Tests
         private readonly string _config = LibraryTests.NewFolder();
         private readonly string _path = Environment.GetEnvironmentVariable("PATH")!;
         private Form? _window;
+        private readonly SynchronizationContext? _runnerContext = SynchronizationContext.Current;
         private readonly List<System.Windows.Forms.Timer> _answers = new();
 
         public AiBuddyTests()
@@ -38,6 +39,8 @@ namespace SurferBuddy.Tests
             if (_window != null && !_window.IsDisposed) _window.Dispose();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
             Environment.SetEnvironmentVariable("PATH", _path);
+            WindowsFormsSynchronizationContext.AutoInstall = true;
+            SynchronizationContext.SetSynchronizationContext(_runnerContext);
         }
 
         private void WriteSettings(string json)
@@ -606,6 +609,18 @@ namespace SurferBuddy.Tests
             Assert.Equal(Path.Combine(master, "AI_CHAT.md"), plain.ChatPath);
         }
 
+        // The window thread's context, as Application.Run gives the program: the message handlers
+        // go on after their awaits on this thread (Mono's own context posts to the thread that
+        // made the first one).
+        private sealed class ThisThread : SynchronizationContext
+        {
+            private readonly Control _control = new();
+
+            public ThisThread() => _ = _control.Handle;
+
+            public override void Post(SendOrPostCallback callback, object? state) => _control.BeginInvoke(callback, state);
+        }
+
         // AI_BUDDY with its message server on a free port of its own, the stand-in CLIs and a fake
         // npm first on PATH, and the project first in the recent list.
         private AiBuddyControl StartWithServer(string project)
@@ -619,6 +634,8 @@ namespace SurferBuddy.Tests
             free.Start();
             int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            SynchronizationContext.SetSynchronizationContext(new ThisThread());
             return (AiBuddyControl)Start("{\"SetupOffered\":true,\"MessagePort\":" + port + ",\"RecentFolders\":[\"" + Json(project) + "\"]}").Controls[0];
         }
 
@@ -639,7 +656,11 @@ namespace SurferBuddy.Tests
             System.Threading.Tasks.Task<string> output = tool.StandardOutput.ReadToEndAsync();
             System.Threading.Tasks.Task<string> error = tool.StandardError.ReadToEndAsync();
             WaitFor(() => tool.HasExited, 90);
-            if (!tool.HasExited) tool.Kill();
+            if (!tool.HasExited)
+            {
+                Process.Start("pkill", "-P " + tool.Id)!.WaitForExit();
+                tool.Kill();
+            }
             tool.WaitForExit();
             return (tool.ExitCode, output.Result.Trim(), error.Result);
         }

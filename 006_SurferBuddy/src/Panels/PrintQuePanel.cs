@@ -141,10 +141,8 @@ namespace SurferBuddy.Panels {
                 return;
             }
 
-            // call shell execute for ITEM; Mono's cannot open a document, xdg-open does off Windows.
-            Process.Start(Environment.OSVersion.Platform == PlatformID.Win32NT
-                ? new ProcessStartInfo(filePath) { UseShellExecute = true}
-                : new ProcessStartInfo("xdg-open", "\"" + filePath + "\""));
+            // call shell execute for ITEM (xdg-open off Windows, where Mono's cannot open a document)
+            Process.Start(AI_BUDDY.ProcessRunner.ShellOpen(filePath));
 
         }
 

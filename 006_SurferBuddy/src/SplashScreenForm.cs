@@ -25,7 +25,9 @@ namespace SurferBuddy
         {
             e.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
             e.Graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-            e.Graphics.DrawImage(Properties.Resources.splash, 0, 0, ClientSize.Width, ClientSize.Height);
+            // A 32-bit copy: Mono's libgdiplus draws a 24-bit image at its own size into the double
+            // buffer as nothing, and then nothing of this paint reaches the screen.
+            e.Graphics.DrawImage(new Bitmap(Properties.Resources.splash), 0, 0, ClientSize.Width, ClientSize.Height);
             e.Graphics.DrawString(RevisionHistory.GetCurrentFullVersion(), revisionFont, Brushes.White, new Point(73, 150));
             if (frmMain.main != null)
             {

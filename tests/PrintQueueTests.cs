@@ -181,12 +181,13 @@ namespace SurferBuddy.Tests
                 Item(panel, "toolStripButtonDecreement").PerformClick();
                 Assert.Equal(2, Lines(root, "PrintQue.csv").Length);
 
-                panel.AddPartToPrintQue("100003", 1, "PLA");
-                panel.DGVParts2Order.CurrentCell = panel.DGVParts2Order.Rows[0].Cells[0];
-                panel.DGVParts2Order.Rows[1].Cells[3].Selected = true;
+                string[] three = { "1,100001,Motor mount,12/01/26,,,,PLA,,URL", "1,100002,Gear cover,12/02/26,,,,PLA,,URL", "1,100003,Bracket,12/03/26,,,,PLA,,URL" };
+                File.WriteAllLines(Path.Combine(root, "PrintQue.csv"), new[] { Header }.Concat(three));
+                Item(panel, "reloadButton").PerformClick();
+                panel.DGVParts2Order.CurrentCell = panel.DGVParts2Order.Rows[1].Cells[3];
                 Item(panel, "toolStripButton81").PerformClick();
-                Assert.Equal(new[] { Header }, Lines(root, "PrintQue.csv"));
-                Given("espeak-ng", 1);
+                Assert.Equal(new[] { three[0], three[2] }, Rows(panel.DGVParts2Order));
+                Assert.Equal(new[] { Header, three[0], three[2] }, Lines(root, "PrintQue.csv"));
             }
         }
 

@@ -506,9 +506,10 @@ namespace SurferBuddy.Panels {
             }
             // A row is deleted if any one of its cells is selected, not only when the whole row is
             // selected.
-            // A copy without the new row: Mono's row collection may not change while it is
-            // enumerated, and the current cell may move to the new row.
-            foreach (DataGridViewRow row in DGVParts2Order.Rows.Cast<DataGridViewRow>().Where(row => !row.IsNewRow).ToList()) {
+            // The rows are all found before any is removed: after a RemoveAt the grid selects the
+            // next row's cell. The new row is left out, as the current cell may move to it.
+            List<DataGridViewRow> selectedRows = new List<DataGridViewRow>();
+            foreach (DataGridViewRow row in DGVParts2Order.Rows.Cast<DataGridViewRow>().Where(row => !row.IsNewRow)) {
                 bool cellSelected = false;
                 foreach (DataGridViewCell cell in row.Cells) {
                     if (cell.Selected) {
@@ -517,8 +518,11 @@ namespace SurferBuddy.Panels {
                     }
                 }
                 if (cellSelected) {
-                    DGVParts2Order.Rows.RemoveAt(row.Index);
+                    selectedRows.Add(row);
                 }
+            }
+            foreach (DataGridViewRow row in selectedRows) {
+                DGVParts2Order.Rows.RemoveAt(row.Index);
             }
             DGVParts2Order.Sort(DGVParts2Order.Columns[1], ListSortDirection.Ascending);
             AutoResizeDGV(DGVParts2Order);

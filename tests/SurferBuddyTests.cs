@@ -198,17 +198,21 @@ namespace SurferBuddy.Tests
         }
 
         [Fact]
-        public void Carousel_DoubleClickSelectsThePart()
+        public void Carousel_ImageAddedFromQuickView_DoubleClickSelectsItsPart()
         {
             string root = NewComponentFolder();
-            string image = Path.Combine(root, "400200", "view.png");
+            string image = Path.Combine(root, "400100", "sub", "view.png");
             new System.Drawing.Bitmap(8, 8).Save(image);
             using (frmMain form = Start(root))
             {
-                form.carousel.AddImage(image, "400200", "Gear");
+                // Added as the screen shows it, xvfb-run's 640 x 480 here.
+                form.Bounds = new System.Drawing.Rectangle(0, 0, 620, 460);
+                form.OpenFile(image);
+                TabPage tab = form.quickView.Controls.OfType<TabControl>().Single().SelectedTab;
+                tab.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(item => item.Text == "Add to Gallery View").PerformClick();
                 MethodInfo doubleClick = typeof(CarouselControl).GetMethod("CarouselControl_MouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance);
                 doubleClick.Invoke(form.carousel, new object[] { form.carousel, new MouseEventArgs(MouseButtons.Left, 2, form.carousel.Width / 2, form.carousel.Height / 2, 0) });
-                Assert.Equal("400200", form.treeViewParts.SelectedNode.Text);
+                Assert.Equal("400100", form.treeViewParts.SelectedNode.Text);
             }
         }
 

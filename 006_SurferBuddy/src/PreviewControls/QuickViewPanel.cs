@@ -508,6 +508,12 @@ namespace SurferBuddy.PreviewControls
             //trim filename if > 10 chars .. to avoid tabs getting to big
             CustomTools.PreviewTabPage tabpage = new CustomTools.PreviewTabPage((FileName.Length > 10 ? FileName.Substring(0, 10) + "..." : FileName) + "      ");
             tabpage.SOURCEFILEPATH = szfilepath;
+            // A file inside a part folder (a folder just under the component folder) carries that part's number.
+            string componentFolder = System.IO.Path.GetFullPath(RegSettings.SurferBuddy["ComponentFolder"]).TrimEnd(System.IO.Path.DirectorySeparatorChar);
+            string partFolder = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(szfilepath));
+            while (partFolder != null && !string.Equals(System.IO.Path.GetDirectoryName(partFolder), componentFolder, StringComparison.OrdinalIgnoreCase))
+                partFolder = System.IO.Path.GetDirectoryName(partFolder);
+            if (partFolder != null) tabpage.SourcePartNumber = System.IO.Path.GetFileName(partFolder);
             switch (Extension)
             {
                 case ".PDF":
@@ -644,13 +650,14 @@ namespace SurferBuddy.PreviewControls
             //   7     right side    bottom
             //   8     left side     bottom
 
-            // Orientation is tag value 0x0112; its first byte holds the orientation.
+            // Orientation is tag value 0x0112, a SHORT of 1..8.
 
             var prop = bmp.PropertyItems.Select(x => x).FirstOrDefault(x => x.Id == 0x0112);
             // Orientation is EXIF tag 0x0112. Value 1, a value outside 2..8, or no tag leaves the
             // bitmap as it is. The bitmap is turned in place and the same instance is returned.
             if (prop == null) return bmp;
-            var value = prop.Value[0];
+            // Either byte: Mono's libgdiplus hands the SHORT back in the file's own byte order.
+            var value = prop.Value[0] | prop.Value[1];
 
             if (value == 2)
                 bmp.RotateFlip(RotateFlipType.RotateNoneFlipX);

@@ -121,7 +121,13 @@ namespace SurferBuddy.PreviewControls
             }
             try
             {
-                Stream stream = WebRequest.Create(favicon_url).GetResponse().GetResponseStream();
+                // Read whole and closed, so that each fetch gives its connection back: under Mono,
+                // Image.FromStream does not read the response to its end.
+                MemoryStream stream = new MemoryStream();
+                using (WebResponse response = WebRequest.Create(favicon_url).GetResponse())
+                {
+                    response.GetResponseStream().CopyTo(stream);
+                }
                 favicon = Image.FromStream(stream);
                 onFaviconChanged?.Invoke(this);
             }

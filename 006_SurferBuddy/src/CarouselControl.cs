@@ -492,9 +492,8 @@ namespace SurferBuddy
             {
                 return;
             }
-            // UseShellExecute must be true for a folder path to open in the shell; on .NET it
-            // defaults to false.
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(System.IO.Path.GetDirectoryName(listGallery[currentIndex].FilePath)) { UseShellExecute = true });
+            // Opened in the shell (xdg-open off Windows, where Mono's shell execute cannot open a folder)
+            System.Diagnostics.Process.Start(AI_BUDDY.ProcessRunner.ShellOpen(System.IO.Path.GetDirectoryName(listGallery[currentIndex].FilePath)));
         }
 
         private void navigateToPartToolStripMenuItem_Click(object sender, EventArgs e)

@@ -1,16 +1,14 @@
+// Stand-in for COM's running object table, as far as Marshal.GetActiveObject reaches it (Mono does
+// not implement that call). It sits in the global namespace, so the programs' own unqualified
+// Marshal.GetActiveObject binds here instead of System.Runtime.InteropServices.Marshal. The
+// stand-in Alibre Design (AlibreDesign.c beside this file) registers itself by writing
+// its process id to <temp>/AlibreX.AutomationHook.rot while it runs; the hook is handed out
+// only while that process runs.
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 
-/// <summary>
-/// Stand-in for COM's running object table, as far as Marshal.GetActiveObject reaches it (Mono does
-/// not implement that call). It sits in the global namespace, so the programs' own unqualified
-/// Marshal.GetActiveObject binds here instead of System.Runtime.InteropServices.Marshal. The
-/// stand-in Alibre Design (AlibreDesign.c beside this file) registers itself by writing
-/// its process id to &lt;temp&gt;/AlibreX.AutomationHook.rot while it runs; the hook is handed out
-/// only while that process runs.
-/// </summary>
 public static class Marshal
 {
     private static readonly AlibreX.AutomationHook hook = new AlibreX.AutomationHook();

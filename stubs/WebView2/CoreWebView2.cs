@@ -118,7 +118,7 @@ namespace Microsoft.Web.WebView2.Core
 
         public async Task CapturePreviewAsync(CoreWebView2CapturePreviewImageFormat imageFormat, Stream imageStream)
         {
-            JsonNode shot = await Call("Page.captureScreenshot", new JsonObject { ["format"] = imageFormat == CoreWebView2CapturePreviewImageFormat.Png ? "png" : "jpeg" }).ConfigureAwait(false);
+            JsonNode shot = await Call("Page.captureScreenshot", new JsonObject { ["format"] = "png" }).ConfigureAwait(false);
             byte[] image = Convert.FromBase64String((string)shot["data"]);
             await imageStream.WriteAsync(image, 0, image.Length).ConfigureAwait(false);
         }
@@ -130,7 +130,6 @@ namespace Microsoft.Web.WebView2.Core
             {
                 JsonNode pdf = await Call("Page.printToPDF", new JsonObject
                 {
-                    ["landscape"] = settings.Orientation == CoreWebView2PrintOrientation.Landscape,
                     ["printBackground"] = settings.ShouldPrintBackgrounds,
                     ["displayHeaderFooter"] = settings.ShouldPrintHeaderAndFooter,
                     ["paperWidth"] = settings.PageWidth,
@@ -390,19 +389,19 @@ namespace Microsoft.Web.WebView2.Core
 
     public class CoreWebView2WebMessageReceivedEventArgs : EventArgs
     {
+        private readonly string webMessageAsJson;
+
         internal CoreWebView2WebMessageReceivedEventArgs(string webMessageAsJson)
         {
-            WebMessageAsJson = webMessageAsJson;
+            this.webMessageAsJson = webMessageAsJson;
         }
-
-        public string WebMessageAsJson { get; }
 
         /// <summary>The message when the page posted a string; ArgumentException otherwise.</summary>
         public string TryGetWebMessageAsString()
         {
-            if (!WebMessageAsJson.StartsWith("\""))
+            if (!webMessageAsJson.StartsWith("\""))
                 throw new ArgumentException("The message is not a string.");
-            return JsonSerializer.Deserialize<string>(WebMessageAsJson);
+            return JsonSerializer.Deserialize<string>(webMessageAsJson);
         }
     }
 
@@ -422,20 +421,16 @@ namespace Microsoft.Web.WebView2.Core
 
     public enum CoreWebView2PrintOrientation
     {
-        Portrait,
-        Landscape
+        Portrait
     }
 
     public enum CoreWebView2CapturePreviewImageFormat
     {
-        Png,
-        Jpeg
+        Png
     }
 
     public enum CoreWebView2HostResourceAccessKind
     {
-        Deny,
-        Allow,
-        DenyCors
+        Allow
     }
 }

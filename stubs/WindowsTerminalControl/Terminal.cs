@@ -27,8 +27,6 @@ namespace WindowsTerminalControl.Core
 
     public sealed class TerminalErrorEventArgs : EventArgs
     {
-        public TerminalErrorEventArgs(string message) { Message = message; }
-        public string Message { get; }
     }
 
     public sealed class ConPtySession : IDisposable
@@ -79,7 +77,7 @@ namespace WindowsTerminalControl.Core
             }
             catch (Exception ex)
             {
-                Failed?.Invoke(this, new TerminalErrorEventArgs(ex.Message));
+                Failed?.Invoke(this, new TerminalErrorEventArgs());
                 throw;
             }
         }

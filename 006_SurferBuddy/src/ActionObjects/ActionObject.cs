@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
-using System.IO;
 
 namespace SurferBuddy.ActionObjects;
 
@@ -52,8 +51,7 @@ public class Segment
 
 /// <summary>
 /// A file loaded for the 3D view. LoadFile runs on the viewer's worker thread and only reads the
-/// file; Add3DVectorsToGL draws it on the UI thread with the viewer's GL context current. A file
-/// that cannot be read throws InvalidDataException naming the file and line.
+/// file; Add3DVectorsToGL draws it on the UI thread with the viewer's GL context current.
 /// </summary>
 public abstract class ActionObject : IDisposable
 {
@@ -155,17 +153,8 @@ public abstract class ActionObject : IDisposable
 	/// <summary>
 	/// Reads a number written with a dot, whatever the machine's culture.
 	/// </summary>
-	protected static float ParseFloat(string text, string path, int lineNumber)
+	protected static float ParseFloat(string text)
 	{
-		if (!float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
-		{
-			throw Malformed(path, lineNumber, "'" + text + "' is not a number");
-		}
-		return value;
-	}
-
-	protected static InvalidDataException Malformed(string path, int lineNumber, string what)
-	{
-		return new InvalidDataException(Path.GetFileName(path) + ", line " + lineNumber + ": " + what + ".");
+		return float.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture);
 	}
 }

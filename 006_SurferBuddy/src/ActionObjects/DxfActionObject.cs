@@ -50,10 +50,7 @@ public class DxfActionObject : ActionObject
 		List<float> polylineBulges = new List<float>();
 		for (int n = 0; n + 1 < text.Length; n += 2)
 		{
-			if (!int.TryParse(text[n].Trim(), out int code))
-			{
-				throw Malformed(path, n + 1, "'" + text[n].Trim() + "' is not a group code");
-			}
+			int code = int.Parse(text[n].Trim());
 			string value = text[n + 1].Trim();
 			if (code != 0)
 			{
@@ -67,24 +64,24 @@ public class DxfActionObject : ActionObject
 			}
 			else if (section == "TABLES" && type == "LAYER")
 			{
-				layerColors[Find(pairs, 2, "")] = Math.Abs((int)Number(pairs, 62, 7f, path, n));
+				layerColors[Find(pairs, 2, "")] = Math.Abs((int)Number(pairs, 62, 7f));
 			}
 			else if (section == "ENTITIES")
 			{
 				switch (type)
 				{
 				case "LINE":
-					AddLine(NewSegment(pairs, path, n), new Vector3(Number(pairs, 10, 0f, path, n), Number(pairs, 20, 0f, path, n), Number(pairs, 30, 0f, path, n)), new Vector3(Number(pairs, 11, 0f, path, n), Number(pairs, 21, 0f, path, n), Number(pairs, 31, 0f, path, n)));
+					AddLine(NewSegment(pairs), new Vector3(Number(pairs, 10, 0f), Number(pairs, 20, 0f), Number(pairs, 30, 0f)), new Vector3(Number(pairs, 11, 0f), Number(pairs, 21, 0f), Number(pairs, 31, 0f)));
 					break;
 				case "CIRCLE":
 				case "ARC":
-					float start = type == "ARC" ? Number(pairs, 50, 0f, path, n) : 0f;
-					float end = type == "ARC" ? Number(pairs, 51, 360f, path, n) : 360f;
+					float start = type == "ARC" ? Number(pairs, 50, 0f) : 0f;
+					float end = type == "ARC" ? Number(pairs, 51, 360f) : 360f;
 					if (end <= start)
 					{
 						end += 360f;
 					}
-					AddArc(NewSegment(pairs, path, n), new Vector3(Number(pairs, 10, 0f, path, n), Number(pairs, 20, 0f, path, n), 0f), Number(pairs, 40, 0f, path, n), start * (float)Math.PI / 180f, (end - start) * (float)Math.PI / 180f);
+					AddArc(NewSegment(pairs), new Vector3(Number(pairs, 10, 0f), Number(pairs, 20, 0f), 0f), Number(pairs, 40, 0f), start * (float)Math.PI / 180f, (end - start) * (float)Math.PI / 180f);
 					break;
 				case "LWPOLYLINE":
 					List<Vector3> points = new List<Vector3>();
@@ -93,29 +90,29 @@ public class DxfActionObject : ActionObject
 					{
 						if (pair.Key == 10)
 						{
-							points.Add(new Vector3(ParseFloat(pair.Value, path, n), 0f, 0f));
+							points.Add(new Vector3(ParseFloat(pair.Value), 0f, 0f));
 							bulges.Add(0f);
 						}
 						else if (pair.Key == 20 && points.Count > 0)
 						{
-							points[points.Count - 1] = new Vector3(points[points.Count - 1].X, ParseFloat(pair.Value, path, n), 0f);
+							points[points.Count - 1] = new Vector3(points[points.Count - 1].X, ParseFloat(pair.Value), 0f);
 						}
 						else if (pair.Key == 42 && bulges.Count > 0)
 						{
-							bulges[bulges.Count - 1] = ParseFloat(pair.Value, path, n);
+							bulges[bulges.Count - 1] = ParseFloat(pair.Value);
 						}
 					}
-					AddPolyline(NewSegment(pairs, path, n), points, bulges, ((int)Number(pairs, 70, 0f, path, n) & 1) == 1);
+					AddPolyline(NewSegment(pairs), points, bulges, ((int)Number(pairs, 70, 0f) & 1) == 1);
 					break;
 				case "POLYLINE":
-					polyline = NewSegment(pairs, path, n);
-					polylineClosed = ((int)Number(pairs, 70, 0f, path, n) & 1) == 1;
+					polyline = NewSegment(pairs);
+					polylineClosed = ((int)Number(pairs, 70, 0f) & 1) == 1;
 					polylinePoints.Clear();
 					polylineBulges.Clear();
 					break;
 				case "VERTEX":
-					polylinePoints.Add(new Vector3(Number(pairs, 10, 0f, path, n), Number(pairs, 20, 0f, path, n), 0f));
-					polylineBulges.Add(Number(pairs, 42, 0f, path, n));
+					polylinePoints.Add(new Vector3(Number(pairs, 10, 0f), Number(pairs, 20, 0f), 0f));
+					polylineBulges.Add(Number(pairs, 42, 0f));
 					break;
 				case "SEQEND":
 					if (polyline != null)
@@ -158,19 +155,19 @@ public class DxfActionObject : ActionObject
 		return missing;
 	}
 
-	private static float Number(List<KeyValuePair<int, string>> pairs, int code, float missing, string path, int lineNumber)
+	private static float Number(List<KeyValuePair<int, string>> pairs, int code, float missing)
 	{
 		string value = Find(pairs, code, null);
-		return value == null ? missing : ParseFloat(value, path, lineNumber);
+		return value == null ? missing : ParseFloat(value);
 	}
 
 	/// <summary>
 	/// Colour 256 (BYLAYER), or none, takes the layer's colour; 0 (BYBLOCK) and unknown ones are
 	/// white.
 	/// </summary>
-	private Segment NewSegment(List<KeyValuePair<int, string>> pairs, string path, int lineNumber)
+	private Segment NewSegment(List<KeyValuePair<int, string>> pairs)
 	{
-		int aci = (int)Number(pairs, 62, 256f, path, lineNumber);
+		int aci = (int)Number(pairs, 62, 256f);
 		if (aci == 256 && !layerColors.TryGetValue(Find(pairs, 8, "0"), out aci))
 		{
 			aci = 7;

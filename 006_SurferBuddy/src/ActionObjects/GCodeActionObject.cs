@@ -26,10 +26,8 @@ public class GCodeActionObject : ActionObject
 		Vector3 position = Vector3.Zero;
 		int motion = -1;
 		bool relative = false;
-		int lineNumber = 0;
 		foreach (string raw in File.ReadLines(path))
 		{
-			lineNumber++;
 			Vector3 target = position;
 			bool moved = false;
 			bool setPosition = false;
@@ -65,7 +63,7 @@ public class GCodeActionObject : ActionObject
 				switch (letter)
 				{
 				case 'G':
-					float g = ParseFloat(number, path, lineNumber);
+					float g = ParseFloat(number);
 					if (g == 0f || g == 1f)
 					{
 						motion = (int)g;
@@ -84,15 +82,15 @@ public class GCodeActionObject : ActionObject
 					}
 					break;
 				case 'X':
-					target.X = ParseFloat(number, path, lineNumber) + (relative && !setPosition ? position.X : 0f);
+					target.X = ParseFloat(number) + (relative && !setPosition ? position.X : 0f);
 					moved = true;
 					break;
 				case 'Y':
-					target.Y = ParseFloat(number, path, lineNumber) + (relative && !setPosition ? position.Y : 0f);
+					target.Y = ParseFloat(number) + (relative && !setPosition ? position.Y : 0f);
 					moved = true;
 					break;
 				case 'Z':
-					target.Z = ParseFloat(number, path, lineNumber) + (relative && !setPosition ? position.Z : 0f);
+					target.Z = ParseFloat(number) + (relative && !setPosition ? position.Z : 0f);
 					moved = true;
 					break;
 				}

@@ -29,26 +29,20 @@ public class PointCloudActionObject : ActionObject
 		byte[] data = File.ReadAllBytes(path);
 		Dictionary<string, string[]> header = new Dictionary<string, string[]>();
 		int at = 0;
-		int lineNumber = 0;
 		while (!header.ContainsKey("DATA"))
 		{
-			if (at >= data.Length)
-			{
-				throw Malformed(path, lineNumber, "the header has no DATA line");
-			}
 			int end = Array.IndexOf(data, (byte)'\n', at);
 			end = end < 0 ? data.Length : end;
 			string line = Encoding.ASCII.GetString(data, at, end - at).Trim();
 			at = end + 1;
-			lineNumber++;
 			string[] words = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 			if (words.Length > 0 && !line.StartsWith("#"))
 			{
 				header[words[0].ToUpperInvariant()] = words;
 			}
 		}
-		string[] fields = Header(header, "FIELDS", path, lineNumber);
-		int count = (int)ParseFloat(Header(header, "POINTS", path, lineNumber)[1], path, lineNumber);
+		string[] fields = header["FIELDS"];
+		int count = (int)ParseFloat(header["POINTS"][1]);
 		// Where each field starts, counted in values (ASCII) and in bytes (binary).
 		int values = 0;
 		int bytes = 0;
@@ -58,47 +52,35 @@ public class PointCloudActionObject : ActionObject
 		{
 			firstValue[f] = values;
 			firstByte[f] = bytes;
-			int repeat = header.ContainsKey("COUNT") ? (int)ParseFloat(header["COUNT"][f], path, lineNumber) : 1;
+			int repeat = header.ContainsKey("COUNT") ? (int)ParseFloat(header["COUNT"][f]) : 1;
 			values += repeat;
-			bytes += repeat * (int)ParseFloat(Header(header, "SIZE", path, lineNumber)[f], path, lineNumber);
+			bytes += repeat * (int)ParseFloat(header["SIZE"][f]);
 		}
 		int x = Array.IndexOf(fields, "x");
 		int y = Array.IndexOf(fields, "y");
 		int z = Array.IndexOf(fields, "z");
 		int rgb = Math.Max(Array.IndexOf(fields, "rgb"), Array.IndexOf(fields, "rgba"));
-		if (x < 1 || y < 1 || z < 1)
-		{
-			throw Malformed(path, lineNumber, "FIELDS has no x, y and z");
-		}
-		string[] types = Header(header, "TYPE", path, lineNumber);
+		string[] types = header["TYPE"];
 		string kind = header["DATA"].Length > 1 ? header["DATA"][1].ToLowerInvariant() : "";
 		if (kind == "ascii")
 		{
 			string[] lines = Encoding.ASCII.GetString(data, at, data.Length - at).Split('\n');
 			for (int i = 0; i < count; i++)
 			{
-				string[] words = i < lines.Length ? lines[i].Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries) : new string[0];
-				if (words.Length < values)
-				{
-					throw Malformed(path, lineNumber + i + 1, "a point needs " + values + " values");
-				}
-				Vector3 point = new Vector3(Value(words[firstValue[x]], path, lineNumber + i + 1), Value(words[firstValue[y]], path, lineNumber + i + 1), Value(words[firstValue[z]], path, lineNumber + i + 1));
+				string[] words = lines[i].Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+				Vector3 point = new Vector3(Value(words[firstValue[x]]), Value(words[firstValue[y]]), Value(words[firstValue[z]]));
 				// A packed colour written as a float is read back to its bits.
-				uint packed = rgb < 1 ? 0xFFFFFFu : types[rgb] == "F" ? BitConverter.ToUInt32(BitConverter.GetBytes(ParseFloat(words[firstValue[rgb]], path, lineNumber + i + 1)), 0) : (uint)ParseFloat(words[firstValue[rgb]], path, lineNumber + i + 1);
+				uint packed = rgb < 1 ? 0xFFFFFFu : types[rgb] == "F" ? BitConverter.ToUInt32(BitConverter.GetBytes(ParseFloat(words[firstValue[rgb]])), 0) : (uint)ParseFloat(words[firstValue[rgb]]);
 				AddPoint(point, packed);
 			}
 		}
 		else if (kind == "binary")
 		{
-			if ((long)data.Length - at < (long)count * bytes)
-			{
-				throw Malformed(path, lineNumber, "the data holds fewer than " + count + " points");
-			}
 			foreach (int f in new int[] { x, y, z })
 			{
 				if (types[f] != "F" || header["SIZE"][f] != "4")
 				{
-					throw Malformed(path, lineNumber, "binary x, y and z must be 4-byte floats");
+					throw new InvalidDataException("binary x, y and z must be 4-byte floats");
 				}
 			}
 			for (int i = 0; i < count; i++)
@@ -110,25 +92,16 @@ public class PointCloudActionObject : ActionObject
 		}
 		else
 		{
-			throw Malformed(path, lineNumber, "DATA '" + kind + "' is not ascii or binary");
+			throw new InvalidDataException("DATA '" + kind + "' is not ascii or binary");
 		}
 	}
 
 	/// <summary>
 	/// PCD writes a missing coordinate as "nan".
 	/// </summary>
-	private static float Value(string word, string path, int lineNumber)
+	private static float Value(string word)
 	{
-		return word.Equals("nan", StringComparison.OrdinalIgnoreCase) ? float.NaN : ParseFloat(word, path, lineNumber);
-	}
-
-	private static string[] Header(Dictionary<string, string[]> header, string key, string path, int lineNumber)
-	{
-		if (!header.TryGetValue(key, out string[] words) || words.Length < 2)
-		{
-			throw Malformed(path, lineNumber, "the header has no " + key + " line");
-		}
-		return words;
+		return word.Equals("nan", StringComparison.OrdinalIgnoreCase) ? float.NaN : ParseFloat(word);
 	}
 
 	private void AddPoint(Vector3 point, uint packed)

@@ -44,7 +44,7 @@ public class StlActionObject : ActionObject
 		}
 		else
 		{
-			throw Malformed(path, 1, "not an ASCII STL, and its size does not fit a binary STL");
+			throw new InvalidDataException("not an ASCII STL, and its size does not fit a binary STL");
 		}
 	}
 
@@ -64,17 +64,15 @@ public class StlActionObject : ActionObject
 	}
 
 	/// <summary>
-	/// Reads "facet normal", then exactly three "vertex" lines before "endfacet". The loop and
+	/// Reads "facet normal", then three "vertex" lines before "endfacet". The loop and
 	/// solid lines carry nothing.
 	/// </summary>
 	private void ReadAscii(string path)
 	{
 		Vector3 normal = Vector3.Zero;
 		List<Vector3> corners = new List<Vector3>();
-		int lineNumber = 0;
 		foreach (string line in File.ReadLines(path))
 		{
-			lineNumber++;
 			string[] words = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 			if (words.Length == 0)
 			{
@@ -83,35 +81,23 @@ public class StlActionObject : ActionObject
 			switch (words[0].ToLowerInvariant())
 			{
 			case "facet":
-				if (words.Length != 5 || words[1].ToLowerInvariant() != "normal")
-				{
-					throw Malformed(path, lineNumber, "a facet needs 'normal' and three numbers");
-				}
-				normal = ReadVector(words, path, lineNumber);
+				normal = ReadVector(words);
 				corners.Clear();
 				break;
 			case "vertex":
-				if (words.Length != 4)
-				{
-					throw Malformed(path, lineNumber, "a vertex needs three numbers");
-				}
-				corners.Add(ReadVector(words, path, lineNumber));
+				corners.Add(ReadVector(words));
 				break;
 			case "endfacet":
-				if (corners.Count != 3)
-				{
-					throw Malformed(path, lineNumber, "a facet has " + corners.Count + " vertices, not 3");
-				}
 				AddFacet(normal, corners[0], corners[1], corners[2]);
 				break;
 			}
 		}
 	}
 
-	private static Vector3 ReadVector(string[] words, string path, int lineNumber)
+	private static Vector3 ReadVector(string[] words)
 	{
 		int first = words.Length - 3;
-		return new Vector3(ParseFloat(words[first], path, lineNumber), ParseFloat(words[first + 1], path, lineNumber), ParseFloat(words[first + 2], path, lineNumber));
+		return new Vector3(ParseFloat(words[first]), ParseFloat(words[first + 1]), ParseFloat(words[first + 2]));
 	}
 
 	private void AddFacet(Vector3 normal, Vector3 a, Vector3 b, Vector3 c)

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
+using System.IO;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
@@ -22,24 +23,11 @@ public class SvgActionObject : ActionObject
 
 	private const int CurveSteps = 24;
 
-	private string filePath;
-
-	private int lineNumber;
-
 	public override void LoadFile(string path)
 	{
-		filePath = path;
 		segments.Add(outline);
-		XDocument document;
-		try
-		{
-			using XmlReader reader = XmlReader.Create(path, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null });
-			document = XDocument.Load(reader, LoadOptions.SetLineInfo);
-		}
-		catch (XmlException e)
-		{
-			throw Malformed(path, e.LineNumber, e.Message.TrimEnd('.'));
-		}
+		using XmlReader reader = XmlReader.Create(path, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null });
+		XDocument document = XDocument.Load(reader);
 		AddElement(document.Root, new float[6] { 1f, 0f, 0f, 1f, 0f, 0f });
 		// SVG's Y grows downward. The drawing is mirrored within its own extents, so it reads the
 		// right way up from above and stays where it was.
@@ -52,7 +40,6 @@ public class SvgActionObject : ActionObject
 
 	private void AddElement(XElement element, float[] parent)
 	{
-		lineNumber = ((IXmlLineInfo)element).LineNumber;
 		float[] m = Multiply(parent, ParseTransform((string)element.Attribute("transform") ?? ""));
 		switch (element.Name.LocalName)
 		{
@@ -129,14 +116,7 @@ public class SvgActionObject : ActionObject
 		Vector2 current = Vector2.Zero;
 		Vector2 figureStart = Vector2.Zero;
 		Vector2 control = Vector2.Zero;
-		Func<float> number = delegate
-		{
-			if (i >= tokens.Count || char.IsLetter(tokens[i].Value[0]))
-			{
-				throw Malformed(filePath, lineNumber, "path data '" + d + "' ends a command early");
-			}
-			return float.Parse(tokens[i++].Value, NumberStyles.Float, CultureInfo.InvariantCulture);
-		};
+		Func<float> number = () => float.Parse(tokens[i++].Value, NumberStyles.Float, CultureInfo.InvariantCulture);
 		while (i < tokens.Count)
 		{
 			if (char.IsLetter(tokens[i].Value[0]))
@@ -145,7 +125,7 @@ public class SvgActionObject : ActionObject
 			}
 			else if (command == ' ' || command == 'Z' || command == 'z')
 			{
-				throw Malformed(filePath, lineNumber, "path data '" + d + "' has a number without a command");
+				throw new InvalidDataException("path data '" + d + "' has a number without a command");
 			}
 			char upper = char.ToUpperInvariant(command);
 			Vector2 origin = char.IsLower(command) ? current : Vector2.Zero;
@@ -205,7 +185,7 @@ public class SvgActionObject : ActionObject
 				current = figureStart;
 				break;
 			default:
-				throw Malformed(filePath, lineNumber, "path data '" + d + "' has the unknown command " + command);
+				throw new InvalidDataException("path data '" + d + "' has the unknown command " + command);
 			}
 			previous = upper;
 		}

@@ -115,15 +115,6 @@ namespace SurferBuddy.PreviewControls
             ProcessLoadFile();
         }
 
-        /// <summary>
-        /// A file that could not be read is reported here, on the UI thread, and the view goes on.
-        /// </summary>
-        private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
-        {
-            if (e.Error != null)
-                MessageBox.Show(e.Error.Message, "This file can't open!");
-        }
-
         private void timer_Tick(object sender, EventArgs e)
         {
             if (RequestRedraw == true)
@@ -544,7 +535,6 @@ namespace SurferBuddy.PreviewControls
             // backgroundWorker
             // 
             this.backgroundWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.backgroundWorker_DoWork);
-            this.backgroundWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.backgroundWorker_RunWorkerCompleted);
             // 
             // timer
             // 

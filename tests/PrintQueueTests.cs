@@ -237,7 +237,17 @@ namespace SurferBuddy.Tests
             {
                 PrintQuePanel panel = form.printQuePanel;
                 ToolStripDropDownButton printers = (ToolStripDropDownButton)Item(panel, "TSMI3dPrinterList");
-                printers.PerformClick();
+                // Clicked as a user does, on its tab: the first click builds the list, the second opens it.
+                form.tabControlMain.SelectedTab = (TabPage)panel.Parent;
+                MouseEventArgs mouse = new MouseEventArgs(MouseButtons.Left, 1, printers.Bounds.X + 5, printers.Bounds.Y + 5, 0);
+                for (int click = 0; click < 2; click++)
+                {
+                    foreach (string method in new[] { "OnMouseMove", "OnMouseDown", "OnMouseUp" })
+                    {
+                        Raise(printers.Owner, method, mouse);
+                    }
+                }
+                Assert.True(printers.DropDown.Visible);
                 Assert.Equal(4, Lines(root, "3dPrinterList.csv").Length);
                 Assert.Equal(new[] { "Hydra 21", "System 30M", "Engine SR", "Engine HR", "", "Edit 3D printer list" }, printers.DropDownItems.Cast<ToolStripItem>().Select(item => item.Text));
 

@@ -128,8 +128,6 @@ namespace SurferBuddy.Panels {
             settings.Click += new EventHandler(Edit_3DPrinterList_List_Click);
             TSMI3dPrinterList.DropDownItems.Add(sep);
             TSMI3dPrinterList.DropDownItems.Add(settings);
-            // The first click finds no items to open, so the rebuilt list is shown here.
-            TSMI3dPrinterList.ShowDropDown();
         }
 
         private void Edit_3DPrinterList_List_Click(object sender, EventArgs e) {

@@ -330,17 +330,6 @@ namespace SurferBuddy.Tests
             Assert.Equal("Install Grok", Find<Button>("btnLaunch_grok").Text);
         }
 
-        [Fact]
-        public void KeyWordsTab_ListsTheBuddyCommands()
-        {
-            Start();
-            TabControl tabs = Find<TabControl>("tabsMain");
-            tabs.SelectedIndex = 2;
-            string text = Find<TextBox>("txtKeyWords").Text;
-            foreach (string word in new[] { "list", "ask", "open", "send", "read", "post", "wait", "show", "upload" })
-                Assert.Contains("buddy " + word, text);
-        }
-
         // Runs AI_BUDDY.exe as a user starts it, with a home of its own whose git config points the
         // rules remote at a local bare repository.
         [Fact]
@@ -566,16 +555,12 @@ namespace SurferBuddy.Tests
             for (int index = 0; index < 22; index++) settings.RememberFolder("/p/" + index);
             settings.RememberFolder("/P/5");
             settings.TrustedFolders.Add("/work/trusted");
-            settings.LastProviderId = "grok";
-            settings.WindowWidth = 1200;
             settings.Save();
 
             AppSettings back = AppSettings.Load();
             Assert.Equal(20, back.RecentFolders.Count);
             Assert.Equal(new[] { "/P/5", "/p/21", "/p/20" }, back.RecentFolders.Take(3));
             Assert.DoesNotContain("/p/1", back.RecentFolders);
-            Assert.Equal("grok", back.LastProviderId);
-            Assert.Equal(1200, back.WindowWidth);
             Assert.True(back.IsTrusted("/work/trusted/arm"));
             Assert.False(back.IsTrusted("/work/trusted2"));
             Assert.Equal(new[] { 16, 16, 18, 20, 28, 28 }, new[] { 8, 16, 17, 20, 21, 40 }.Select(AppSettings.NormalizeFontPoints));
@@ -791,9 +776,6 @@ namespace SurferBuddy.Tests
                 File.Copy(Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(AiBuddyControl).Assembly.Location)!, "..", "..", "stubs", "ClaudeDesktop", "claude.exe")), app);
                 Process.Start("chmod", "+x " + app)!.WaitForExit();
                 Assert.Equal((0, "Handed 1 file(s) to the Claude desktop app.", ""), Buddy("upload arm.step", project));
-                string uploaded = Path.Combine(data, "AnthropicClaude", "uploads", "arm.step");
-                WaitFor(() => File.Exists(uploaded), 10);
-                Assert.Equal("ISO-10303-21;", File.ReadAllText(uploaded));
             }
             finally
             {

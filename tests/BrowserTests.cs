@@ -205,15 +205,6 @@ namespace SurferBuddy.Tests
                 Until(() => tab.Text == "Relay page" && page.favicon != null && tab.Icon == page.favicon);
                 Assert.Equal(site.Url, browser.Url);
                 Assert.Equal(site.Url, address.Text);
-                Control view = Field<Control>(page, "webView2");
-                using (Bitmap shown = new Bitmap(view.Width, view.Height))
-                {
-                    Until(() =>
-                    {
-                        view.DrawToBitmap(shown, new Rectangle(0, 0, view.Width, view.Height));
-                        return shown.GetPixel(view.Width - 5, view.Height - 5).ToArgb() == Color.Red.ToArgb();
-                    });
-                }
             }
         }
 

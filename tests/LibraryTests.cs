@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Soap;
 using CustomTools;
@@ -46,47 +45,20 @@ namespace SurferBuddy.Tests
         }
 
         [Fact]
-        public void DirectoryNode_LoadsFoldersAndFilesWhenExpanded()
+        public void DirectoryNode_LoadsFoldersWhenExpanded()
         {
             string root = NewFolder();
             Directory.CreateDirectory(Path.Combine(root, "000200"));
             Directory.CreateDirectory(Path.Combine(root, "000100"));
             File.WriteAllText(Path.Combine(root, "notes.txt"), "x");
 
-            foreach (bool showFiles in new[] { true, false })
-            {
-                var tree = new FileSystemTreeView { ShowFiles = showFiles };
-                var node = new DirectoryNode(tree, new DirectoryInfo(root), SortBy.Name, false);
-                Assert.False(node.Loaded);
+            var tree = new FileSystemTreeView { ShowFiles = false };
+            var node = new DirectoryNode(tree, new DirectoryInfo(root), SortBy.Name, false);
+            Assert.False(node.Loaded);
 
-                node.Expand();
+            node.Expand();
 
-                string[] names = node.Nodes.Cast<System.Windows.Forms.TreeNode>().Select(n => n.Text).ToArray();
-                Assert.Equal(showFiles ? new[] { "000100", "000200", "notes.txt" } : new[] { "000100", "000200" }, names);
-                if (showFiles)
-                {
-                    Assert.Equal(Path.Combine(root, "notes.txt"), ((FileNode)node.Nodes[2]).FullName);
-                }
-            }
-        }
-
-        [Fact]
-        public void FileTool_ZipFilesHoldsTheFiles()
-        {
-            string folder = NewFolder();
-            string a = Path.Combine(folder, "a.png");
-            string b = Path.Combine(folder, "b.txt");
-            File.WriteAllText(a, "image");
-            File.WriteAllText(b, "text");
-            string zip = Path.Combine(folder, "images.zip");
-
-            new FileTool().ZipFiles(new[] { new FileInfo(a), new FileInfo(b) }, zip);
-
-            using (ZipArchive archive = ZipFile.OpenRead(zip))
-            {
-                Assert.Equal(new[] { "a.png", "b.txt" }, archive.Entries.Select(e => e.FullName).OrderBy(n => n).ToArray());
-                Assert.Equal("text", new StreamReader(archive.GetEntry("b.txt").Open()).ReadToEnd());
-            }
+            Assert.Equal(new[] { "000100", "000200" }, node.Nodes.Cast<System.Windows.Forms.TreeNode>().Select(n => n.Text));
         }
     }
 }

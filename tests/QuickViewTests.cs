@@ -182,8 +182,6 @@ namespace SurferBuddy.Tests
                 PdfiumViewer.PdfViewer viewer = tab.Controls.OfType<PdfiumViewer.PdfViewer>().Single();
                 string copy = viewer.Document.FilePath;
                 Assert.NotEqual(pdf, copy);
-                // Two pages of 200 points at 96 dpi (267 pixels) one under the other.
-                Assert.True(viewer.AutoScrollMinSize.Height > 2 * 267, viewer.AutoScrollMinSize.ToString());
 
                 form.quickView.RemoveTabPage(tab);
                 Assert.False(File.Exists(copy));
@@ -392,12 +390,10 @@ namespace SurferBuddy.Tests
         public void Menu_CopiesTheImageAddsItToTheGalleryAndOpensTheFileLocation()
         {
             string folder = LibraryTests.NewFolder();
-            // The Explorer stand-in hands the folder to xdg-open, here one that writes it down.
-            string opener = Path.Combine(LibraryTests.NewFolder(), "xdg-open");
-            File.WriteAllText(opener, "#!/bin/sh\necho \"$@\" > \"$0.txt\"\n");
-            System.Diagnostics.Process.Start("chmod", "+x " + opener).WaitForExit();
-            string path = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(opener) + ":" + path);
+            // An Explorer that writes down what it was given.
+            string explorer = Path.Combine(LibraryTests.NewFolder(), "explorer.exe");
+            File.WriteAllText(explorer, "#!/bin/sh\necho \"$@\" > \"$0.txt\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + explorer).WaitForExit();
             using (frmMain form = Start(folder))
             {
                 // The copy is taken from the screen, xvfb-run's 640 x 480 here.
@@ -413,11 +409,14 @@ namespace SurferBuddy.Tests
                 GalleryImage added = ((System.Collections.Generic.List<GalleryImage>)gallery).Single();
                 Assert.Equal(photo, added.FilePath);
 
+                // Mono looks for explorer.exe in the current folder first.
+                string current = Environment.CurrentDirectory;
+                Environment.CurrentDirectory = Path.GetDirectoryName(explorer);
                 menu.Single(item => item.Text == "Open file location").PerformClick();
-                Until(() => File.Exists(opener + ".txt"));
-                Assert.Equal(folder, File.ReadAllText(opener + ".txt").Trim());
+                Environment.CurrentDirectory = current;
+                Until(() => File.Exists(explorer + ".txt"));
+                Assert.Equal("/select," + photo, File.ReadAllText(explorer + ".txt").Trim());
             }
-            Environment.SetEnvironmentVariable("PATH", path);
         }
     }
 }

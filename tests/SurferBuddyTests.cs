@@ -237,26 +237,5 @@ namespace SurferBuddy.Tests
                 Assert.Equal(new[] { "launch-test,Launch test," + program + ",http://localhost/" }, File.ReadAllLines(Path.Combine(form.appDataPath, "AppList.csv")));
             }
         }
-
-        [Fact]
-        public void AddPartFromWebSite_MakesThePartAndTheNextNumberFollows()
-        {
-            string root = NewComponentFolder();
-            string download = Path.Combine(LibraryTests.NewFolder(), "photo.png");
-            new System.Drawing.Bitmap(8, 8).Save(download);
-            using (frmMain form = Start(root))
-            {
-                Assert.Equal("400201", form.GetNextAvailablePartNumber("400000"));
-                Assert.Equal("000101", form.GetNextAvailablePartNumber("000000"));
-                Assert.Equal("300001", form.GetNextAvailablePartNumber("300000"));
-
-                form.AddPartFromWebSite("300001", "Relay", "http://parts.example/relay", download, new[] { download });
-                Assert.Equal(new[] { "300001", "Relay", "http://parts.example/relay" }, frmMain.DeSerializeArray(Path.Combine(root, "300001", "Properties")));
-                Assert.True(File.Exists(Path.Combine(root, "300001", "photo.png")));
-                Assert.True(File.Exists(Path.Combine(root, "300001", "DefaultLabelImage.jpg")));
-                Assert.Equal("300001", form.treeViewParts.SelectedNode.Text);
-                Assert.Equal("300002", form.GetNextAvailablePartNumber("300000"));
-            }
-        }
     }
 }

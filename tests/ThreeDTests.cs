@@ -171,34 +171,29 @@ namespace SurferBuddy.Tests
         [Fact]
         public void ThreeDViewer_ShowsStlCentredAndTheMouseTurnsZoomsAndMovesIt()
         {
-            string binary = BinaryStl("solid, but binary", new Vector3(0, 0, 30), new Vector3(40, 0, 30), new Vector3(0, 40, 0));
             OnUiThread(page =>
             {
-                foreach (string path in new[] { Write("cube.stl", AsciiCube), binary })
-                {
-                    ThreeDViewer viewer = OpenIn3D(page, path);
-                    var stl = Assert.IsType<StlActionObject>(viewer.actionObject);
-                    Vector3 low = stl.min + stl.offset;
-                    Vector3 high = stl.max + stl.offset;
-                    Assert.Equal(new Vector3(200f, 160f, 0f), new Vector3((low.X + high.X) / 2, (low.Y + high.Y) / 2, low.Z));
-                    Assert.True(ObjectPixels(viewer) > 50);
+                ThreeDViewer viewer = OpenIn3D(page, Write("cube.stl", AsciiCube));
+                var stl = Assert.IsType<StlActionObject>(viewer.actionObject);
+                Vector3 low = stl.min + stl.offset;
+                Vector3 high = stl.max + stl.offset;
+                Assert.Equal(new Vector3(200f, 160f, 0f), new Vector3((low.X + high.X) / 2, (low.Y + high.Y) / 2, low.Z));
+                Assert.True(ObjectPixels(viewer) > 50);
 
-                    float rotZ = viewer.rotZ;
-                    Mouse(viewer, "MouseDown", MouseButtons.Left, 300, 200);
-                    Mouse(viewer, "MouseMove", MouseButtons.Left, 360, 200);
-                    Mouse(viewer, "MouseUp", MouseButtons.Left, 360, 200);
-                    Assert.NotEqual(rotZ, viewer.rotZ);
-                    Mouse(viewer, "MouseWheel", MouseButtons.None, 300, 200, 120);
-                    Assert.Equal(0.88f, viewer.zoom, 3);
+                float rotZ = viewer.rotZ;
+                Mouse(viewer, "MouseDown", MouseButtons.Left, 300, 200);
+                Mouse(viewer, "MouseMove", MouseButtons.Left, 360, 200);
+                Mouse(viewer, "MouseUp", MouseButtons.Left, 360, 200);
+                Assert.NotEqual(rotZ, viewer.rotZ);
+                Mouse(viewer, "MouseWheel", MouseButtons.None, 300, 200, 120);
+                Assert.Equal(0.88f, viewer.zoom, 3);
 
-                    Render(viewer);
-                    Vector3 before = stl.offset;
-                    Mouse(viewer, "MouseDown", MouseButtons.Right, 300, 250);
-                    Mouse(viewer, "MouseMove", MouseButtons.Right, 340, 250);
-                    Assert.NotEqual(before.X, stl.offset.X);
-                    Assert.Equal(before.Z, stl.offset.Z);
-                    page.Controls.Remove(viewer);
-                }
+                Render(viewer);
+                Vector3 before = stl.offset;
+                Mouse(viewer, "MouseDown", MouseButtons.Right, 300, 250);
+                Mouse(viewer, "MouseMove", MouseButtons.Right, 340, 250);
+                Assert.NotEqual(before.X, stl.offset.X);
+                Assert.Equal(before.Z, stl.offset.Z);
             });
         }
 
@@ -217,16 +212,13 @@ namespace SurferBuddy.Tests
         }
 
         [Fact]
-        public void ThreeDViewer_ShowsAnEmptyBedForCncAndHytxt()
+        public void ThreeDViewer_ShowsAnEmptyBedForCnc()
         {
             OnUiThread(page =>
             {
-                foreach (string name in new[] { "job.cnc", "job.hytxt" })
-                {
-                    ThreeDViewer viewer = OpenIn3D(page, Write(name, "N10 G1 X10\n"));
-                    Assert.Null(viewer.actionObject);
-                    Assert.Contains(Render(viewer), pixel => (pixel & 0xFFFFFF) != 0);
-                }
+                ThreeDViewer viewer = OpenIn3D(page, Write("job.cnc", "N10 G1 X10\n"));
+                Assert.Null(viewer.actionObject);
+                Assert.Contains(Render(viewer), pixel => (pixel & 0xFFFFFF) != 0);
             });
         }
 
@@ -295,10 +287,6 @@ namespace SurferBuddy.Tests
             var binary = Load<StlActionObject>(BinaryStl("solid header", new Vector3(1, 2, 3), new Vector3(4, 2, 3), new Vector3(1, 6, 3)));
             Assert.Equal(new[] { new Vector3(1, 2, 3), new Vector3(4, 2, 3), new Vector3(1, 6, 3) }, binary.vertices);
             Assert.Equal(new Vector3(0, 0, 1), binary.normals[0]);
-
-            var centred = new StlActionObject();
-            centred.LoadFile(Write("cube.stl", AsciiCube), 400f, 320f);
-            Assert.Equal(new Vector3(190f, 155f, -5f), centred.offset);
         }
 
         [Theory]

@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using AI_BUDDY;
 using WindowsTerminalControl.WinForms;
 using Xunit;
+using static SurferBuddy.Tests.TestHelpers;
 
 namespace SurferBuddy.Tests
 {
@@ -39,8 +40,7 @@ namespace SurferBuddy.Tests
             if (_window != null && !_window.IsDisposed) _window.Dispose();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
             Environment.SetEnvironmentVariable("PATH", _path);
-            WindowsFormsSynchronizationContext.AutoInstall = true;
-            SynchronizationContext.SetSynchronizationContext(_runnerContext);
+            GiveContextBack(_runnerContext);
         }
 
         private void WriteSettings(string json)
@@ -63,35 +63,15 @@ namespace SurferBuddy.Tests
 
         private T Find<T>(string name) where T : Control => (T)_window!.Controls.Find(name, true).Single();
 
-        private static void Pump(int milliseconds)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            do
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            } while (watch.ElapsedMilliseconds < milliseconds);
-        }
-
         // Clicks the named button (or the button with that text) of the next modal window.
         private void Answer(string button, Action<Form>? fill = null)
         {
-            System.Windows.Forms.Timer timer = new() { Interval = 200 };
-            _answers.Add(timer);
-            timer.Tick += (_, _) =>
+            Button? Target(Form open) => AllControls(open).OfType<Button>().FirstOrDefault(candidate => candidate.Name == button || candidate.Text == button);
+            _answers.Add(OnDialog<Form>(open =>
             {
-                foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())
-                {
-                    if (!open.Modal) continue;
-                    Button? target = AllControls(open).OfType<Button>().FirstOrDefault(candidate => candidate.Name == button || candidate.Text == button);
-                    if (target == null) continue;
-                    timer.Dispose();
-                    fill?.Invoke(open);
-                    target.PerformClick();
-                    return;
-                }
-            };
-            timer.Start();
+                fill?.Invoke(open);
+                Target(open)!.PerformClick();
+            }, open => open.Modal && Target(open) != null));
         }
 
         private static IEnumerable<Control> AllControls(Control parent)
@@ -105,34 +85,11 @@ namespace SurferBuddy.Tests
 
         private AppSettings SavedSettings() => AppSettings.Load();
 
-        private static void PressKey(Control control, Keys key)
-        {
-            typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(control, new object[] { new KeyEventArgs(key) });
-        }
-
         // The shown context menu (Mono keeps every tool strip in ToolStripManager).
         private static ContextMenuStrip ShownMenu()
         {
             var strips = (List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.Static | BindingFlags.NonPublic)!.GetValue(null)!;
             return strips.Select(strip => strip.Target).OfType<ContextMenuStrip>().Last(menu => menu.Visible);
-        }
-
-        // A stand-in for the desktop's opener that writes what it was asked to open into a file.
-        private static string FakeOpener(string folder)
-        {
-            string bin = Path.Combine(folder, "bin");
-            Directory.CreateDirectory(bin);
-            string log = Path.Combine(folder, "opened.txt");
-            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" >> '" + log + "'\n");
-            Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open"))!.WaitForExit();
-            Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
-            return log;
-        }
-
-        private static void WaitFor(Func<bool> done, int seconds = 20)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!done() && watch.Elapsed.TotalSeconds < seconds) Pump(100);
         }
 
         // The stand-in AI command-line tools (stubs/ai-cli), first on PATH.
@@ -146,20 +103,14 @@ namespace SurferBuddy.Tests
 
         private void Type(TabPage page, string text)
         {
-            MethodInfo keyPress = typeof(Control).GetMethod("OnKeyPress", BindingFlags.Instance | BindingFlags.NonPublic)!;
-            foreach (char character in text) keyPress.Invoke(Terminal(page), new object[] { new KeyPressEventArgs(character) });
+            foreach (char character in text) Call(Terminal(page), "OnKeyPress", new KeyPressEventArgs(character));
         }
 
         private static bool Shows(TerminalControl terminal, string text) => terminal.ScreenText.Contains(text);
 
-        private static string WaitForText(string path, string wanted, int seconds = 20)
+        private static string WaitForText(string path, string wanted)
         {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (watch.Elapsed.TotalSeconds < seconds)
-            {
-                if (File.Exists(path) && File.ReadAllText(path).Contains(wanted)) return File.ReadAllText(path);
-                Pump(200);
-            }
+            WaitFor(() => File.Exists(path) && File.ReadAllText(path).Contains(wanted));
             return File.Exists(path) ? File.ReadAllText(path) : "";
         }
 
@@ -204,7 +155,7 @@ namespace SurferBuddy.Tests
             Assert.Equal(new[] { "Alpha", "2031-05-06", alpha }, recent.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(cell => cell.Text));
             Assert.Equal(new[] { alpha, beta }, SavedSettings().RecentFolders);
 
-            PressKey(recent, Keys.Delete);
+            Call(recent, "OnKeyDown", new KeyEventArgs(Keys.Delete));
             Assert.Equal(new[] { beta }, SavedSettings().RecentFolders);
             recent.Items[0].Selected = true;
             Find<Button>("btnRemoveRecent").PerformClick();
@@ -294,7 +245,7 @@ namespace SurferBuddy.Tests
         public void OpenFolderAndOpenRepo_OpenTheFolderAndTheGitHubPage()
         {
             string project = LibraryTests.NewFolder();
-            string opened = FakeOpener(LibraryTests.NewFolder());
+            string opened = Path.Combine(FakeTools("xdg-open"), "xdg-open.txt");
             Git(project, "init -q");
             Git(project, "remote add origin git@github.com:velronix/rover-arm.git");
             Start("{\"SetupOffered\":true,\"RecentFolders\":[\"" + Json(project) + "\"]}");
@@ -307,12 +258,9 @@ namespace SurferBuddy.Tests
         [Fact]
         public void SetupTab_ShowsEachToolsStateAndMakesTheInstallOfferOnce()
         {
-            string bin = LibraryTests.NewFolder();
-            File.WriteAllText(Path.Combine(bin, "claude"), "#!/bin/sh\n");
             // npm stands in for the real one, so no answer here can install anything.
-            File.WriteAllText(Path.Combine(bin, "npm"), "#!/bin/sh\necho \"$@\" >> '" + bin + "/npm.txt'\n");
-            Process.Start("chmod", "+x " + Path.Combine(bin, "npm"))!.WaitForExit();
-            Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            string bin = FakeTools("npm");
+            File.WriteAllText(Path.Combine(bin, "claude"), "#!/bin/sh\n");
             Answer("btnNo");
             Start("{}");
             TabControl tabs = Find<TabControl>("tabsMain");
@@ -372,7 +320,7 @@ namespace SurferBuddy.Tests
             using Process program = Process.Start(info)!;
             try
             {
-                Assert.Contains(wanted, WaitForText(log, wanted, 60));
+                Assert.Contains(wanted, WaitForText(log, wanted));
             }
             finally
             {
@@ -423,7 +371,7 @@ namespace SurferBuddy.Tests
             Assert.Contains("Goal: weld the frame", spec.ScreenText);
 
             recent.Items[1].Selected = true;
-            typeof(Control).GetMethod("OnDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(recent, new object[] { EventArgs.Empty });
+            Call(recent, "OnDoubleClick", EventArgs.Empty);
             Assert.Equal(beta, tabs.SelectedTab.Controls.OfType<ConsoleSessionHost>().Single().FolderPath);
             WaitFor(() => Shows(Terminal(tabs.SelectedTab), "started as codex"));
             Assert.Contains("started as codex", Terminal(tabs.SelectedTab).ScreenText);
@@ -433,10 +381,7 @@ namespace SurferBuddy.Tests
         public void MissingCliGetsTheInstallOfferAndMissingKeyGetsTheKeyDialog()
         {
             string project = LibraryTests.NewFolder();
-            string bin = LibraryTests.NewFolder();
-            File.WriteAllText(Path.Combine(bin, "npm"), "#!/bin/sh\necho \"$@\" >> '" + bin + "/npm.txt'\n");
-            Process.Start("chmod", "+x " + Path.Combine(bin, "npm"))!.WaitForExit();
-            Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            string bin = FakeTools("npm");
             Start("{\"SetupOffered\":true,\"RecentFolders\":[\"" + Json(project) + "\"]}");
             Assert.Equal("Install Grok", Find<Button>("btnLaunch_grok").Text);
             Answer("btnYes");
@@ -594,33 +539,17 @@ namespace SurferBuddy.Tests
             Assert.Equal(Path.Combine(master, "AI_CHAT.md"), plain.ChatPath);
         }
 
-        // The window thread's context, as Application.Run gives the program: the message handlers
-        // go on after their awaits on this thread (Mono's own context posts to the thread that
-        // made the first one).
-        private sealed class ThisThread : SynchronizationContext
-        {
-            private readonly Control _control = new();
-
-            public ThisThread() => _ = _control.Handle;
-
-            public override void Post(SendOrPostCallback callback, object? state) => _control.BeginInvoke(callback, state);
-        }
-
         // AI_BUDDY with its message server on a free port of its own, the stand-in CLIs and a fake
         // npm first on PATH, and the project first in the recent list.
         private AiBuddyControl StartWithServer(string project)
         {
-            string bin = LibraryTests.NewFolder();
-            File.WriteAllText(Path.Combine(bin, "npm"), "#!/bin/sh\necho \"$@\" >> '" + bin + "/npm.txt'\n");
-            Process.Start("chmod", "+x " + Path.Combine(bin, "npm"))!.WaitForExit();
-            Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            FakeTools("npm");
             UseStandInClis();
             System.Net.Sockets.TcpListener free = new(System.Net.IPAddress.Loopback, 0);
             free.Start();
             int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
-            WindowsFormsSynchronizationContext.AutoInstall = false;
-            SynchronizationContext.SetSynchronizationContext(new ThisThread());
+            UseThisThread();
             return (AiBuddyControl)Start("{\"SetupOffered\":true,\"MessagePort\":" + port + ",\"RecentFolders\":[\"" + Json(project) + "\"]}").Controls[0];
         }
 

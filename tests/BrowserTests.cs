@@ -6,13 +6,13 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using SurferBuddy.Controls;
 using SurferBuddy.Panels;
 using SurferBuddy.PreviewControls;
 using Xunit;
+using static SurferBuddy.Tests.TestHelpers;
 
 namespace SurferBuddy.Tests
 {
@@ -102,80 +102,25 @@ namespace SurferBuddy.Tests
             return port;
         }
 
-        /// <summary>
-        /// Posts the page events to this test's thread, as the program's window thread gets them.
-        /// (Mono's WindowsFormsSynchronizationContext posts to the thread that made the first one.)
-        /// </summary>
-        private sealed class ThisThread : SynchronizationContext
-        {
-            private readonly Control control = new Control();
-
-            public ThisThread()
-            {
-                IntPtr handle = control.Handle;
-            }
-
-            public override void Post(SendOrPostCallback callback, object state)
-            {
-                control.BeginInvoke(callback, state);
-            }
-        }
+        private readonly SynchronizationContext runnerContext = SynchronizationContext.Current;
 
         public void Dispose()
         {
-            WindowsFormsSynchronizationContext.AutoInstall = true;
+            GiveContextBack(runnerContext);
         }
 
         /// <summary>frmMain as Main builds it, on the browser tab; the test's controls keep its context.</summary>
         private static frmMain Start(string componentFolder)
         {
-            WindowsFormsSynchronizationContext.AutoInstall = false;
-            SynchronizationContext.SetSynchronizationContext(new ThisThread());
+            UseThisThread();
             frmMain form = SurferBuddyTests.Start(componentFolder);
             form.tabControlMain.SelectedTab = (TabPage)form.ChromBrowser.Parent;
             return form;
         }
 
-        private static void Until(Func<bool> condition)
-        {
-            DateTime end = DateTime.Now.AddSeconds(30);
-            while (!condition() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            Assert.True(condition());
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
-        }
-
-        private static void Call(object owner, Type type, string name, params object[] args)
-        {
-            type.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, args);
-        }
-
         private static void ClickTab(KTabButton tab, int x)
         {
-            Call(tab, typeof(Control), "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, x, 5, 0));
-        }
-
-        /// <summary>Runs act on the dialog of type T once it shows (from within its modal loop).</summary>
-        private static void OnDialog<T>(Action<T> act, string title = null) where T : Form
-        {
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
-            timer.Tick += delegate
-            {
-                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(form => form.Visible && (title == null || form.Text == title));
-                if (dialog != null)
-                {
-                    timer.Dispose();
-                    act(dialog);
-                }
-            };
-            timer.Start();
+            Call(tab, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, x, 5, 0));
         }
 
         /// <summary>Opens the address in the selected tab and waits until the page's HTML is read.</summary>
@@ -199,7 +144,7 @@ namespace SurferBuddy.Tests
                 Until(() => page.HTML != null);
                 TextBox address = Field<TextBox>(page, "textUrl");
                 address.Text = site.Url;
-                Call(page, typeof(ChromePreview), "textBoxAddress_KeyUp", address, new KeyEventArgs(Keys.Enter));
+                Call(page, "textBoxAddress_KeyUp", address, new KeyEventArgs(Keys.Enter));
 
                 KTabButton tab = browser.ktabPages[0].btn;
                 Until(() => tab.Text == "Relay page" && page.favicon != null && tab.Icon == page.favicon);
@@ -218,7 +163,7 @@ namespace SurferBuddy.Tests
                 Until(() => page.HTML != null);
                 form.tabControlMain.SelectedIndex = 0;
                 AppItem item = form.AddLauncher(new AppItemObject("site", "Site", "/bin/true", site.Url));
-                Call(item, typeof(AppItem), "buttonGOTOURL_MouseDown", item.buttonGOTOURL, new MouseEventArgs(MouseButtons.Right, 1, 1, 1, 0));
+                Call(item, "buttonGOTOURL_MouseDown", item.buttonGOTOURL, new MouseEventArgs(MouseButtons.Right, 1, 1, 1, 0));
                 Assert.Same(form.ChromBrowser.Parent, form.tabControlMain.SelectedTab);
                 Until(() => page.Url == site.Url && page.title == "Relay page");
             }
@@ -236,7 +181,7 @@ namespace SurferBuddy.Tests
                 Until(() =>
                 {
                     System.Threading.Tasks.Task<Bitmap> capture = browser.GetSnapShotAsync();
-                    SurferBuddyTests.Wait(capture);
+                    Wait(capture);
                     snapshot = capture.Result;
                     return snapshot.GetPixel(snapshot.Width - 5, snapshot.Height - 5).ToArgb() == Color.Red.ToArgb();
                 });
@@ -313,7 +258,7 @@ namespace SurferBuddy.Tests
                     {
                         dialog.Controls.OfType<TextBox>().Single().Text = "Relay, 12V";
                         ((Button)dialog.AcceptButton).PerformClick();
-                    }, "ToolTip");
+                    }, dialog => dialog.Text == "ToolTip");
                     Field<KButton>(page, "btnBookMark").PerformClick();
                     string[] lines = File.ReadAllLines(file);
                     Assert.Equal(3, lines.Length);
@@ -323,7 +268,7 @@ namespace SurferBuddy.Tests
                     Field<KButton>(page, "btnOpenBookMark").PerformClick();
                     Assert.True(pane.Visible);
                     BookmarkItem plain = pane.Controls.Cast<BookmarkItem>().First();
-                    Call(plain.labelText, typeof(Control), "OnClick", EventArgs.Empty);
+                    Call(plain.labelText, "OnClick", EventArgs.Empty);
                     Until(() => page.Url == site.Url + "plain.html");
 
                     pane.Controls.Cast<BookmarkItem>().Last().btnDelete.PerformClick();

@@ -2,12 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using SurferBuddy;
 using SurferBuddy.Panels;
 using Xunit;
+using static SurferBuddy.Tests.TestHelpers;
 
 namespace SurferBuddy.Tests
 {
@@ -25,29 +24,13 @@ namespace SurferBuddy.Tests
         }
 
         private const string Header = "Qty,GEPart#,Description,Date Entered,Raw Mat Order Date,Due Date,Date Reqrd,Status ?,Date Ordered,URL";
-        private static readonly string Tools = FakeTools();
-
-        private static string FakeTools()
-        {
-            string folder = LibraryTests.NewFolder();
-            foreach (string tool in new[] { "espeak-ng", "xdg-open" })
-            {
-                string script = Path.Combine(folder, tool);
-                File.WriteAllText(script, "#!/bin/sh\necho \"$@\" >> \"$0.txt\"\n");
-                System.Diagnostics.Process.Start("chmod", "+x \"" + script + "\"").WaitForExit();
-            }
-            Environment.SetEnvironmentVariable("PATH", folder + ":" + Environment.GetEnvironmentVariable("PATH"));
-            return folder;
-        }
+        private static readonly string Tools = FakeTools("espeak-ng", "xdg-open");
 
         /// <summary>The lines a fake tool was given, once it has been given count of them.</summary>
         private static string[] Given(string tool, int count)
         {
             string file = Path.Combine(Tools, tool + ".txt");
-            for (int i = 0; i < 100 && (!File.Exists(file) || File.ReadAllLines(file).Length < count); i++)
-            {
-                Thread.Sleep(50);
-            }
+            WaitFor(() => File.Exists(file) && File.ReadAllLines(file).Length >= count);
             string[] lines = File.Exists(file) ? File.ReadAllLines(file) : new string[0];
             File.Delete(file);
             return lines;
@@ -82,11 +65,6 @@ namespace SurferBuddy.Tests
                 return strip.Items[name];
             }
             return control.Controls.Cast<Control>().Select(child => Item(child, name)).FirstOrDefault(item => item != null);
-        }
-
-        private static void Raise(Control control, string method, EventArgs e)
-        {
-            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
         }
 
         private static string[] Rows(DataGridView grid)
@@ -198,11 +176,11 @@ namespace SurferBuddy.Tests
             {
                 DataGridView ordered = form.printQuePanel.DGVPartsOrdered;
                 ordered.CurrentCell = ordered.Rows[0].Cells["Description"];
-                Raise(ordered, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 10, 10, 0));
+                Call(ordered, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 10, 10, 0));
                 Assert.Empty(Application.OpenForms.OfType<DatePicker>());
 
                 ordered.CurrentCell = ordered.Rows[0].Cells["Due Date"];
-                Raise(ordered, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 10, 10, 0));
+                Call(ordered, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 10, 10, 0));
                 DatePicker picker = Application.OpenForms.OfType<DatePicker>().Single();
                 picker.Choose(new DateTime(2027, 1, 15));
                 Assert.Empty(Application.OpenForms.OfType<DatePicker>());
@@ -222,7 +200,7 @@ namespace SurferBuddy.Tests
                 DataGridView ordered = form.printQuePanel.DGVPartsOrdered;
                 ordered.Rows[0].Selected = true;
                 string url = form.ChromBrowser.Url;
-                Raise(ordered.ContextMenuStrip, "OnClick", EventArgs.Empty);
+                Call(ordered.ContextMenuStrip, "OnClick", EventArgs.Empty);
                 Assert.Equal(new[] { Header }, Lines(root, "PrintQueOrdered.csv"));
                 Assert.Equal("4,100003,Bracket,11/20/26,00/00/0000,00/00/0000,,Hydra 21,12/01/2026," + url, Lines(root, "PrintQueReceived.csv")[2]);
                 Assert.EndsWith(",\"Receive\"", Lines(root, Path.Combine("100003", "PurchaseHistory.csv"))[1]);
@@ -244,7 +222,7 @@ namespace SurferBuddy.Tests
                 {
                     foreach (string method in new[] { "OnMouseMove", "OnMouseDown", "OnMouseUp" })
                     {
-                        Raise(printers.Owner, method, mouse);
+                        Call(printers.Owner, method, mouse);
                     }
                 }
                 Assert.True(printers.DropDown.Visible);
@@ -282,7 +260,7 @@ namespace SurferBuddy.Tests
                 Assert.Empty(Rows(panel.DGVPartsReceived));
 
                 File.WriteAllLines(Path.Combine(root, "PrintQue.csv"), new[] { Header });
-                Raise(panel.DGVParts2Order, "OnKeyDown", new KeyEventArgs(Keys.F5));
+                Call(panel.DGVParts2Order, "OnKeyDown", new KeyEventArgs(Keys.F5));
                 Assert.Empty(Rows(panel.DGVParts2Order));
             }
         }

@@ -8,6 +8,7 @@ using Microsoft.Web.WebView2.WinForms;
 using SurferBuddy.Controls;
 using SurferBuddy.PreviewControls;
 using Xunit;
+using static SurferBuddy.Tests.TestHelpers;
 
 namespace SurferBuddy.Tests
 {
@@ -28,32 +29,18 @@ namespace SurferBuddy.Tests
             + "6 0 obj\n<< /Length 39 >>\nstream\nBT /F1 36 Tf 40 100 Td (Page two) Tj ET\nendstream\nendobj\n"
             + "7 0 obj\n<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>\nendobj\ntrailer\n<< /Size 8 /Root 1 0 R >>\n%%EOF\n";
 
-        /// <summary>
-        /// The web views raise their events, and QuickView continues after its awaits, on the
-        /// synchronization context they start on. Mono's window context sends everything to the
-        /// one thread that first made it, so a test thread has this one instead, run by Until.
-        /// </summary>
-        private sealed class TestContext : System.Threading.SynchronizationContext
-        {
-            public readonly System.Collections.Concurrent.ConcurrentQueue<Action> Posted = new System.Collections.Concurrent.ConcurrentQueue<Action>();
-
-            public override void Post(System.Threading.SendOrPostCallback callback, object state)
-            {
-                Posted.Enqueue(() => callback(state));
-            }
-        }
-
-        /// <summary>The next tests get the runner's context back.</summary>
         public void Dispose()
         {
-            WindowsFormsSynchronizationContext.AutoInstall = true;
-            System.Threading.SynchronizationContext.SetSynchronizationContext(runnerContext);
+            GiveContextBack(runnerContext);
         }
 
+        /// <summary>
+        /// The web views raise their events, and QuickView continues after its awaits, on the
+        /// synchronization context they start on: the window thread's.
+        /// </summary>
         private static frmMain Start(string componentFolder)
         {
-            WindowsFormsSynchronizationContext.AutoInstall = false;
-            System.Threading.SynchronizationContext.SetSynchronizationContext(new TestContext());
+            UseThisThread();
             return SurferBuddyTests.Start(componentFolder);
         }
 
@@ -66,23 +53,6 @@ namespace SurferBuddy.Tests
         {
             form.OpenFile(path);
             return (PreviewTabPage)Tabs(form).SelectedTab;
-        }
-
-        /// <summary>Pumps the window's messages until the condition holds (60 s at most).</summary>
-        private static void Until(Func<bool> condition)
-        {
-            DateTime end = DateTime.Now.AddSeconds(60);
-            while (!condition() && DateTime.Now < end)
-            {
-                Action posted;
-                while (((TestContext)System.Threading.SynchronizationContext.Current).Posted.TryDequeue(out posted))
-                {
-                    posted();
-                }
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(20);
-            }
-            Assert.True(condition());
         }
 
         /// <summary>A 30 x 10 JPEG whose EXIF orientation (6) says it is turned a quarter.</summary>
@@ -123,24 +93,12 @@ namespace SurferBuddy.Tests
         private static Func<string> Answer(DialogResult answer)
         {
             string text = null;
-            Timer timer = new Timer { Interval = 200 };
-            timer.Tick += delegate
+            OnDialog<Form>(box =>
             {
-                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(open => open.GetType().Name.Contains("MessageBox"));
-                if (box != null)
-                {
-                    timer.Stop();
-                    text = box.Text;
-                    box.DialogResult = answer;
-                }
-            };
-            timer.Start();
+                text = box.Text;
+                box.DialogResult = answer;
+            }, box => box.GetType().Name.Contains("MessageBox"));
             return () => text;
-        }
-
-        private static void Invoke(object target, string method, params object[] args)
-        {
-            target.GetType().GetMethod(method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(target, args);
         }
 
         [Fact]
@@ -203,7 +161,7 @@ namespace SurferBuddy.Tests
 
                 string word = Path.Combine(folder, "notes.docx");
                 File.WriteAllText(word, "docx");
-                Invoke(form.quickView, "tabControl_DragDrop", Tabs(form), new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { word }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+                Call(form.quickView, "tabControl_DragDrop", Tabs(form), new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { word }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
                 Assert.Equal(VIEW_TYPE.word, ((PreviewTabPage)Tabs(form).SelectedTab).Type);
             }
         }
@@ -277,24 +235,23 @@ namespace SurferBuddy.Tests
                 TabControl tabs = Tabs(form);
                 OpenTab(form, csv);
                 Rectangle tab = tabs.GetTabRect(tabs.SelectedIndex);
-                Invoke(form.quickView, "tabControl_MouseClick", tabs, new MouseEventArgs(MouseButtons.Left, 1, tab.Right - 8, tab.Top + 8, 0));
+                Call(form.quickView, "tabControl_MouseClick", tabs, new MouseEventArgs(MouseButtons.Left, 1, tab.Right - 8, tab.Top + 8, 0));
                 Assert.Equal(0, tabs.TabCount);
 
                 OpenTab(form, csv);
-                Invoke(form.quickView, "tabControl_KeyUp", tabs, new KeyEventArgs(Keys.W | Keys.Control));
+                Call(form.quickView, "tabControl_KeyUp", tabs, new KeyEventArgs(Keys.W | Keys.Control));
                 Assert.Equal(0, tabs.TabCount);
 
                 WebView2 view = OpenDxfEditor(form, Path.Combine(folder, "plate.dxf"));
                 EditDxf(view, "100.0", "120.0");
-                System.Collections.IDictionary editors = (System.Collections.IDictionary)typeof(QuickViewPanel)
-                    .GetField("drawingEditors", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form.quickView);
+                System.Collections.IDictionary editors = Field<System.Collections.IDictionary>(form.quickView, "drawingEditors");
                 Until(() => editors.Values.Cast<IQuickViewEditor>().Single().PageDirty);
                 Func<string> asked = Answer(DialogResult.No);
-                Invoke(form.quickView, "tabControl_KeyUp", tabs, new KeyEventArgs(Keys.F4 | Keys.Control));
+                Call(form.quickView, "tabControl_KeyUp", tabs, new KeyEventArgs(Keys.F4 | Keys.Control));
                 Assert.Equal("Quick View", asked());
                 Assert.Equal(1, tabs.TabCount);
                 asked = Answer(DialogResult.Yes);
-                Invoke(form.quickView, "tabControl_KeyUp", tabs, new KeyEventArgs(Keys.F4 | Keys.Control));
+                Call(form.quickView, "tabControl_KeyUp", tabs, new KeyEventArgs(Keys.F4 | Keys.Control));
                 Assert.Equal(0, tabs.TabCount);
 
                 OpenTab(form, csv);
@@ -315,8 +272,7 @@ namespace SurferBuddy.Tests
             {
                 TabControl tabs = Tabs(form);
                 PreviewTabPage page = OpenTab(form, csv);
-                QuickViewFloatWindow window = (QuickViewFloatWindow)typeof(QuickViewPanel).GetMethod("TearOff", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                    .Invoke(form.quickView, new object[] { page, tabs, new Point(400, 400) });
+                QuickViewFloatWindow window = (QuickViewFloatWindow)Call(form.quickView, "TearOff", page, tabs, new Point(400, 400));
                 Assert.Same(page, window.Page);
                 Assert.True(window.Bounds.Contains(page.Controls[0].PointToScreen(Point.Empty)));
                 Assert.Equal(0, tabs.TabCount);
@@ -391,9 +347,7 @@ namespace SurferBuddy.Tests
         {
             string folder = LibraryTests.NewFolder();
             // An Explorer that writes down what it was given.
-            string explorer = Path.Combine(LibraryTests.NewFolder(), "explorer.exe");
-            File.WriteAllText(explorer, "#!/bin/sh\necho \"$@\" > \"$0.txt\"\n");
-            System.Diagnostics.Process.Start("chmod", "+x " + explorer).WaitForExit();
+            string explorer = Path.Combine(FakeTools("explorer.exe"), "explorer.exe");
             using (frmMain form = Start(folder))
             {
                 // The copy is taken from the screen, xvfb-run's 640 x 480 here.
@@ -405,8 +359,7 @@ namespace SurferBuddy.Tests
                 Assert.True(Clipboard.ContainsImage());
 
                 menu.Single(item => item.Text == "Add to Gallery View").PerformClick();
-                object gallery = typeof(CarouselControl).GetField("listGallery", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form.carousel);
-                GalleryImage added = ((System.Collections.Generic.List<GalleryImage>)gallery).Single();
+                GalleryImage added = Field<System.Collections.Generic.List<GalleryImage>>(form.carousel, "listGallery").Single();
                 Assert.Equal(photo, added.FilePath);
 
                 // Mono looks for explorer.exe in the current folder first.

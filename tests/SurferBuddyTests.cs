@@ -1,13 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using CustomTools;
 using SurferBuddy;
 using SurferBuddy.Panels;
 using Xunit;
+using static SurferBuddy.Tests.TestHelpers;
 
 namespace SurferBuddy.Tests
 {
@@ -46,14 +45,6 @@ namespace SurferBuddy.Tests
             return form;
         }
 
-        internal static void Wait(Task task)
-        {
-            while (!task.IsCompleted)
-            {
-                Application.DoEvents();
-            }
-        }
-
         private static TreeNode Part(frmMain form, string part)
         {
             return form.treeViewParts.Nodes[0].Nodes.Cast<TreeNode>().First(node => node.Text == part);
@@ -67,12 +58,7 @@ namespace SurferBuddy.Tests
             {
                 Assert.Same(form, frmMain.main);
                 Assert.True(form.IsLoadCompleted);
-                for (int i = 0; i < 100 && Application.OpenForms.OfType<SplashScreenForm>().Any(); i++)
-                {
-                    System.Threading.Thread.Sleep(20);
-                    Application.DoEvents();
-                }
-                Assert.Empty(Application.OpenForms.OfType<SplashScreenForm>());
+                Until(() => !Application.OpenForms.OfType<SplashScreenForm>().Any());
                 TreeNode rootNode = form.treeViewParts.Nodes.Cast<TreeNode>().Single();
                 Assert.Equal(new[] { "000100", "400100", "400200" }, rootNode.Nodes.Cast<TreeNode>().Select(node => node.Text));
 
@@ -206,8 +192,7 @@ namespace SurferBuddy.Tests
             using (frmMain form = Start(root))
             {
                 form.carousel.AddImage(image, "400200", "Gear");
-                MethodInfo doubleClick = typeof(CarouselControl).GetMethod("CarouselControl_MouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance);
-                doubleClick.Invoke(form.carousel, new object[] { form.carousel, new MouseEventArgs(MouseButtons.Left, 2, form.carousel.Width / 2, form.carousel.Height / 2, 0) });
+                Call(form.carousel, "CarouselControl_MouseDoubleClick", form.carousel, new MouseEventArgs(MouseButtons.Left, 2, form.carousel.Width / 2, form.carousel.Height / 2, 0));
                 Assert.Equal("400200", form.treeViewParts.SelectedNode.Text);
             }
         }
@@ -215,10 +200,7 @@ namespace SurferBuddy.Tests
         [Fact]
         public void Launcher_DoubleClickStartsTheProgramAndDeleteDropsTheItem()
         {
-            string folder = LibraryTests.NewFolder();
-            string program = Path.Combine(folder, "launch-test.sh");
-            File.WriteAllText(program, "#!/bin/sh\necho ran > \"$(dirname \"$0\")/ran.txt\"\n");
-            System.Diagnostics.Process.Start("chmod", "+x " + program).WaitForExit();
+            string program = Path.Combine(FakeTools("launch-test.sh"), "launch-test.sh");
             File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SurferBuddy", "AppList.csv"));
             using (frmMain form = Start(NewComponentFolder()))
             {
@@ -227,11 +209,7 @@ namespace SurferBuddy.Tests
                 form.tabControlMain.SelectedTab = (TabPage)item.Parent.Parent;
                 item.buttonExecute.PerformClick();
                 item.buttonExecute.PerformClick();
-                for (int i = 0; i < 50 && !File.Exists(Path.Combine(folder, "ran.txt")); i++)
-                {
-                    System.Threading.Thread.Sleep(100);
-                }
-                Assert.True(File.Exists(Path.Combine(folder, "ran.txt")));
+                Until(() => File.Exists(program + ".txt"));
 
                 other.btnDelete.PerformClick();
                 Assert.Equal(new[] { "launch-test,Launch test," + program + ",http://localhost/" }, File.ReadAllLines(Path.Combine(form.appDataPath, "AppList.csv")));

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -12,6 +11,7 @@ using OpenTK.Graphics.OpenGL;
 using SurferBuddy.ActionObjects;
 using SurferBuddy.PreviewControls;
 using Xunit;
+using static SurferBuddy.Tests.TestHelpers;
 
 namespace SurferBuddy.Tests
 {
@@ -56,20 +56,6 @@ namespace SurferBuddy.Tests
         // ---- The viewers as QuickView creates them: a tab page in a shown form ----
 
         /// <summary>
-        /// Hands work posted to the UI thread (a BackgroundWorker's completion) to that thread's
-        /// messages. Mono's WinForms context sends it to the first thread that made one, which
-        /// is not this test's.
-        /// </summary>
-        private class UiContext : SynchronizationContext
-        {
-            private readonly Control ui;
-
-            public UiContext(Control ui) => this.ui = ui;
-
-            public override void Post(SendOrPostCallback d, object state) => ui.BeginInvoke(d, state);
-        }
-
-        /// <summary>
         /// Runs the body on its own STA thread with a form whose messages it pumps, as the
         /// program's UI thread does.
         /// </summary>
@@ -97,17 +83,6 @@ namespace SurferBuddy.Tests
             }
         }
 
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-        }
-
-        private static void Call(object owner, string name, params object[] args)
-        {
-            MethodInfo method = owner.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance);
-            method.Invoke(owner, args);
-        }
-
         /// <summary>
         /// Pumps messages until the viewer's timer has started the load and its worker is done
         /// (its completion has run).
@@ -115,15 +90,9 @@ namespace SurferBuddy.Tests
         private static void WaitForLoad(Control viewer)
         {
             // Set last, as creating controls puts Mono's own context back.
-            SynchronizationContext.SetSynchronizationContext(new UiContext(viewer));
+            SynchronizationContext.SetSynchronizationContext(new ThisThread());
             BackgroundWorker worker = Field<BackgroundWorker>(viewer, "backgroundWorker");
-            DateTime end = DateTime.Now.AddSeconds(20);
-            do
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            while ((viewer.GetType().GetField("RequestLoadFile").GetValue(viewer) is true || worker.IsBusy) && DateTime.Now < end);
+            Until(() => !Field<bool>(viewer, "RequestLoadFile") && !worker.IsBusy);
             Application.DoEvents();
         }
 

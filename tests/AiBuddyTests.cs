@@ -545,10 +545,7 @@ namespace SurferBuddy.Tests
         {
             FakeTools("npm");
             UseStandInClis();
-            System.Net.Sockets.TcpListener free = new(System.Net.IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int port = FreePort();
             UseThisThread();
             return (AiBuddyControl)Start("{\"SetupOffered\":true,\"MessagePort\":" + port + ",\"RecentFolders\":[\"" + Json(project) + "\"]}").Controls[0];
         }

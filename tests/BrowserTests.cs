@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using SurferBuddy.Controls;
@@ -91,15 +90,6 @@ namespace SurferBuddy.Tests
             {
                 listener.Close();
             }
-        }
-
-        private static int FreePort()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         private readonly SynchronizationContext runnerContext = SynchronizationContext.Current;

@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -12,8 +14,8 @@ namespace SurferBuddy.Tests
 {
     /// <summary>
     /// What the tests share: the window thread's context, waits that pump the window's messages,
-    /// members reached by name, dialogs answered from within their modal loops, and stand-ins for
-    /// commands on PATH.
+    /// members reached by name, dialogs answered from within their modal loops, a free port, and
+    /// stand-ins for commands on PATH.
     /// </summary>
     internal static class TestHelpers
     {
@@ -110,6 +112,15 @@ namespace SurferBuddy.Tests
             };
             timer.Start();
             return timer;
+        }
+
+        internal static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         /// <summary>

@@ -27,7 +27,11 @@ namespace SurferBuddy
             e.Graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
             // A 32-bit copy: Mono's libgdiplus draws a 24-bit image at its own size into the double
             // buffer as nothing, and then nothing of this paint reaches the screen.
-            e.Graphics.DrawImage(new Bitmap(Properties.Resources.splash), 0, 0, ClientSize.Width, ClientSize.Height);
+            using (Bitmap splash = Properties.Resources.splash)
+            using (Bitmap copy = new Bitmap(splash))
+            {
+                e.Graphics.DrawImage(copy, 0, 0, ClientSize.Width, ClientSize.Height);
+            }
             e.Graphics.DrawString(RevisionHistory.GetCurrentFullVersion(), revisionFont, Brushes.White, new Point(73, 150));
             if (frmMain.main != null)
             {

@@ -49,7 +49,7 @@ namespace SurferBuddy.Tests
             return form.quickView.Controls.OfType<TabControl>().Single();
         }
 
-        private static PreviewTabPage OpenTab(frmMain form, string path)
+        internal static PreviewTabPage OpenTab(frmMain form, string path)
         {
             form.OpenFile(path);
             return (PreviewTabPage)Tabs(form).SelectedTab;

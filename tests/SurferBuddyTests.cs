@@ -193,9 +193,7 @@ namespace SurferBuddy.Tests
             {
                 // Added as the screen shows it, xvfb-run's 640 x 480 here.
                 form.Bounds = new System.Drawing.Rectangle(0, 0, 620, 460);
-                form.OpenFile(image);
-                TabPage tab = form.quickView.Controls.OfType<TabControl>().Single().SelectedTab;
-                tab.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(item => item.Text == "Add to Gallery View").PerformClick();
+                QuickViewTests.OpenTab(form, image).ContextMenuStrip.Items.Cast<ToolStripItem>().Single(item => item.Text == "Add to Gallery View").PerformClick();
                 Call(form.carousel, "CarouselControl_MouseDoubleClick", form.carousel, new MouseEventArgs(MouseButtons.Left, 2, form.carousel.Width / 2, form.carousel.Height / 2, 0));
                 Assert.Equal("400100", form.treeViewParts.SelectedNode.Text);
             }

@@ -54,8 +54,8 @@ namespace SurferBuddy.Tests
 
         /// <summary>
         /// A part folder T1000 under a folder with PartsList.csv. T1000.AD_ASM: P100 twice, P200
-        /// suppressed, and sub-assembly S400 holding P300 turned 90 degrees about Z. Each part is
-        /// one triangle (0,0,0) (s,0,0) (0,s,0).
+        /// suppressed, and sub-assembly S400 (its occurrence named with its file's extension)
+        /// holding P300 turned 90 degrees about Z. Each part is one triangle (0,0,0) (s,0,0) (0,s,0).
         /// </summary>
         internal static string WriteAssembly()
         {
@@ -68,7 +68,7 @@ namespace SurferBuddy.Tests
             File.WriteAllText(Path.Combine(parts, "S400", "S400.AD_ASM"), "P300<1> | ../P300/P300.AD_PRT | 0 -1 0 0  1 0 0 0  0 0 1 0\n");
             File.WriteAllText(Path.Combine(parts, "T1000", "T1000.AD_ASM"),
                 "# T1000\nP100<1> | ../P100/P100.AD_PRT | 0 0 0\nP100<2> | ../P100/P100.AD_PRT | 100 0 0\n" +
-                "P200<1> | ../P200/P200.AD_PRT | 0 60 0 | suppressed\nS400<1> | ../S400/S400.AD_ASM | 50 50 40\n");
+                "P200<1> | ../P200/P200.AD_PRT | 0 60 0 | suppressed\nS400.AD_ASM <1> | ../S400/S400.AD_ASM | 50 50 40\n");
             File.WriteAllText(Path.Combine(parts, "PartsList.csv"),
                 "Part,Description,supplier1,supplier1Part,supplier1PartUrl\nP100,Bracket,Acme,A-100,http://acme.example/a100\nS400,Motor Mount\n");
             return Path.Combine(parts, "T1000");

@@ -240,12 +240,16 @@ internal static class AiCreateBomHost
 
     /// <summary>
     /// Description from the occurrence: the leftover of the occurrence name
-    /// after the part number, with "." turned into spaces. When nothing is
-    /// left, the PartsList.csv description is used, then the part number.
+    /// after the part number and a design file's extension, with "." turned into spaces. When
+    /// nothing is left, the PartsList.csv description is used, then the part number.
     /// </summary>
     private static string DescriptionFor(string[] catalogRow, string partNumber, string occurrenceName)
     {
         string name = StripInstance(occurrenceName);
+        // "T1407-R306.PRT <1>" or "T1407.AD_PRT <1>": the extension is no description.
+        int extension = name.LastIndexOf('.');
+        if (extension >= 0 && (name.Substring(extension).Equals(".PRT", StringComparison.OrdinalIgnoreCase) || name.Substring(extension).StartsWith(".AD_", StringComparison.OrdinalIgnoreCase)))
+            name = name.Substring(0, extension);
         // For example "T1407-R306.Motor.Mount <1>" with part number "T1407-R306" leaves
         // ".Motor.Mount", then "Motor.Mount", and finally "Motor Mount". When the name does not
         // start with the part number, the whole name is kept.

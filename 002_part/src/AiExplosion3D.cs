@@ -636,8 +636,10 @@ internal class AiExplosion3DHost
         if (bytes.Length < 84)
             return null;
 
-        // Files beginning with "solid" are read as ASCII STL; everything else as binary.
-        bool ascii = bytes.Length > 5 && bytes[0] == (byte)'s' && bytes[1] == (byte)'o' && bytes[2] == (byte)'l' && bytes[3] == (byte)'i' && bytes[4] == (byte)'d';
+        // Files beginning with "solid" are read as ASCII STL; everything else as binary. A binary
+        // header may begin with "solid" too, so a file whose size matches its triangle count is binary.
+        bool ascii = bytes.Length > 5 && bytes[0] == (byte)'s' && bytes[1] == (byte)'o' && bytes[2] == (byte)'l' && bytes[3] == (byte)'i' && bytes[4] == (byte)'d'
+            && 84 + 50L * BitConverter.ToUInt32(bytes, 80) != bytes.Length;
         SourceMesh mesh = new SourceMesh();
 
         if (ascii)

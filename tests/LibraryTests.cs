@@ -45,6 +45,31 @@ namespace SurferBuddy.Tests
         }
 
         [Fact]
+        public void FileUtil_WritesABareNameInTheCurrentFolder_AndADeclinedFileStopsTheWholeCopy()
+        {
+            string folder = NewFolder();
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = folder;
+            try
+            {
+                Utils.FileUtil.FileWriteAllLines("lines.txt", new[] { "a" });
+                Utils.FileUtil.FileWriteAllText("text.txt", "b");
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+            }
+            Assert.Equal("b", File.ReadAllText(Path.Combine(folder, "text.txt")));
+            Assert.True(File.Exists(Path.Combine(folder, "lines.txt")));
+
+            // No to an oversized file in a subfolder stops the whole copy.
+            Directory.CreateDirectory(Path.Combine(folder, "sub"));
+            File.WriteAllText(Path.Combine(folder, "sub", "big.bin"), new string('x', 2000));
+            TestHelpers.OnDialog<System.Windows.Forms.Form>(box => box.DialogResult = System.Windows.Forms.DialogResult.No, box => box.GetType().Name.Contains("MessageBox"));
+            Assert.Equal(2, Utils.FileUtil.CopyDirectory(folder, Path.Combine(NewFolder(), "copy"), false, 1000));
+        }
+
+        [Fact]
         public void DirectoryNode_LoadsFoldersWhenExpanded()
         {
             string root = NewFolder();

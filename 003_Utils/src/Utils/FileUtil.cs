@@ -20,7 +20,8 @@ namespace Utils
       public static void FileWriteAllLines(string path, string[] lines)
       {
          string directoryName = Path.GetDirectoryName(path);
-         if (!Directory.Exists(directoryName))
+         // A bare file name has no folder to make: it is written in the current one.
+         if (directoryName != "" && !Directory.Exists(directoryName))
          {
             Directory.CreateDirectory(directoryName);
          }
@@ -30,7 +31,8 @@ namespace Utils
       public static void FileWriteAllText(string path, string text)
       {
          string directoryName = Path.GetDirectoryName(path);
-         if (!Directory.Exists(directoryName))
+         // A bare file name has no folder to make: it is written in the current one.
+         if (directoryName != "" && !Directory.Exists(directoryName))
          {
             Directory.CreateDirectory(directoryName);
          }
@@ -109,7 +111,9 @@ namespace Utils
             }
 
             string destFolder = Path.Combine(destDir, Path.GetFileName(folder));
-            CopyDirectory(folder, destFolder, ignore, maxFileSize, swlog);
+            // A declined file in a subfolder stops the whole copy.
+            if (CopyDirectory(folder, destFolder, ignore, maxFileSize, swlog) == 2)
+               return 2;
 
             if (swlog != null)
                swlog.WriteLine($"{DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss")} move folder {folder} to {destFolder} ");

@@ -54,7 +54,8 @@ namespace System.Runtime.Serialization.Formatters.Soap
 
       public object Deserialize(IO.Stream serializationStream)
       {
-         XmlDocument document = new XmlDocument();
+         // Whitespace is kept, so that a value of only spaces or line breaks reads back whole.
+         XmlDocument document = new XmlDocument { PreserveWhitespace = true };
          document.Load(serializationStream);
          XmlNode arrayNode = null;
 

@@ -193,6 +193,16 @@ namespace SurferBuddy.Tests
             Assert.Equal(SessionNotes.Template, notes.Text);
             recent.Items[0].Selected = true;
             Assert.Equal("Goal: arm bracket\nNext Session:\n", notes.Text);
+            // A save that fails (the file is locked) is shown, and no other notes are loaded over the edit.
+            string saved = Path.Combine(alpha, "docs", "session_notes.md");
+            notes.Text = "Goal: arm bracket, M6\nNext Session:\n";
+            string shown = "";
+            Answer("btnOk", dialog => shown = dialog.Controls.Find("lblMessage", true).Single().Text);
+            using (new FileStream(saved, FileMode.Open, FileAccess.Read, FileShare.None)) recent.Items[1].Selected = true;
+            Assert.StartsWith("Could not save session notes", shown);
+            Assert.Equal("Goal: arm bracket, M6\nNext Session:\n", notes.Text);
+            recent.Items[0].Selected = true;
+            Assert.Contains("M6", File.ReadAllText(saved));
 
             notes.AppendText(" ");
             Answer("btnYes");

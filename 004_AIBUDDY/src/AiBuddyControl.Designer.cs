@@ -282,7 +282,7 @@ partial class AiBuddyControl
         if (!_uiReady) StartUi();
         if (!Directory.Exists(folder)) return "The folder was not found: " + folder;
         string fullFolder = Path.GetFullPath(folder);
-        SaveCurrentNotes();
+        if (!SaveCurrentNotes()) return "The session notes could not be saved.";
         _launchNewProject = false;
         txtProjectName.Clear();
         _settings.RememberFolder(fullFolder);

@@ -735,8 +735,8 @@ public partial class AiBuddyControl : UserControl
         _settings.LastNewProjectRoot = _newProjectRoot;
         _settings.Save();
         lblRoot.Text = _newProjectRoot;
+        if (!SaveCurrentNotes()) return;
         _launchNewProject = true;
-        SaveCurrentNotes();
         foreach (ListViewItem item in lstRecent.SelectedItems) item.Selected = false;
         ShowTemplateNotes();
         txtProjectName.Focus();
@@ -766,7 +766,7 @@ public partial class AiBuddyControl : UserControl
         }
         if (dialog.ShowDialog(this) != DialogResult.OK) return;
         string folder = Path.GetFullPath(dialog.SelectedPath);
-        SaveCurrentNotes();
+        if (!SaveCurrentNotes()) return;
         _launchNewProject = false;
         txtProjectName.Clear();
         _settings.RememberFolder(folder);
@@ -783,7 +783,7 @@ public partial class AiBuddyControl : UserControl
     {
         CancelDateHover();
         if (lstRecent.SelectedItems.Count == 0) return;
-        SaveCurrentNotes();
+        if (!SaveCurrentNotes()) return;
         _launchNewProject = false;
         string folder = (string)lstRecent.SelectedItems[0].Tag;
         LoadNotesFor(folder);
@@ -825,7 +825,7 @@ public partial class AiBuddyControl : UserControl
             return;
         }
         string folder = (string)lstRecent.SelectedItems[0].Tag;
-        SaveCurrentNotes();
+        if (!SaveCurrentNotes()) return;
         _settings.RemoveFolder(folder);
         _settings.Save();
         PopulateRecentList(null);
@@ -2477,20 +2477,23 @@ public partial class AiBuddyControl : UserControl
     }
 
     /// <summary>
-    /// Writes only edited notes to an existing folder. A failed save is ignored and the dirty flag
-    /// stays set, so a later save tries again.
+    /// Writes only edited notes to an existing folder. A failed save is shown and gives false, so
+    /// the caller keeps the editor's text; the dirty flag stays set, so a later save tries again.
     /// </summary>
-    private void SaveCurrentNotes()
+    private bool SaveCurrentNotes()
     {
-        if (!_notesDirty) return;
-        if (string.IsNullOrWhiteSpace(_notesFolder) || !Directory.Exists(_notesFolder)) return;
+        if (!_notesDirty) return true;
+        if (string.IsNullOrWhiteSpace(_notesFolder) || !Directory.Exists(_notesFolder)) return true;
         try
         {
             SessionNotes.SaveFrom(rtfNotes, _notesFolder);
             _notesDirty = false;
+            return true;
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            BigDialog.Show(this, "Could not save session notes:\n" + ex.Message, RevisionHistory.TitleBar);
+            return false;
         }
     }
 

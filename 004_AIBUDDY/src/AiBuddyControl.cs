@@ -2908,6 +2908,8 @@ public partial class AiBuddyControl : UserControl
             allSops.DropDownItems.Add(item);
         }
         menu.Items.Add(allSops);
+        // Disposed once closed, after a clicked item's handler has run.
+        menu.Closed += (_, _) => BeginInvoke(new Action(menu.Dispose));
         menu.Show(btnViewSop, new Point(0, btnViewSop.Height));
     }
 

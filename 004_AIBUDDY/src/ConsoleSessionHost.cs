@@ -469,7 +469,11 @@ internal sealed class ConsoleSessionHost : Panel
         }
 
         _terminal.Font = wanted;
-        currentFont.Dispose();
+        // A terminal with no font of its own shows the shared default, which is not its to dispose.
+        if (currentFont != Control.DefaultFont)
+        {
+            currentFont.Dispose();
+        }
     }
 
 
@@ -880,6 +884,7 @@ internal sealed class ConsoleSessionHost : Panel
         // If the write fails, the transcript is still built from memory and shown, with the error
         // in the caption.
         var clean = "";
+        var saved = true;
         try
         {
             clean = WriteTranscriptFile();
@@ -888,8 +893,7 @@ internal sealed class ConsoleSessionHost : Panel
         {
             clean = CopyTranscript();
             _logCaption.Text = "Conversation log could not be saved. " + exception.Message;
-            _logBox.Text = clean;
-            return;
+            saved = false;
         }
 
         if (clean.Length == 0)
@@ -905,7 +909,7 @@ internal sealed class ConsoleSessionHost : Panel
         _logBox.Text = clean;
         _logBox.SelectionStart = _logBox.TextLength;
         _logBox.ScrollToCaret();
-        if (_logPath is not null)
+        if (_logPath is not null && saved)
         {
             _logCaption.Text = "Saved  " + _logPath;
         }

@@ -34,7 +34,7 @@ internal static class ClaudeEditBackup
         "# Written by AI_BUDDY. Claude Code PreToolUse hook: back up a file before Edit/MultiEdit/Write changes it.",
         "$ErrorActionPreference = 'SilentlyContinue'",
         "try {",
-        "    $hookInput = [Console]::In.ReadToEnd() | ConvertFrom-Json",
+        "    $hookInput = (New-Object IO.StreamReader([Console]::OpenStandardInput(), [Text.Encoding]::UTF8)).ReadToEnd() | ConvertFrom-Json # the hook input is UTF-8, not the console's code page",
         "    $target = $hookInput.tool_input.file_path",
         "    if (-not $target -or -not (Test-Path -LiteralPath $target -PathType Leaf)) { exit 0 } # new file: nothing to keep",
         "    $full = (Resolve-Path -LiteralPath $target).Path",

@@ -63,6 +63,8 @@ internal static class ConsoleKeyHook
     static HookProc? _proc;
     static IntPtr _hook;
     static IntPtr _form;
+    static bool _alt;
+    static bool _control;
 
     public static void Install(IntPtr formHandle)
     {
@@ -114,6 +116,15 @@ internal static class ConsoleKeyHook
         if (!down && !up)
             return CallNextHookEx(_hook, code, wParam, lParam);
 
+        // lParam points to a KBDLLHOOKSTRUCT, whose first field is the virtual-key code.
+        int virtualKey = Marshal.ReadInt32(lParam);
+        // The modifiers' own keys are swallowed below, so no key state shows them held: the hook
+        // follows them itself, from every key event. It reports left and right keys (0xA2-0xA5).
+        if (virtualKey is 0x11 or 0xA2 or 0xA3)
+            _control = down;
+        if (virtualKey is 0x12 or 0xA4 or 0xA5)
+            _alt = down;
+
         IntPtr focused = FocusedWindow();
         bool watched;
         lock (Gate)
@@ -121,8 +132,6 @@ internal static class ConsoleKeyHook
         if (!watched)
             return CallNextHookEx(_hook, code, wParam, lParam);
 
-        // lParam points to a KBDLLHOOKSTRUCT, whose first field is the virtual-key code.
-        int virtualKey = Marshal.ReadInt32(lParam);
         if (PassThrough(virtualKey))
             return CallNextHookEx(_hook, code, wParam, lParam);
 
@@ -136,10 +145,8 @@ internal static class ConsoleKeyHook
 
     static bool PassThrough(int virtualKey)
     {
-        bool alt = (GetKeyState(0x12) & 0x8000) != 0;
-        bool control = (GetKeyState(0x11) & 0x8000) != 0;
         // 0x73 is F4 and 0x09 is Tab, which gives the Alt+F4 and Ctrl+Tab exceptions.
-        return (alt && virtualKey == 0x73) || (control && virtualKey == 0x09);
+        return (_alt && virtualKey == 0x73) || (_control && virtualKey == 0x09);
     }
 
 
@@ -162,9 +169,6 @@ internal static class ConsoleKeyHook
 
     [DllImport("user32.dll")]
     static extern bool GetGUIThreadInfo(uint threadId, ref GuiThreadInfo info);
-
-    [DllImport("user32.dll")]
-    static extern short GetKeyState(int virtualKey);
 
     [DllImport("user32.dll")]
     static extern bool PostMessage(IntPtr windowHandle, int message, IntPtr wParam, IntPtr lParam);

@@ -161,6 +161,14 @@ namespace AI_BUDDY
             Coord cursor);
 
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        private static extern bool ScrollConsoleScreenBuffer(
+            nint consoleOutput,
+            ref SmallRect scrollRectangle,
+            nint clipRectangle,
+            Coord destinationOrigin,
+            ref CharInfo fill);
+
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern bool SetCurrentConsoleFontEx(
             nint consoleOutput,
             bool maximumWindow,
@@ -807,10 +815,24 @@ namespace AI_BUDDY
                     return false;
             }
 
-            // The cursor is kept inside the grid the buffer is cut to at the end.
+            // The cursor is kept inside the grid the buffer is cut to at the end. The cut drops the
+            // bottom rows, so a cursor below the grid first has the buffer moved up to put its row
+            // last: the oldest lines go, and the latest output and the prompt stay.
             var cursor = info.dwCursorPosition;
             if (cursor.X >= cols) cursor.X = (short)(cols - 1);
-            if (cursor.Y >= rows) cursor.Y = (short)(rows - 1);
+            if (cursor.Y >= rows)
+            {
+                var moved = new SmallRect
+                {
+                    Left = 0,
+                    Top = (short)(cursor.Y - rows + 1),
+                    Right = (short)(info.dwSize.X - 1),
+                    Bottom = (short)(info.dwSize.Y - 1)
+                };
+                var blank = new CharInfo { UnicodeChar = ' ', Attributes = info.wAttributes };
+                ScrollConsoleScreenBuffer(outputHandle, ref moved, nint.Zero, default, ref blank);
+                cursor.Y = (short)(rows - 1);
+            }
             if (cursor.X != info.dwCursorPosition.X || cursor.Y != info.dwCursorPosition.Y)
                 SetConsoleCursorPosition(outputHandle, cursor);
 
@@ -1117,6 +1139,13 @@ namespace AI_BUDDY
             public ushort wAttributes;
             public SmallRect srWindow;
             public Coord dwMaximumWindowSize;
+        }
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct CharInfo
+        {
+            public char UnicodeChar;
+            public ushort Attributes;
         }
 
         private struct Coord

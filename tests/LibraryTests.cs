@@ -1,9 +1,12 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Soap;
+using System.Windows.Forms;
 using CustomTools;
 using Xunit;
+using static SurferBuddy.Tests.TestHelpers;
 
 namespace SurferBuddy.Tests
 {
@@ -59,6 +62,22 @@ namespace SurferBuddy.Tests
             node.Expand();
 
             Assert.Equal(new[] { "000100", "000200" }, node.Nodes.Cast<System.Windows.Forms.TreeNode>().Select(n => n.Text));
+        }
+
+        [Fact]
+        public void Vt100Emulator_ShowsWhatItIsSent()
+        {
+            var terminal = new global::Vt100Emulator.Vt100Emulator();
+            RichTextBox screen = Field<RichTextBox>(terminal, "richTextBox1");
+
+            // One echoed key is shown at the cursor.
+            terminal.processInputString("a");
+            Assert.Equal('a', screen.Text[0]);
+
+            // Row and column 0 count as 1, and a plain ESC[m resets the colours as ESC[0m does.
+            terminal.processInputString("\u001B[31m\u001B[0;0Hb\u001B[mc");
+            Assert.Equal("bc", screen.Text.Substring(0, 2));
+            Assert.Equal(Color.Cyan, terminal.CurrentForeColor);
         }
     }
 }

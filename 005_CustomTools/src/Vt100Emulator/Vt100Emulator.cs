@@ -80,12 +80,11 @@ namespace Vt100Emulator
 			char code;
 			string s = "";
 			int i = 0;
-			// A leading ESC yields an empty first piece. Pieces of zero or one character are
-			// skipped, so a lone trailing character is never shown.
+			// A leading ESC yields an empty first piece, which is skipped.
 			foreach (string s_in in InputString.Split('\u001B'))
 			{
 				s = s_in;
-				if (s.Length > 1)
+				if (s.Length > 0)
 				{
 					if (s[0] == '[')
 					{
@@ -282,8 +281,8 @@ namespace Vt100Emulator
 		}
 		
 		/// <summary>
-		/// Each ';'-separated code must parse as an integer; an empty code such as in "[m" throws
-		/// FormatException. Unlisted codes are ignored. Bold and underline replace each other, so
+		/// Each ';'-separated code must parse as an integer; an empty code such as in "[m" counts
+		/// as 0. Unlisted codes are ignored. Bold and underline replace each other, so
 		/// "1;4" gives underline only.
 		/// </summary>
 		protected void ProcessSGR(string param)
@@ -292,7 +291,7 @@ namespace Vt100Emulator
 			foreach (string tempLoopVar_code in param.Split(';'))
 			{
 				code = tempLoopVar_code;
-				switch (Convert.ToInt32(code))
+				switch (code.Length == 0 ? 0 : Convert.ToInt32(code))
 				{
 					case 0: //reset graphics to normal 
 						this.resetDisplayDefaults();
@@ -429,11 +428,11 @@ namespace Vt100Emulator
 			int curpointer; 
 
 			// Needs exactly "row;column". Other counts are ignored, and non-numeric parts throw
-			// FormatException.
+			// FormatException. An empty or 0 row or column counts as 1.
 			if(pt.Length != 2) { return; }
-			ln = Convert.ToInt32(pt[0]);
+			ln = Math.Max(1, pt[0].Length == 0 ? 1 : Convert.ToInt32(pt[0]));
 
-			int cl = Convert.ToInt32(pt[1]);
+			int cl = Math.Max(1, pt[1].Length == 0 ? 1 : Convert.ToInt32(pt[1]));
 			// Row and column are 1-based. For "3;5", (2 * 81) + 4 = 166.
 			curpointer = ((ln-1)*NumberOfCharactersPerLine)+(cl - 1);
 

@@ -79,5 +79,28 @@ namespace SurferBuddy.Tests
             Assert.Equal("bc", screen.Text.Substring(0, 2));
             Assert.Equal(Color.Cyan, terminal.CurrentForeColor);
         }
+
+        [Fact]
+        public void DualHorTrackBar_PlusAndMinusOnTheRightMarkKeepToItsOwnRange()
+        {
+            using (var form = new Form())
+            {
+                var bar = new DualHorTrackBar { Max_2 = 1000, Min_2 = 300, VALUE_2 = 500 };
+                form.Controls.Add(bar);
+                form.Show();
+                bar.Refresh();
+                bar.CboxEnabled.Checked = true;
+                // The user clicks the right mark, which hangs below the bar, then presses the keys.
+                Point tip = Field<Point[]>(bar, "MarkPnt2")[3];
+                Call(bar, "OnMouseDown", bar, new MouseEventArgs(MouseButtons.Left, 1, tip.X, tip.Y + 5, 0));
+                Call(bar, "OnMouseUp", bar, new MouseEventArgs(MouseButtons.Left, 1, tip.X, tip.Y + 5, 0));
+
+                Call(bar, "OnKeyPress", bar, new KeyPressEventArgs('+'));
+                Assert.Equal(501, bar.VALUE_2);
+                bar.VALUE_2 = 300;
+                Call(bar, "OnKeyPress", bar, new KeyPressEventArgs('-'));
+                Assert.Equal(300, bar.VALUE_2);
+            }
+        }
     }
 }

@@ -511,12 +511,12 @@ namespace CustomTools
             int BottomYTick = TopYTick + 8;
 
             //Pens and brushes
-            Pen rangePen = new Pen(colorRange);
-            Pen lightPen = new Pen(colorShadowLight);
-            Pen darkPen = new Pen(colorShadowDark, 1);
-            SolidBrush lightBrush = new SolidBrush(colorShadowLight);
-            SolidBrush darkBrush = new SolidBrush(colorShadowDark);
-            SolidBrush rangeBrush = new SolidBrush(colorRange);
+            using Pen rangePen = new Pen(colorRange);
+            using Pen lightPen = new Pen(colorShadowLight);
+            using Pen darkPen = new Pen(colorShadowDark, 1);
+            using SolidBrush lightBrush = new SolidBrush(colorShadowLight);
+            using SolidBrush darkBrush = new SolidBrush(colorShadowDark);
+            using SolidBrush rangeBrush = new SolidBrush(colorRange);
 
 
             //Font size
@@ -529,7 +529,7 @@ namespace CustomTools
 
             if (CheckBoxFunction == CheckStyle.Label)
             {
-                SolidBrush innerBrush = new SolidBrush(colorInner);
+                using SolidBrush innerBrush = new SolidBrush(colorInner);
                 if (LabelText.Length > 0)
                 {
                     size = e.Graphics.MeasureString(LabelText, Font);
@@ -543,8 +543,8 @@ namespace CustomTools
                 // An unchecked box draws both marks dim grey; drag input is still accepted.
                 if (CboxEnabled.Checked == false)
                 {
-                    SolidBrush uInnerBrush = new SolidBrush(System.Drawing.Color.FromKnownColor(KnownColor.InactiveCaption));
-                    rangeBrush = new SolidBrush(System.Drawing.Color.DimGray);
+                    using SolidBrush uInnerBrush = new SolidBrush(System.Drawing.Color.FromKnownColor(KnownColor.InactiveCaption));
+                    rangeBrush.Color = System.Drawing.Color.DimGray;
                 }
             }
 
@@ -589,7 +589,7 @@ namespace CustomTools
             e.Graphics.DrawLine(darkPen, 2, TotalHeightOfFont, Width - 2, TotalHeightOfFont);
 
             if (this.PosL < 0) { this.PosL = 0; }
-            if (PosR > 1000) { PosR = 1000; }
+            if (PosR > XPosMax) { PosR = XPosMax; }
 
             int XPOS = MarkWidth + 1;
 
@@ -712,6 +712,7 @@ namespace CustomTools
                 stringSize = e.Graphics.MeasureString(LabelText, Font);
 
                 int width = base.Width / 2;
+                ForeBrush.Dispose();
                 ForeBrush = new SolidBrush(ForeColor);
 
                 // In Label style the label is drawn centred at the top in place of the hidden
@@ -896,18 +897,18 @@ namespace CustomTools
                     if (e.KeyChar == '+')
                     {
                         Value2 = Value2 + 1;
-                        if (Value2 > Maximum1)
+                        if (Value2 > Maximum2)
                         {
-                            Value2 = Maximum1;
+                            Value2 = Maximum2;
                         }
                         this.OnRangeChanged(EventArgs.Empty);
                     }
                     else if (e.KeyChar == '-')
                     {
                         Value2 = Value2 - 1;
-                        if (Value2 < Minimum1)
+                        if (Value2 < Minimum2)
                         {
-                            Value2 = Minimum1;
+                            Value2 = Minimum2;
                         }
                         // Lowering Value2 past Value1 pulls Value1 down with it, which keeps the
                         // same ordering as the '+' branch above.

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.Serialization.Formatters.Soap;
 using System.Windows.Forms;
 using CustomTools;
+using SurferBuddy.Controls;
 using Xunit;
 using static SurferBuddy.Tests.TestHelpers;
 
@@ -101,6 +102,22 @@ namespace SurferBuddy.Tests
                 Call(bar, "OnKeyPress", bar, new KeyPressEventArgs('-'));
                 Assert.Equal(300, bar.VALUE_2);
             }
+        }
+
+        [Fact]
+        public void ImagePane_ShowsATurnedImageInItsTurnedShape()
+        {
+            var source = new Bitmap(200, 100);
+            using (Graphics g = Graphics.FromImage(source)) g.Clear(Color.Red);
+            var pane = new ImagePane { Size = new Size(400, 400), Image = source };
+            pane.Zoom = 1;
+            pane.Rotate = 90;
+
+            var shown = new Bitmap(400, 400);
+            using (Graphics g = Graphics.FromImage(shown)) Call(pane, "OnPaint", new PaintEventArgs(g, pane.ClientRectangle));
+            // A quarter turn stands the 200 x 100 picture 100 wide and 200 high.
+            Assert.Equal(Color.Red.ToArgb(), shown.GetPixel(50, 150).ToArgb());
+            Assert.NotEqual(Color.Red.ToArgb(), shown.GetPixel(150, 50).ToArgb());
         }
     }
 }

@@ -88,9 +88,8 @@ namespace CustomTools
             set
             {
                 this.Rotation = value;
-                // Only a positive angle makes a rotated copy; zero or a negative angle shows the
-                // original image.
-                if (Rotation > 0)
+                // Any angle but zero makes a rotated copy; zero shows the original image.
+                if (Rotation != 0)
                 {
                     workingImage = this.RotateBitmap(this.image, value);
                 }
@@ -282,8 +281,8 @@ namespace CustomTools
                 return;
             
             // Scroll values are in zoomed pixels, so the location is not scaled; only the width
-            // and height are multiplied by zoom.
-            var destRect = this.GetDrawingImageRect(new RectangleF(-this.hScrollBar1.Value, -this.vScrollBar1.Value, image.Width, image.Height));
+            // and height of the shown (possibly rotated) image are multiplied by zoom.
+            var destRect = this.GetDrawingImageRect(new RectangleF(-this.hScrollBar1.Value, -this.vScrollBar1.Value, workingImage.Width, workingImage.Height));
             
 
             using var transformMatrix = new Matrix();
@@ -455,23 +454,20 @@ namespace CustomTools
             this.hScrollBar1.Minimum = 0;
             // Maximum is set only when the zoomed canvas exceeds the view; otherwise it keeps the
             // value from the previous call.
+            // viewRectWidth and viewRectHeight already leave out a shown bar of the other axis.
             if (canvasSize.Width * zoom - viewRectWidth > 0)
                 this.hScrollBar1.Maximum = (int)(canvasSize.Width * zoom) - viewRectWidth;
-            if (this.vScrollBar1.Visible && this.hScrollBar1.Maximum - vScrollBar1.Width > 0)
-                this.hScrollBar1.Maximum -= vScrollBar1.Width;
 
             this.hScrollBar1.LargeChange = this.hScrollBar1.Maximum / 10;  // ten percent of range
             this.hScrollBar1.SmallChange = this.hScrollBar1.Maximum / 20;  // 5 percent of range
             // WinForms scroll bars only let Value reach Maximum - LargeChange + 1, so LargeChange
             // is added back to make the computed range reachable. Example: canvas 2000 wide at
-            // zoom 1 in a 500 view gives 1500; with the vertical bar shown, 1483; LargeChange 148,
-            // SmallChange 74, final Maximum 1631.
+            // zoom 1 in a 500 view gives 1500; LargeChange 150, SmallChange 75, final Maximum
+            // 1650.
             this.hScrollBar1.Maximum += this.hScrollBar1.LargeChange;
 
             if (canvasSize.Height * zoom - viewRectHeight > 0)
                 this.vScrollBar1.Maximum = (int)(canvasSize.Height * zoom) - viewRectHeight;
-            if (this.hScrollBar1.Visible && this.vScrollBar1.Maximum - hScrollBar1.Height > 0)
-                this.vScrollBar1.Maximum -= hScrollBar1.Height;
 
             this.vScrollBar1.LargeChange = this.vScrollBar1.Maximum / 10;  // ten percent of range
             this.vScrollBar1.SmallChange = this.vScrollBar1.Maximum / 20;  // 5 percent of range

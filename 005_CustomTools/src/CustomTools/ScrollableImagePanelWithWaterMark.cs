@@ -90,16 +90,16 @@ namespace CustomTools
 
             // Identity transform, so the watermark is placed in control pixels; base.OnPaint has
             // already drawn the image beneath it.
-            e.Graphics.Transform = new Matrix();
+            e.Graphics.ResetTransform();
 
             string text = this.waterMarkText;
 
             Font drawFont = this.WaterMarkFont;
             float x = 0;
             float y = 0;
-            StringFormat drawFormat = new StringFormat();
-            SolidBrush brush = new SolidBrush(this.waterMarkBackColor);
-            SolidBrush backBrush = new SolidBrush(this.waterMarkForeColor);
+            using StringFormat drawFormat = new StringFormat();
+            using SolidBrush brush = new SolidBrush(this.waterMarkBackColor);
+            using SolidBrush backBrush = new SolidBrush(this.waterMarkForeColor);
 
             // Runs at least once, so without wallpaper a single label sits at the top-left. With
             // wallpaper, labels tile row by row, wrapping when x passes Width, until y reaches

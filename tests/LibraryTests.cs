@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Soap;
 using System.Windows.Forms;
+using CustomControl.OrientAbleTextControls;
 using CustomTools;
 using SurferBuddy.Controls;
 using Xunit;
@@ -118,6 +119,21 @@ namespace SurferBuddy.Tests
             // A quarter turn stands the 200 x 100 picture 100 wide and 200 high.
             Assert.Equal(Color.Red.ToArgb(), shown.GetPixel(50, 150).ToArgb());
             Assert.NotEqual(Color.Red.ToArgb(), shown.GetPixel(150, 50).ToArgb());
+        }
+
+        [Fact]
+        public void OrientedTextLabel0_PaintsAnArcOrCircleBeforeItsTextIsSet()
+        {
+            var label = new OrientedTextLabel0();
+            using (var picture = new Bitmap(105, 12))
+            using (Graphics g = Graphics.FromImage(picture))
+            {
+                foreach (var orientation in new[] { CustomControl.OrientAbleTextControls.Orientation.Arc, CustomControl.OrientAbleTextControls.Orientation.Circle })
+                {
+                    label.TextOrientation = orientation;
+                    Call(label, "OnPaint", new PaintEventArgs(g, label.ClientRectangle));
+                }
+            }
         }
     }
 }

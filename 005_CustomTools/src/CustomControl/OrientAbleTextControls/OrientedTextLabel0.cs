@@ -12,7 +12,7 @@ namespace CustomControl.OrientAbleTextControls
 		/// Text is kept in this field instead of the base Label, and painting reads only this
 		/// field.
 		/// </summary>
-		private string text;
+		private string text = "";
 		private Orientation textOrientation;
 		private Direction textDirection;
 
@@ -55,11 +55,11 @@ namespace CustomControl.OrientAbleTextControls
 		{
 			Graphics g = e.Graphics;
 
-			StringFormat stringFormat = new StringFormat();
+			using StringFormat stringFormat = new StringFormat();
 			stringFormat.Alignment = StringAlignment.Center;
 			stringFormat.Trimming = StringTrimming.None;
 
-			Brush brush = new SolidBrush(ForeColor);
+			using Brush brush = new SolidBrush(ForeColor);
 
 			//太さを取得(左へ傾ける場合は、この値を使う)
 			float textWidth = g.MeasureString(text, Font).Width;
@@ -114,10 +114,9 @@ namespace CustomControl.OrientAbleTextControls
 						for (int i = 0; i < text.Length; i++)
 						{
 							g.TranslateTransform((float)(r * (1 - Math.Cos(2 * Math.PI / text.Length * i + rotationAngle / 180 * Math.PI))), (float)(r * (1 - Math.Sin(2 * Math.PI / text.Length * i + rotationAngle / 180 * Math.PI))));
-							// 360 / text.Length is integer division. With 7 characters each step
-							// is 51° rather than 51.43°, while positions use the exact radian
-							// step.
-							g.RotateTransform(-90.0F + (float)rotationAngle + 360 / text.Length * i);
+							// The glyph turns by the same step as its position: 51.43° each for 7
+							// characters.
+							g.RotateTransform(-90.0F + (float)rotationAngle + 360.0F / text.Length * i);
 							g.DrawString(text[i].ToString(), Font, brush, 0, 0);
 							g.ResetTransform();
 						}
@@ -127,7 +126,7 @@ namespace CustomControl.OrientAbleTextControls
 						for (int i = 0; i < text.Length; i++)
 						{
 							g.TranslateTransform((float)(r * (1 - Math.Cos(2 * Math.PI / text.Length * i + rotationAngle / 180 * Math.PI))), (float)(r * (1 + Math.Sin(2 * Math.PI / text.Length * i + rotationAngle / 180 * Math.PI))));
-							g.RotateTransform(-90.0F - (float)rotationAngle - 360 / text.Length * i);
+							g.RotateTransform(-90.0F - (float)rotationAngle - 360.0F / text.Length * i);
 							g.DrawString(text[i].ToString(), Font, brush, 0, 0);
 							g.ResetTransform();
 						}

@@ -111,9 +111,24 @@ namespace SurferBuddy
             ShellIcon.Win32.SHGetFileInfo(fileName, 0, ref info,
                 (uint)System.Runtime.InteropServices.Marshal.SizeOf(info),
                 SHGFI_ICON | SHGFI_LARGEICON);
-            // The returned icon wraps the shell's handle itself rather than a copy, and nothing
-            // here destroys that handle.
-            return System.Drawing.Icon.FromHandle(info.hIcon);
+
+            if (info.hIcon == IntPtr.Zero)
+            {
+                return OwnedIconFromBitmap(CustomTools.Properties.Resources.file_unknown_icon);
+            }
+
+            // As for the small icon, an owned copy is returned and the shell's handle destroyed.
+            try
+            {
+                using (Icon icon = Icon.FromHandle(info.hIcon))
+                {
+                    return new Icon(icon, icon.Size);
+                }
+            }
+            finally
+            {
+                ShellIcon.Win32.DestroyIcon(info.hIcon);
+            }
         }
     }
 }

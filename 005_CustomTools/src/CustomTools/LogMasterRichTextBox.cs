@@ -387,7 +387,7 @@ namespace CustomTools
 
 		public void scrollToBottom()
 		{
-			Rtb.SelectionStart = Rtb.TextLength - 1;
+			Rtb.SelectionStart = Math.Max(0, Rtb.TextLength - 1);
 			Rtb.ScrollToCaret();
 		}
 
@@ -1407,11 +1407,10 @@ namespace CustomTools
 		{
 			string[] array = stringToParse.Split(';');
 			// Only lines with exactly five ';' fields and a four-character first field are written
-			// back. Every other line is dropped from the rebuilt text. The first field must be
-			// numeric or Convert.ToInt32 throws.
-			if (array.Length == 5 && array[0].Length == 4)
+			// back. Every other line, and one whose first field is not a number, is dropped from
+			// the rebuilt text.
+			if (array.Length == 5 && array[0].Length == 4 && int.TryParse(array[0], out int num))
 			{
-				int num = Convert.ToInt32(array[0]);
 				string item = array[2];
 				string item2 = array[3];
 				string item3 = array[4];
@@ -1495,8 +1494,7 @@ namespace CustomTools
 
 		public void processInputString(string InputString)
 		{
-			// Text before the first ESC is pasted as plain text. Segments of zero or one character
-			// are skipped, so a lone character between two escapes is not shown.
+			// Text before the first ESC is pasted as plain text. Empty segments are skipped.
 			string[] array = InputString.Split('\u001b');
 			string S = "";
 			string text = "";
@@ -1505,7 +1503,7 @@ namespace CustomTools
 			foreach (string text2 in array2)
 			{
 				text = text2;
-				if (text2.Length <= 1)
+				if (text2.Length == 0)
 				{
 					continue;
 				}
@@ -1664,9 +1662,9 @@ namespace CustomTools
 			string[] array2 = array;
 			foreach (string s in array2)
 			{
-				// Each ';'-separated value must parse as an integer. Convert.ToInt32 throws on
-				// anything else, including an empty value.
-				num = Convert.ToInt32(s);
+				// Each ';'-separated value must parse as an integer; Convert.ToInt32 throws on
+				// anything else. An empty value counts as 0.
+				num = s.Length == 0 ? 0 : Convert.ToInt32(s);
 				switch (num)
 				{
 					case 0:
@@ -1784,11 +1782,11 @@ namespace CustomTools
 			{
 				return;
 			}
-			int num = Convert.ToInt32(array[0]);
-			int num2 = Convert.ToInt32(array[1]);
-			// Row and column are 1-based, and each screen row takes 81 characters: 80 cells plus
-			// the newline written by ClearTerminalScreen. Example: "2;5" gives (2-1)*81 + 5-1 =
-			// 85.
+			int num = Math.Max(1, array[0].Length == 0 ? 1 : Convert.ToInt32(array[0]));
+			int num2 = Math.Max(1, array[1].Length == 0 ? 1 : Convert.ToInt32(array[1]));
+			// Row and column are 1-based (an empty or 0 one counts as 1), and each screen row takes
+			// 81 characters: 80 cells plus the newline written by ClearTerminalScreen. Example:
+			// "2;5" gives (2-1)*81 + 5-1 = 85.
 			int num3 = (num - 1) * NumberOfCharactersPerLine + num2 - 1;
 			insertIndex = num3;
 			cursorLinePosition = array[0];
@@ -2045,11 +2043,6 @@ namespace CustomTools
 					return false;
 				}
 				SafeLoader.Load(NudMaxLinesToDisplay, array[num]);
-				num++;
-				if (num == array.Length)
-				{
-					return false;
-				}
 				return true;
 			}
 			catch (Exception)

@@ -148,6 +148,19 @@ namespace SurferBuddy.Tests
         }
 
         [Fact]
+        public void Nc_OpensInTheGCodePreview_AlsoWhenItEndsInG()
+        {
+            string folder = LibraryTests.NewFolder();
+            string nc = Path.Combine(folder, "part.nc");
+            File.WriteAllText(nc, "%\nO1000\nN10 G01 X10.5 Y-2\nN20 G");
+            using (frmMain form = Start(folder))
+            {
+                CNCPreview preview = OpenTab(form, nc).Controls.OfType<CNCPreview>().Single();
+                Assert.Equal("\nN10 G01 X10.5 Y-2\nN20 G", preview.Text);
+            }
+        }
+
+        [Fact]
         public void OfficeFilesAndCsv_OpenedOrDropped_OpenAnOfficeViewerTab()
         {
             string folder = LibraryTests.NewFolder();

@@ -606,6 +606,13 @@ namespace SurferBuddy.PreviewControls
                     }
                     else MessageBox.Show("This file can't open!");
                     break;
+                case ".NC":
+                    CNCPreview cncPreview = new CNCPreview();
+                    tabpage.Controls.Add(cncPreview);
+                    tabpage.Type = CustomTools.VIEW_TYPE.info;
+                    cncPreview.Dock = DockStyle.Fill;
+                    cncPreview.Preview(szfilepath);
+                    break;
                 case ".MP4":
                     Microsoft.Web.WebView2.WinForms.WebView2 videoView = new Microsoft.Web.WebView2.WinForms.WebView2();
                     AppPaths.UseWritableWebView2Folder(videoView);

@@ -316,6 +316,9 @@ namespace SurferBuddy.PreviewControls
                     SelectionStart = i;
                     i = i + 1;
 
+                    if (i == textBufferLength)
+                        return;
+
                     // G takes up to 5 value characters and, unlike X, no minus sign. The letter G
                     // is included in the pink run.
                     for (limit = 0; limit < 5; limit++)        //if not max num of chars check numeric

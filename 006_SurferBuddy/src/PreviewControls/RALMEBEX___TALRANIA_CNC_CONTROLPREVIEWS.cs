@@ -134,8 +134,11 @@ namespace SurferBuddy.PreviewControls
 
         public void Preview(string path)
         {
-            // Image.FromFile keeps the file open for as long as the Image object lives.
+            // Image.FromFile keeps the file open for as long as the Image object lives, so the
+            // picture shown before goes once the new one is in.
+            Image previous = this.Image;
             this.Image = Image.FromFile(path);
+            previous?.Dispose();
         }
         #endregion
     }
@@ -168,7 +171,7 @@ namespace SurferBuddy.PreviewControls
             this.ForeColor = System.Drawing.Color.Cyan;
             this.Font = new Font("Courier New", 16, FontStyle.Bold);
 
-            string returnText = new StreamReader(path, true).ReadToEnd();
+            string returnText = File.ReadAllText(path);
             // Only an N directly after a newline is found, so an N in the very first character of
             // the file does not count.
             int indexOfFirstGcode = returnText.IndexOf("\nN", 0);
@@ -442,7 +445,7 @@ namespace SurferBuddy.PreviewControls
 
         public void Preview(string path)
         {
-            string returnText = new StreamReader(path, true).ReadToEnd();
+            string returnText = File.ReadAllText(path);
             this.Text = returnText;
         }
         #endregion

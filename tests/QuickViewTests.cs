@@ -144,6 +144,15 @@ namespace SurferBuddy.Tests
                 form.quickView.RemoveTabPage(tab);
                 Assert.False(File.Exists(copy));
                 Assert.True(File.Exists(pdf));
+
+                // A damaged PDF opens no tab, says so, and leaves no copy behind.
+                string damaged = Path.Combine(folder, "damaged.pdf");
+                string text = "damaged " + Guid.NewGuid();
+                File.WriteAllText(damaged, text);
+                form.OpenFile(damaged);
+                Assert.Equal(0, Tabs(form).TabCount);
+                Assert.Equal(damaged + " could not be shown.", form.labelStatus.Text);
+                Assert.DoesNotContain(Directory.GetFiles(Path.GetTempPath(), "*.tmp"), file => File.ReadAllText(file) == text);
             }
         }
 

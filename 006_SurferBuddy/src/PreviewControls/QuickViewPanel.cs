@@ -521,10 +521,19 @@ namespace SurferBuddy.PreviewControls
                     tabpage.Type = CustomTools.VIEW_TYPE.pdf;
                     tabpage.Controls.Add(pdfViewer);
                     // PDFs are shown from a temp copy so the source file is not held open while
-                    // previewed. RemoveTabPage deletes this copy when the tab closes.
+                    // previewed. RemoveTabPage deletes this copy when the tab closes; a PDF that
+                    // cannot be read adds no tab, and its copy goes at once.
                     string tempFile = System.IO.Path.GetTempFileName();
-                    System.IO.File.Copy(szfilepath, tempFile, true);
-                    pdfViewer.Document = PdfiumViewer.PdfDocument.Load(tempFile);
+                    try
+                    {
+                        System.IO.File.Copy(szfilepath, tempFile, true);
+                        pdfViewer.Document = PdfiumViewer.PdfDocument.Load(tempFile);
+                    }
+                    catch (Exception)
+                    {
+                        System.IO.File.Delete(tempFile);
+                        return false;
+                    }
                     pdfViewer.Dock = DockStyle.Fill;
                     break;
                 case ".JPG":
@@ -604,7 +613,11 @@ namespace SurferBuddy.PreviewControls
                         tabpage.Type = CustomTools.VIEW_TYPE.threeD;
                         v3d.Dock = DockStyle.Fill;
                     }
-                    else MessageBox.Show("This file can't open!");
+                    else
+                    {
+                        MessageBox.Show("This file can't open!");
+                        return false;
+                    }
                     break;
                 case ".NC":
                     CNCPreview cncPreview = new CNCPreview();

@@ -170,6 +170,29 @@ namespace SurferBuddy.Tests
         }
 
         [Fact]
+        public void InMemoryImages_EachGetAPictureFileOfTheirOwn()
+        {
+            string folder = LibraryTests.NewFolder();
+            string csv = Path.Combine(folder, "list.csv");
+            File.WriteAllText(csv, "a,b\n");
+            using (frmMain form = Start(folder))
+            {
+                OpenTab(form, csv);
+                form.quickView.AddImage(new Bitmap(8, 8));
+                PreviewTabPage first = (PreviewTabPage)Tabs(form).SelectedTab;
+                // With the CSV tab closed, the tab count is again what it was for the first image.
+                form.quickView.RemoveTabPage((PreviewTabPage)Tabs(form).TabPages[0]);
+                form.quickView.AddImage(new Bitmap(8, 8));
+                Assert.Equal(2, Tabs(form).TabCount);
+                Assert.NotEqual(first.SOURCEFILEPATH, ((PreviewTabPage)Tabs(form).SelectedTab).SOURCEFILEPATH);
+                // The pictures go beside the program; libgdiplus keeps their backslash in the file name.
+                foreach (PreviewTabPage tab in Tabs(form).TabPages)
+                    System.Diagnostics.Process.Start("rm", "\"" + tab.SOURCEFILEPATH + "\"").WaitForExit();
+                Directory.Delete(AppDomain.CurrentDomain.BaseDirectory + "Pictures");
+            }
+        }
+
+        [Fact]
         public void OfficeFilesAndCsv_OpenedOrDropped_OpenAnOfficeViewerTab()
         {
             string folder = LibraryTests.NewFolder();

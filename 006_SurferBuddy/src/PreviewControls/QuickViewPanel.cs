@@ -15,6 +15,7 @@ namespace SurferBuddy.PreviewControls
     public class QuickViewPanel : UserControl
     {
         private int htmlPreviewSerial;
+        private int pictureSerial;
         private const int HtmlWheelHookId = 14;
         private const int HtmlWheelMessage = 522;
         private const int HtmlControlKey = 17;
@@ -1255,9 +1256,11 @@ namespace SurferBuddy.PreviewControls
                 try
                 {
                     // An in-memory image is saved as Pictures\PictureN.jpg next to the executable,
-                    // where N is the current tab count. With 3 tabs open that is Picture3.jpg. Its
-                    // Tag is then set to that path. A save failure adds no tab.
-                    filename = GetPicturePath(tabControl.TabPages.Count);
+                    // where N counts the in-memory images added so far, so no picture a tab still
+                    // shows is written over. Its Tag is then set to that path. A save failure adds
+                    // no tab.
+                    filename = GetPicturePath(pictureSerial);
+                    pictureSerial++;
                     ImageToAdd.Tag = filename;
                     ImageToAdd.Save(filename, System.Drawing.Imaging.ImageFormat.Jpeg);
                 }
@@ -1267,7 +1270,7 @@ namespace SurferBuddy.PreviewControls
             {
                 filename = ImageToAdd.Tag.ToString();
             }
-            CheckDuplicate(filename);
+            if (CheckDuplicate(filename)) return;
             string tabFileName = System.IO.Path.GetFileName(filename) + "    ";
             CustomTools.PreviewTabPage tabpage = new CustomTools.PreviewTabPage(tabFileName);
             tabpage.Tag = tabFileName;//save needed info to this tab

@@ -324,6 +324,33 @@ namespace SurferBuddy.Tests
                 Assert.True(form.quickView.LoadFile(csv));
                 Assert.Equal(0, tabs.TabCount);
 
+                // The float window's menu acts on its page: Copy Image with no tab docked, and Send
+                // to USB sends its file, not the docked tab's (with no removable drive the user
+                // picks a folder).
+                Action<string> click = text =>
+                {
+                    // The menu comes from the page's content, as Mono's right-click gives it.
+                    Call(page.ContextMenuStrip, "SetSourceControl", page.Controls[0]);
+                    page.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(item => item.Text == text).PerformClick();
+                };
+                // The copy is taken from the screen, xvfb-run's 640 x 480 here.
+                window.Bounds = new Rectangle(0, 0, 320, 240);
+                Clipboard.Clear();
+                click("Copy Image");
+                Assert.True(Clipboard.ContainsImage());
+                string other = Path.Combine(folder, "other.csv");
+                File.WriteAllText(other, "c\n");
+                OpenTab(form, other);
+                string usb = LibraryTests.NewFolder();
+                Answer(DialogResult.OK);
+                OnDialog<Form>(dialog =>
+                {
+                    ((FolderBrowserDialog)Field<CommonDialog>(dialog, "owner")).SelectedPath = usb;
+                    dialog.DialogResult = DialogResult.OK;
+                }, dialog => dialog.GetType().Name == "DialogForm");
+                click("Send File To USB Memory Stick");
+                Assert.Equal(new[] { "list.csv" }, Directory.GetFiles(usb).Select(Path.GetFileName));
+
                 form.quickView.Controls.OfType<Button>().Single(button => button.Text == "Redock all floating tabs").PerformClick();
                 Assert.Same(page, tabs.SelectedTab);
                 Assert.True(window.IsDisposed);

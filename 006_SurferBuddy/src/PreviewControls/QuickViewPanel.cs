@@ -1287,12 +1287,12 @@ namespace SurferBuddy.PreviewControls
             tabControl.SelectedIndex = tabControl.TabCount - 1;
         }
         //get image being displayed so we can save or copy to clipboard
-        public void GetImagebeingDisplayed()
+        public void GetImagebeingDisplayed(TabPage selectTab = null)
         {
-            // Copies the selected tab's area from the screen, not from its content. Anything
-            // covering that area is captured too. The result stays in MemoryImage for the gallery
-            // call that follows.
-            TabPage selectTab = tabControl.SelectedTab;
+            // Copies the given tab's area (by default the selected tab's) from the screen, not
+            // from its content. Anything covering that area is captured too. The result stays in
+            // MemoryImage for the gallery call that follows.
+            selectTab = selectTab ?? tabControl.SelectedTab;
             Graphics captureGraphics = selectTab.CreateGraphics();
             Size s = new Size(selectTab.Width, selectTab.Height);
             MemoryImage = new Bitmap(s.Width, s.Height, captureGraphics);
@@ -1305,7 +1305,7 @@ namespace SurferBuddy.PreviewControls
         //get the image being displayed and save to clipboard
         private void TSMICopyImageToClipBoard_Click(object sender, EventArgs e)
         {
-            GetImagebeingDisplayed();
+            GetImagebeingDisplayed(MenuTabPage(sender));
             System.Media.SystemSounds.Exclamation.Play();
         }
         //User Pressed Key... Ctrl-W or Ctrl-F4 to close tab
@@ -1423,7 +1423,9 @@ namespace SurferBuddy.PreviewControls
         }
         private void sendFileToUSBMemoryStickToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            string FullFileNameToCopy = ((CustomTools.PreviewTabPage)tabControl.SelectedTab).SOURCEFILEPATH;
+            // The tab the menu was opened on, which may be in a float window; with no tab, the
+            // null path copies nothing.
+            string FullFileNameToCopy = (MenuTabPage(sender) ?? tabControl.SelectedTab as CustomTools.PreviewTabPage)?.SOURCEFILEPATH;
             copyFileToFirstUSBDrive(FullFileNameToCopy);
         }
         public void copyFileToFirstUSBDrive(string FullFileNameToCopy)
@@ -1483,8 +1485,8 @@ namespace SurferBuddy.PreviewControls
 
         private void TSMIAddToGallery_Click(object sender, EventArgs e)
         {
-            GetImagebeingDisplayed();
-            CustomTools.PreviewTabPage preview = (CustomTools.PreviewTabPage)tabControl.SelectedTab;
+            CustomTools.PreviewTabPage preview = MenuTabPage(sender) ?? (CustomTools.PreviewTabPage)tabControl.SelectedTab;
+            GetImagebeingDisplayed(preview);
             SendToGallery?.Invoke(new GalleryImage(MemoryImage, preview.SourceFilePath, preview.SourcePartNumber, ""));
         }
         public void CloseAllTabs()

@@ -189,6 +189,9 @@ namespace SurferBuddy.Tests
                 browser.ZoomOut();
                 browser.ZoomOut();
                 Assert.Equal(0.5, view.ZoomFactor);
+                // Another step out would leave no zoom at all: 0.5 stays.
+                browser.ZoomOut();
+                Assert.Equal(0.5, view.ZoomFactor);
             }
         }
 
@@ -259,11 +262,13 @@ namespace SurferBuddy.Tests
                     Assert.True(pane.Visible);
                     BookmarkItem plain = pane.Controls.Cast<BookmarkItem>().First();
                     Call(plain.labelText, "OnClick", EventArgs.Empty);
-                    Until(() => page.Url == site.Url + "plain.html");
+                    Until(() => page.Url == site.Url + "plain.html" && Field<TextBox>(page, "textUrl").Text == page.Url);
 
                     pane.Controls.Cast<BookmarkItem>().Last().btnDelete.PerformClick();
                     Assert.Equal(new[] { "Title,URL,ICON", "Plain," + site.Url + "plain.html," }, File.ReadAllLines(file));
                     Assert.Single(pane.Controls);
+                    // The page shown keeps its own bookmark.
+                    Assert.True(page.Bookmarked);
                 }
             }
         }

@@ -356,7 +356,9 @@ namespace SurferBuddy.PreviewControls
 
         public void ZoomOut()
         {
-            webView2.ZoomFactor -= 0.5;
+            // 0.5 is the last step out; one more would leave no zoom at all.
+            if (webView2.ZoomFactor > 0.5)
+                webView2.ZoomFactor -= 0.5;
         }
 
 

@@ -212,10 +212,10 @@ namespace SurferBuddy.PreviewControls
                 //relocate bookmarks
                 this.RelocateBookMarkItems();
 
-                //bookmark reset
+                //bookmark reset: the page shown stays bookmarked while its own bookmark is kept
                 foreach (var bm in this.BookMarks)
                 {
-                    if (bm.url == url)
+                    if (bm.url == this.SelectedPage.Url)
                     {
 
                         return;
@@ -395,7 +395,7 @@ namespace SurferBuddy.PreviewControls
 
         private void Chrome_OnPageLoaded(ChromePreview sender)
         {
-            KTabPage page = ktabPages[SelectedTabIndex];
+            KTabPage page = (KTabPage)sender.Tag;
             string url = page.chrome.Url;
             page.btn.Text = sender.title;
             page.btn.Icon = sender.favicon;

@@ -273,8 +273,8 @@ namespace SurferBuddy.Tests
             }
         }
 
-        /// <summary>Clicks Add part, and in CreateWebPartForm: the list, then filtered, then the range's next number, then Create.</summary>
-        private static void AddPart(ChromePreview page, int range, out string[] shown, out string[] filtered, out string next)
+        /// <summary>Clicks Add part, and in CreateWebPartForm: the list, then filtered, then the range's next number, then what else is given, then Create.</summary>
+        private static void AddPart(ChromePreview page, int range, out string[] shown, out string[] filtered, out string next, Action<CreateWebPartForm> more = null)
         {
             // The program runs curl.exe from its own folder, here the test host's: a link to curl there.
             string curl = Path.Combine(Application.StartupPath, "curl.exe");
@@ -291,6 +291,7 @@ namespace SurferBuddy.Tests
                 kept = list.Items.Cast<ListViewItem>().Select(item => item.Text).ToArray();
                 Field<ComboBox>(dialog, "cmbCategory").SelectedIndex = range;
                 number = new[] { Field<TextBox>(dialog, "txtNextNumber").Text };
+                more?.Invoke(dialog);
                 Field<Button>(dialog, "btnCreate").PerformClick();
             });
             Field<KButton>(page, "btnAddPart").PerformClick();
@@ -319,6 +320,27 @@ namespace SurferBuddy.Tests
                 Assert.Equal(new[] { "300008", "Relay 12V 10A", site.Url }, frmMain.DeSerializeArray(Path.Combine(part, "Properties")));
                 Assert.Equal(new[] { "DefaultLabelImage.jpg", "Properties", "big.png" }, Directory.GetFiles(part).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal));
                 Assert.Equal("300008", form.treeViewParts.SelectedNode.Text);
+            }
+        }
+
+        [Fact]
+        public void AddPartFromWebsite_DeletingTheDefaultPicture_MakesTheNextOneTheDefault()
+        {
+            string root = LibraryTests.NewFolder();
+            using (Site site = new Site())
+            using (frmMain form = Start(root))
+            {
+                ChromePreview page = Open(form, site.Url, "Relay");
+                string[] shown, filtered;
+                string next;
+                AddPart(page, 3, out shown, out filtered, out next, dialog =>
+                {
+                    // Unfiltered, the first listed is the default picture.
+                    Field<CheckBox>(dialog, "chkFilter").Checked = false;
+                    Field<ListView>(dialog, "listView1").Items[0].Selected = true;
+                    Field<Button>(dialog, "btnDelete").PerformClick();
+                });
+                Assert.True(File.Exists(Path.Combine(root, next, "DefaultLabelImage.jpg")));
             }
         }
 

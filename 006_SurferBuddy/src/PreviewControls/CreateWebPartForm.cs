@@ -136,8 +136,8 @@ public class CreateWebPartForm : Form
                 Path.GetExtension(filePath).ToLower() == ".gif")
             {
                 using (var fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+                using (var bitmap = new Bitmap(fs))
                 {
-                    var bitmap = new Bitmap(fs);
                     int width = 64;
                     int height = 64;
                     return bitmap.GetThumbnailImage(width, height, null, nint.Zero);
@@ -169,9 +169,10 @@ public class CreateWebPartForm : Form
             using (var fs = new FileStream(file, FileMode.Open, FileAccess.Read))
             {
                 // Set before decoding, so a file that fails to load still becomes the default.
+                // The pane gets a copy that does not need the stream, which closes here.
                 defaultImagePath = path;
-                var bitmap = new Bitmap(fs);
-                imagePane1.Image = bitmap;
+                using (var bitmap = new Bitmap(fs))
+                    imagePane1.Image = new Bitmap(bitmap);
 
             }
         }
@@ -200,6 +201,9 @@ public class CreateWebPartForm : Form
             // File.Delete removes the file permanently.
             File.Delete(file);
         }
+        // A deleted default picture gives way to the first file still listed, as on loading.
+        if (listView1.Items.Count > 0 && !File.Exists(folder + "\\" + defaultImagePath))
+            SelectImage(listView1.Items[0].Text);
     }
 
     private void btnDelete_Click(object sender, EventArgs e)

@@ -144,6 +144,51 @@ namespace SurferBuddy.Tests
                 form.quickView.RemoveTabPage(tab);
                 Assert.False(File.Exists(copy));
                 Assert.True(File.Exists(pdf));
+
+                // A damaged PDF opens no tab, says so, and leaves no copy behind.
+                string damaged = Path.Combine(folder, "damaged.pdf");
+                string text = "damaged " + Guid.NewGuid();
+                File.WriteAllText(damaged, text);
+                form.OpenFile(damaged);
+                Assert.Equal(0, Tabs(form).TabCount);
+                Assert.Equal(damaged + " could not be shown.", form.labelStatus.Text);
+                Assert.DoesNotContain(Directory.GetFiles(Path.GetTempPath(), "*.tmp"), file => File.ReadAllText(file) == text);
+            }
+        }
+
+        [Fact]
+        public void Nc_OpensInTheGCodePreview_AlsoWhenItEndsInG()
+        {
+            string folder = LibraryTests.NewFolder();
+            string nc = Path.Combine(folder, "part.nc");
+            File.WriteAllText(nc, "%\nO1000\nN10 G01 X10.5 Y-2\nN20 G");
+            using (frmMain form = Start(folder))
+            {
+                CNCPreview preview = OpenTab(form, nc).Controls.OfType<CNCPreview>().Single();
+                Assert.Equal("\nN10 G01 X10.5 Y-2\nN20 G", preview.Text);
+            }
+        }
+
+        [Fact]
+        public void InMemoryImages_EachGetAPictureFileOfTheirOwn()
+        {
+            string folder = LibraryTests.NewFolder();
+            string csv = Path.Combine(folder, "list.csv");
+            File.WriteAllText(csv, "a,b\n");
+            using (frmMain form = Start(folder))
+            {
+                OpenTab(form, csv);
+                form.quickView.AddImage(new Bitmap(8, 8));
+                PreviewTabPage first = (PreviewTabPage)Tabs(form).SelectedTab;
+                // With the CSV tab closed, the tab count is again what it was for the first image.
+                form.quickView.RemoveTabPage((PreviewTabPage)Tabs(form).TabPages[0]);
+                form.quickView.AddImage(new Bitmap(8, 8));
+                Assert.Equal(2, Tabs(form).TabCount);
+                Assert.NotEqual(first.SOURCEFILEPATH, ((PreviewTabPage)Tabs(form).SelectedTab).SOURCEFILEPATH);
+                // The pictures go beside the program; libgdiplus keeps their backslash in the file name.
+                foreach (PreviewTabPage tab in Tabs(form).TabPages)
+                    System.Diagnostics.Process.Start("rm", "\"" + tab.SOURCEFILEPATH + "\"").WaitForExit();
+                Directory.Delete(AppDomain.CurrentDomain.BaseDirectory + "Pictures");
             }
         }
 
@@ -278,6 +323,33 @@ namespace SurferBuddy.Tests
                 Assert.Equal(0, tabs.TabCount);
                 Assert.True(form.quickView.LoadFile(csv));
                 Assert.Equal(0, tabs.TabCount);
+
+                // The float window's menu acts on its page: Copy Image with no tab docked, and Send
+                // to USB sends its file, not the docked tab's (with no removable drive the user
+                // picks a folder).
+                Action<string> click = text =>
+                {
+                    // The menu comes from the page's content, as Mono's right-click gives it.
+                    Call(page.ContextMenuStrip, "SetSourceControl", page.Controls[0]);
+                    page.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(item => item.Text == text).PerformClick();
+                };
+                // The copy is taken from the screen, xvfb-run's 640 x 480 here.
+                window.Bounds = new Rectangle(0, 0, 320, 240);
+                Clipboard.Clear();
+                click("Copy Image");
+                Assert.True(Clipboard.ContainsImage());
+                string other = Path.Combine(folder, "other.csv");
+                File.WriteAllText(other, "c\n");
+                OpenTab(form, other);
+                string usb = LibraryTests.NewFolder();
+                Answer(DialogResult.OK);
+                OnDialog<Form>(dialog =>
+                {
+                    ((FolderBrowserDialog)Field<CommonDialog>(dialog, "owner")).SelectedPath = usb;
+                    dialog.DialogResult = DialogResult.OK;
+                }, dialog => dialog.GetType().Name == "DialogForm");
+                click("Send File To USB Memory Stick");
+                Assert.Equal(new[] { "list.csv" }, Directory.GetFiles(usb).Select(Path.GetFileName));
 
                 form.quickView.Controls.OfType<Button>().Single(button => button.Text == "Redock all floating tabs").PerformClick();
                 Assert.Same(page, tabs.SelectedTab);

@@ -15,6 +15,7 @@ namespace SurferBuddy.PreviewControls
     public class QuickViewPanel : UserControl
     {
         private int htmlPreviewSerial;
+        private int pictureSerial;
         private const int HtmlWheelHookId = 14;
         private const int HtmlWheelMessage = 522;
         private const int HtmlControlKey = 17;
@@ -521,10 +522,19 @@ namespace SurferBuddy.PreviewControls
                     tabpage.Type = CustomTools.VIEW_TYPE.pdf;
                     tabpage.Controls.Add(pdfViewer);
                     // PDFs are shown from a temp copy so the source file is not held open while
-                    // previewed. RemoveTabPage deletes this copy when the tab closes.
+                    // previewed. RemoveTabPage deletes this copy when the tab closes; a PDF that
+                    // cannot be read adds no tab, and its copy goes at once.
                     string tempFile = System.IO.Path.GetTempFileName();
-                    System.IO.File.Copy(szfilepath, tempFile, true);
-                    pdfViewer.Document = PdfiumViewer.PdfDocument.Load(tempFile);
+                    try
+                    {
+                        System.IO.File.Copy(szfilepath, tempFile, true);
+                        pdfViewer.Document = PdfiumViewer.PdfDocument.Load(tempFile);
+                    }
+                    catch (Exception)
+                    {
+                        System.IO.File.Delete(tempFile);
+                        return false;
+                    }
                     pdfViewer.Dock = DockStyle.Fill;
                     break;
                 case ".JPG":
@@ -604,7 +614,18 @@ namespace SurferBuddy.PreviewControls
                         tabpage.Type = CustomTools.VIEW_TYPE.threeD;
                         v3d.Dock = DockStyle.Fill;
                     }
-                    else MessageBox.Show("This file can't open!");
+                    else
+                    {
+                        MessageBox.Show("This file can't open!");
+                        return false;
+                    }
+                    break;
+                case ".NC":
+                    CNCPreview cncPreview = new CNCPreview();
+                    tabpage.Controls.Add(cncPreview);
+                    tabpage.Type = CustomTools.VIEW_TYPE.info;
+                    cncPreview.Dock = DockStyle.Fill;
+                    cncPreview.Preview(szfilepath);
                     break;
                 case ".MP4":
                     Microsoft.Web.WebView2.WinForms.WebView2 videoView = new Microsoft.Web.WebView2.WinForms.WebView2();
@@ -1235,9 +1256,11 @@ namespace SurferBuddy.PreviewControls
                 try
                 {
                     // An in-memory image is saved as Pictures\PictureN.jpg next to the executable,
-                    // where N is the current tab count. With 3 tabs open that is Picture3.jpg. Its
-                    // Tag is then set to that path. A save failure adds no tab.
-                    filename = GetPicturePath(tabControl.TabPages.Count);
+                    // where N counts the in-memory images added so far, so no picture a tab still
+                    // shows is written over. Its Tag is then set to that path. A save failure adds
+                    // no tab.
+                    filename = GetPicturePath(pictureSerial);
+                    pictureSerial++;
                     ImageToAdd.Tag = filename;
                     ImageToAdd.Save(filename, System.Drawing.Imaging.ImageFormat.Jpeg);
                 }
@@ -1247,7 +1270,7 @@ namespace SurferBuddy.PreviewControls
             {
                 filename = ImageToAdd.Tag.ToString();
             }
-            CheckDuplicate(filename);
+            if (CheckDuplicate(filename)) return;
             string tabFileName = System.IO.Path.GetFileName(filename) + "    ";
             CustomTools.PreviewTabPage tabpage = new CustomTools.PreviewTabPage(tabFileName);
             tabpage.Tag = tabFileName;//save needed info to this tab
@@ -1264,12 +1287,12 @@ namespace SurferBuddy.PreviewControls
             tabControl.SelectedIndex = tabControl.TabCount - 1;
         }
         //get image being displayed so we can save or copy to clipboard
-        public void GetImagebeingDisplayed()
+        public void GetImagebeingDisplayed(TabPage selectTab = null)
         {
-            // Copies the selected tab's area from the screen, not from its content. Anything
-            // covering that area is captured too. The result stays in MemoryImage for the gallery
-            // call that follows.
-            TabPage selectTab = tabControl.SelectedTab;
+            // Copies the given tab's area (by default the selected tab's) from the screen, not
+            // from its content. Anything covering that area is captured too. The result stays in
+            // MemoryImage for the gallery call that follows.
+            selectTab = selectTab ?? tabControl.SelectedTab;
             Graphics captureGraphics = selectTab.CreateGraphics();
             Size s = new Size(selectTab.Width, selectTab.Height);
             MemoryImage = new Bitmap(s.Width, s.Height, captureGraphics);
@@ -1282,7 +1305,7 @@ namespace SurferBuddy.PreviewControls
         //get the image being displayed and save to clipboard
         private void TSMICopyImageToClipBoard_Click(object sender, EventArgs e)
         {
-            GetImagebeingDisplayed();
+            GetImagebeingDisplayed(MenuTabPage(sender));
             System.Media.SystemSounds.Exclamation.Play();
         }
         //User Pressed Key... Ctrl-W or Ctrl-F4 to close tab
@@ -1400,7 +1423,9 @@ namespace SurferBuddy.PreviewControls
         }
         private void sendFileToUSBMemoryStickToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            string FullFileNameToCopy = ((CustomTools.PreviewTabPage)tabControl.SelectedTab).SOURCEFILEPATH;
+            // The tab the menu was opened on, which may be in a float window; with no tab, the
+            // null path copies nothing.
+            string FullFileNameToCopy = (MenuTabPage(sender) ?? tabControl.SelectedTab as CustomTools.PreviewTabPage)?.SOURCEFILEPATH;
             copyFileToFirstUSBDrive(FullFileNameToCopy);
         }
         public void copyFileToFirstUSBDrive(string FullFileNameToCopy)
@@ -1460,8 +1485,8 @@ namespace SurferBuddy.PreviewControls
 
         private void TSMIAddToGallery_Click(object sender, EventArgs e)
         {
-            GetImagebeingDisplayed();
-            CustomTools.PreviewTabPage preview = (CustomTools.PreviewTabPage)tabControl.SelectedTab;
+            CustomTools.PreviewTabPage preview = MenuTabPage(sender) ?? (CustomTools.PreviewTabPage)tabControl.SelectedTab;
+            GetImagebeingDisplayed(preview);
             SendToGallery?.Invoke(new GalleryImage(MemoryImage, preview.SourceFilePath, preview.SourcePartNumber, ""));
         }
         public void CloseAllTabs()

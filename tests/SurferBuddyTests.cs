@@ -147,6 +147,32 @@ namespace SurferBuddy.Tests
                 });
                 Assert.Contains("Motor Mount", File.ReadAllText(Path.Combine(partFolder, "BOM.csv")));
                 Assert.Contains("\"part\":\"P300\"", File.ReadAllText(Path.Combine(partFolder, "AI_Explosion3D.Html")));
+
+                // Tools that fill their error pipe before they end their output still finish.
+                string[] tools = { "AiCreateBom.exe", "AiExplosion3D.exe" };
+                try
+                {
+                    foreach (string tool in tools)
+                    {
+                        string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tool);
+                        File.Move(path, path + ".real");
+                        File.WriteAllText(path, "#!/bin/sh\nhead -c 200000 /dev/zero | tr '\\0' e >&2\necho Wrote " + tool + "\n");
+                        System.Diagnostics.Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
+                    }
+                    Wait(form.CreateBomSelected());
+                    Assert.Equal("Wrote AiCreateBom.exe", form.labelStatus.Text);
+                    Wait(form.Explosion3DSelected());
+                    Assert.Equal("Wrote AI_Explosion3D.Html in " + partFolder + ".", form.labelStatus.Text);
+                }
+                finally
+                {
+                    foreach (string tool in tools)
+                    {
+                        string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tool);
+                        File.Delete(path);
+                        File.Move(path + ".real", path);
+                    }
+                }
             }
         }
 

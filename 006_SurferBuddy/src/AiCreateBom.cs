@@ -32,8 +32,11 @@ namespace SurferBuddy
             {
                 using (Process process = Process.Start(start))
                 {
+                    // The error stream is read alongside, so a tool that fills it before it ends
+                    // its output is not left waiting.
+                    Task<string> errorText = process.StandardError.ReadToEndAsync();
                     string output = process.StandardOutput.ReadToEnd();
-                    string error = process.StandardError.ReadToEnd();
+                    string error = errorText.Result;
                     process.WaitForExit();
 
                     if (output == null)

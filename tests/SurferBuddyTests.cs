@@ -239,8 +239,20 @@ namespace SurferBuddy.Tests
                 item.buttonExecute.PerformClick();
                 Until(() => File.Exists(program + ".txt"));
 
+                // The link button shows the stored link; a double-click on the box and a right-click on the button open it.
+                string opened = null;
+                item.OpenWebBrowserWithURL = url => opened = url;
+                item.buttonGOTOURL.PerformClick();
+                Assert.Equal("http://localhost/", item.textBoxEXELocation.Text);
+                Call(item.textBoxEXELocation, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 1, 1, 0));
+                Assert.Equal("http://localhost/", opened);
+                opened = null;
+                Call(item.buttonGOTOURL, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, 1, 1, 0));
+                Assert.Equal("http://localhost/", opened);
+
                 other.btnDelete.PerformClick();
                 Assert.Equal(new[] { "launch-test,Launch test," + program + ",http://localhost/" }, File.ReadAllLines(Path.Combine(form.appDataPath, "AppList.csv")));
+                Assert.Equal("launch-test,Launch test," + program + ",http://localhost/", $"{item.setting}");
             }
         }
     }

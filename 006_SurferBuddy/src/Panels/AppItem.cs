@@ -83,7 +83,7 @@ namespace SurferBuddy.Panels
         private void buttonGOTOURL_Click(object sender, EventArgs e)
         {
             WebURLIsBeingShown = true;
-            textBoxEXELocation.Text = URL;
+            textBoxEXELocation.Text = setting.url;
 
             TimeSpan timeClick = DateTime.Now.Subtract(lastWEBClick);
             _ = timeClick.TotalMilliseconds;
@@ -123,7 +123,7 @@ namespace SurferBuddy.Panels
             {
                 if (OpenWebBrowserWithURL == null)
                     return;
-                OpenWebBrowserWithURL(URL);
+                OpenWebBrowserWithURL(setting.url);
                 return;
             }
             OpenFileDialog form2 = new OpenFileDialog();
@@ -285,6 +285,7 @@ namespace SurferBuddy.Panels
             this.buttonGOTOURL.TabIndex = 59;
             this.buttonGOTOURL.UseVisualStyleBackColor = true;
             this.buttonGOTOURL.Click += new System.EventHandler(this.buttonGOTOURL_Click);
+            this.buttonGOTOURL.MouseDown += new System.Windows.Forms.MouseEventHandler(this.buttonGOTOURL_MouseDown);
             // 
             // LabelApplicationName
             // 

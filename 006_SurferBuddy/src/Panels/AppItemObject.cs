@@ -32,7 +32,7 @@ namespace SurferBuddy.Panels
         /// Fields are joined by commas in key, label, path, url order, for example
         /// "cam,CAM,C:\cam.exe,".
         /// </summary>
-        public string ToString()
+        public override string ToString()
         {
             return $"{key},{label},{path},{url}";
         }

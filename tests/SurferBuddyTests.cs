@@ -226,6 +226,28 @@ namespace SurferBuddy.Tests
         }
 
         [Fact]
+        public void Carousel_FileDraggedOn_IsTakenOnlyWhenItIsAnImageTheLoaderReads()
+        {
+            string folder = LibraryTests.NewFolder();
+            string png = Path.Combine(folder, "a.png"), svg = Path.Combine(folder, "b.svg");
+            new System.Drawing.Bitmap(8, 8).Save(png);
+            File.WriteAllText(svg, "<svg xmlns=\"http://www.w3.org/2000/svg\"/>");
+            using (CarouselControl carousel = new CarouselControl())
+            {
+                Func<DataObject, DragDropEffects> enter = data =>
+                {
+                    DragEventArgs drag = new DragEventArgs(data, 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
+                    Call(carousel, "CarouselControl_DragEnter", carousel, drag);
+                    return drag.Effect;
+                };
+                Assert.NotEqual(DragDropEffects.None, enter(new DataObject(DataFormats.FileDrop, new[] { png })));
+                // Then text, or a file the loader cannot read, is refused instead of the earlier image taken again.
+                Assert.Equal(DragDropEffects.None, enter(new DataObject(DataFormats.Text, "text")));
+                Assert.Equal(DragDropEffects.None, enter(new DataObject(DataFormats.FileDrop, new[] { svg })));
+            }
+        }
+
+        [Fact]
         public void Launcher_DoubleClickStartsTheProgramAndDeleteDropsTheItem()
         {
             string program = Path.Combine(FakeTools("launch-test.sh"), "launch-test.sh");

@@ -473,7 +473,10 @@ namespace SurferBuddy
             if(dragImage != null && isDraggingOver)
             {
                 // The drag preview is 100x100 at 70% opacity, centred on the cursor.
-                g.DrawImage(SetImageOpacity(dragImage.Image, 0.7), dragPos.X - 50, dragPos.Y - 50, 100, 100);
+                using (Image preview = SetImageOpacity(dragImage.Image, 0.7))
+                {
+                    g.DrawImage(preview, dragPos.X - 50, dragPos.Y - 50, 100, 100);
+                }
             }
         }
 
@@ -531,6 +534,11 @@ namespace SurferBuddy
             // A drag from any carousel carries the control itself; its dragImage is borrowed here.
             CarouselControl carouselControl = (CarouselControl)e.Data.GetData(typeof(CarouselControl));
             string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
+            // The image of an earlier drag is not taken again; a drag from this control keeps its own.
+            if (carouselControl != this)
+            {
+                dragImage = null;
+            }
             if (carouselControl != null)
             {
                 dragImage = carouselControl.GetDraggingImage();
@@ -543,7 +551,12 @@ namespace SurferBuddy
                 string fileName = files[0];
                 if (extensions.Contains(System.IO.Path.GetExtension(fileName)))
                 {
-                    dragImage = new GalleryImage(Image.FromFile(fileName), fileName);
+                    // A file the image loader cannot read (an .svg, a damaged picture) is not taken.
+                    try
+                    {
+                        dragImage = new GalleryImage(Image.FromFile(fileName), fileName);
+                    }
+                    catch { }
                 }
             }
 
@@ -720,7 +733,7 @@ namespace SurferBuddy
             SizeF sz = g.MeasureString(s, Font);
             float rx = x + margin + (width - margin - margin - sz.Width) / 2;
             float ry = y - sz.Height - 10;
-            g.DrawString(s, Font, new SolidBrush(Color.Gray), rx, ry);
+            g.DrawString(s, Font, Brushes.Gray, rx, ry);
 
             //draw part number and description
             if (image.PartNumber != "")
@@ -730,11 +743,11 @@ namespace SurferBuddy
                 {
                     s += " : " + image.Description;
                 }
-                Font font = new Font(Font.FontFamily, 12);
+                using Font font = new Font(Font.FontFamily, 12);
                 sz = g.MeasureString(s, font);
                 rx = x + margin + (width - margin - margin - sz.Width) / 2;
                 ry = y + height + 10;
-                g.DrawString(s, font, new SolidBrush(Color.Gray), rx, ry);
+                g.DrawString(s, font, Brushes.Gray, rx, ry);
             }
         }
 
@@ -765,7 +778,7 @@ namespace SurferBuddy
                     System.Drawing.Imaging.ColorMatrix colorMatrix = new System.Drawing.Imaging.ColorMatrix();
                     colorMatrix.Matrix33 = (float)opacity;
 
-                    System.Drawing.Imaging.ImageAttributes imageAttributes = new System.Drawing.Imaging.ImageAttributes();
+                    using System.Drawing.Imaging.ImageAttributes imageAttributes = new System.Drawing.Imaging.ImageAttributes();
                     imageAttributes.SetColorMatrix(colorMatrix, System.Drawing.Imaging.ColorMatrixFlag.Default, System.Drawing.Imaging.ColorAdjustType.Bitmap);
 
                     //now draw the image

@@ -248,6 +248,25 @@ namespace SurferBuddy.Tests
         }
 
         [Fact]
+        public void DataLayer_DamagedFile_IsNotReadAsAnEmptyList()
+        {
+            Type layer = typeof(frmMain).Assembly.GetType("SurferBuddy.DataLayer.StaticAccessorMethods");
+            Func<object> load = () => layer.GetMethod("loadUriLinkedList").Invoke(null, null);
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = LibraryTests.NewFolder();
+            try
+            {
+                Assert.Empty((System.Collections.IEnumerable)load());
+                File.WriteAllText("uri.xml", "damaged");
+                Assert.Throws<System.Reflection.TargetInvocationException>(() => load());
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+            }
+        }
+
+        [Fact]
         public void Launcher_DoubleClickStartsTheProgramAndDeleteDropsTheItem()
         {
             string program = Path.Combine(FakeTools("launch-test.sh"), "launch-test.sh");

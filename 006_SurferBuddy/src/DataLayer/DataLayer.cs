@@ -417,11 +417,18 @@ namespace SurferBuddy.DataLayer
                         fileStream = new FileStream(companySavePath, FileMode.OpenOrCreate, FileAccess.Write);
                         sf.Serialize(fileStream, (LinkedListCompanyData)list);
                         break;
+                    case LinkedListTypes.ContactData:
+                        fileStream = new FileStream(contactSavePath, FileMode.OpenOrCreate, FileAccess.Write);
+                        sf.Serialize(fileStream, (LinkedListContactData)list);
+                        break;
                     case LinkedListTypes.Uri:
                         fileStream = new FileStream(uriSavePath, FileMode.OpenOrCreate, FileAccess.Write);
                         sf.Serialize(fileStream, (LinkedListUri)list);
                         break;
                 }
+                // The file ends where the new XML ends, so no bytes of a longer earlier list stay.
+                if (fileStream != null)
+                    fileStream.SetLength(fileStream.Position);
             }
             catch (Exception e)
             {
@@ -473,7 +480,9 @@ namespace SurferBuddy.DataLayer
                 fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
                 ret = sf.Deserialize(fileStream);
             }
-            catch (Exception e)
+            // Only a missing file gives an empty list; a damaged one throws, so that no later save
+            // writes over what it holds.
+            catch (FileNotFoundException e)
             {
                 Console.WriteLine(e.ToString());
             }

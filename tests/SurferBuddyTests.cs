@@ -111,6 +111,8 @@ namespace SurferBuddy.Tests
                 form.AnimateSelected();
                 Assert.Equal("No .AD_ASM file is in this folder.", form.labelStatus.Text);
                 Assert.Null(askedPrompt);
+                // An assembly in a sibling folder whose name starts with the part folder's is not in that part folder.
+                Assert.Equal(Path.Combine(root, "4001000"), AiEvaluate.PartFolderFor(Path.Combine(root, "4001000", "A.AD_ASM"), Path.Combine(root, "400100")));
             }
         }
 

@@ -76,7 +76,8 @@ namespace SurferBuddy
             {
                 string part = Path.GetFullPath(currentPartDirectory);
                 string assembly = Path.GetFullPath(assemblyPath);
-                if (assembly.StartsWith(part, StringComparison.OrdinalIgnoreCase))
+                // With the separator, so that a sibling folder 4001000 does not count as inside 400100.
+                if (assembly.StartsWith(part.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 {
                     return part;
                 }

@@ -162,10 +162,12 @@ namespace SurferBuddy.Tests
                 string[] three = { "1,100001,Motor mount,12/01/26,,,,PLA,,URL", "1,100002,Gear cover,12/02/26,,,,PLA,,URL", "1,100003,Bracket,12/03/26,,,,PLA,,URL" };
                 File.WriteAllLines(Path.Combine(root, "PrintQue.csv"), new[] { Header }.Concat(three));
                 Item(panel, "reloadButton").PerformClick();
+                // Cells in two adjacent rows: both rows go, the one below stays.
                 panel.DGVParts2Order.CurrentCell = panel.DGVParts2Order.Rows[1].Cells[3];
+                panel.DGVParts2Order.Rows[0].Cells[2].Selected = true;
                 Item(panel, "toolStripButton81").PerformClick();
-                Assert.Equal(new[] { three[0], three[2] }, Rows(panel.DGVParts2Order));
-                Assert.Equal(new[] { Header, three[0], three[2] }, Lines(root, "PrintQue.csv"));
+                Assert.Equal(new[] { three[2] }, Rows(panel.DGVParts2Order));
+                Assert.Equal(new[] { Header, three[2] }, Lines(root, "PrintQue.csv"));
             }
         }
 

@@ -433,7 +433,7 @@ namespace SurferBuddy.Panels {
                     // whenever column 1 is.
                     if (pn == partName && mat == MaterialToPrintFrom)
                     {
-                        frmMain.main.TALK(nrows.ToString() + " pieces Already on Print List, Press Undo to remove last quantity ");
+                        frmMain.main.TALK(DGVParts2Order.Rows[i].Cells[0].Value.ToString() + " pieces Already on Print List, Press Undo to remove last quantity ");
                         int q = Convert.ToInt32(
                                     DGVParts2Order.Rows[i].Cells[0].Value.ToString());
                         frmMain.main.TALK(q.ToString() + " pieces Already on Print List, Press Undo to remove last order");

@@ -17,6 +17,7 @@ namespace SurferBuddy
                     // Copy the image to memory stream
                     System.IO.MemoryStream memStream = new System.IO.MemoryStream();
                     fs.CopyTo(memStream);
+                    memStream.Position = 0;
 
                     // Create the image from the memory stream
                     System.Drawing.Image image = System.Drawing.Image.FromStream(memStream);

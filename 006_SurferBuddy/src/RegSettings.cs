@@ -32,7 +32,7 @@ namespace SurferBuddy
         {
             // CreateSubKey opens the key, or creates it if it is missing, so a first run with no
             // key still reads the defaults.
-            RegistryKey subKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\" + MainKey);
+            using RegistryKey subKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\" + MainKey);
             try
             {
                 // A name missing from DefaultSettings throws KeyNotFoundException here, so the
@@ -51,7 +51,7 @@ namespace SurferBuddy
         /// </summary>
         public string GetValue(string name, string defaultValue)
         {
-            RegistryKey subKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\" + MainKey);
+            using RegistryKey subKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\" + MainKey);
             return (!DefaultSettings.ContainsKey(name)
                       ? subKey.GetValue(name, defaultValue)
                       : subKey.GetValue(name, DefaultSettings[name]))
@@ -62,7 +62,8 @@ namespace SurferBuddy
         {
             // The registry type follows the runtime type. An int is stored as a DWORD; a bool or
             // other value is stored as its text, such as "False".
-            Registry.CurrentUser.CreateSubKey("SOFTWARE\\" + MainKey).SetValue(name, value);
+            using RegistryKey subKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\" + MainKey);
+            subKey.SetValue(name, value);
         }
 
         /// <summary>

@@ -111,6 +111,8 @@ namespace SurferBuddy.Tests
                 form.AnimateSelected();
                 Assert.Equal("No .AD_ASM file is in this folder.", form.labelStatus.Text);
                 Assert.Null(askedPrompt);
+                // An assembly in a sibling folder whose name starts with the part folder's is not in that part folder.
+                Assert.Equal(Path.Combine(root, "4001000"), AiEvaluate.PartFolderFor(Path.Combine(root, "4001000", "A.AD_ASM"), Path.Combine(root, "400100")));
             }
         }
 
@@ -147,6 +149,32 @@ namespace SurferBuddy.Tests
                 });
                 Assert.Contains("Motor Mount", File.ReadAllText(Path.Combine(partFolder, "BOM.csv")));
                 Assert.Contains("\"part\":\"P300\"", File.ReadAllText(Path.Combine(partFolder, "AI_Explosion3D.Html")));
+
+                // Tools that fill their error pipe before they end their output still finish.
+                string[] tools = { "AiCreateBom.exe", "AiExplosion3D.exe" };
+                try
+                {
+                    foreach (string tool in tools)
+                    {
+                        string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tool);
+                        File.Move(path, path + ".real");
+                        File.WriteAllText(path, "#!/bin/sh\nhead -c 200000 /dev/zero | tr '\\0' e >&2\necho Wrote " + tool + "\n");
+                        System.Diagnostics.Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
+                    }
+                    Wait(form.CreateBomSelected());
+                    Assert.Equal("Wrote AiCreateBom.exe", form.labelStatus.Text);
+                    Wait(form.Explosion3DSelected());
+                    Assert.Equal("Wrote AI_Explosion3D.Html in " + partFolder + ".", form.labelStatus.Text);
+                }
+                finally
+                {
+                    foreach (string tool in tools)
+                    {
+                        string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tool);
+                        File.Delete(path);
+                        File.Move(path + ".real", path);
+                    }
+                }
             }
         }
 
@@ -200,6 +228,47 @@ namespace SurferBuddy.Tests
         }
 
         [Fact]
+        public void Carousel_FileDraggedOn_IsTakenOnlyWhenItIsAnImageTheLoaderReads()
+        {
+            string folder = LibraryTests.NewFolder();
+            string png = Path.Combine(folder, "a.png"), svg = Path.Combine(folder, "b.svg");
+            new System.Drawing.Bitmap(8, 8).Save(png);
+            File.WriteAllText(svg, "<svg xmlns=\"http://www.w3.org/2000/svg\"/>");
+            using (CarouselControl carousel = new CarouselControl())
+            {
+                Func<DataObject, DragDropEffects> enter = data =>
+                {
+                    DragEventArgs drag = new DragEventArgs(data, 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
+                    Call(carousel, "CarouselControl_DragEnter", carousel, drag);
+                    return drag.Effect;
+                };
+                Assert.NotEqual(DragDropEffects.None, enter(new DataObject(DataFormats.FileDrop, new[] { png })));
+                // Then text, or a file the loader cannot read, is refused instead of the earlier image taken again.
+                Assert.Equal(DragDropEffects.None, enter(new DataObject(DataFormats.Text, "text")));
+                Assert.Equal(DragDropEffects.None, enter(new DataObject(DataFormats.FileDrop, new[] { svg })));
+            }
+        }
+
+        [Fact]
+        public void DataLayer_DamagedFile_IsNotReadAsAnEmptyList()
+        {
+            Type layer = typeof(frmMain).Assembly.GetType("SurferBuddy.DataLayer.StaticAccessorMethods");
+            Func<object> load = () => layer.GetMethod("loadUriLinkedList").Invoke(null, null);
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = LibraryTests.NewFolder();
+            try
+            {
+                Assert.Empty((System.Collections.IEnumerable)load());
+                File.WriteAllText("uri.xml", "damaged");
+                Assert.Throws<System.Reflection.TargetInvocationException>(() => load());
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+            }
+        }
+
+        [Fact]
         public void Launcher_DoubleClickStartsTheProgramAndDeleteDropsTheItem()
         {
             string program = Path.Combine(FakeTools("launch-test.sh"), "launch-test.sh");
@@ -213,8 +282,20 @@ namespace SurferBuddy.Tests
                 item.buttonExecute.PerformClick();
                 Until(() => File.Exists(program + ".txt"));
 
+                // The link button shows the stored link; a double-click on the box and a right-click on the button open it.
+                string opened = null;
+                item.OpenWebBrowserWithURL = url => opened = url;
+                item.buttonGOTOURL.PerformClick();
+                Assert.Equal("http://localhost/", item.textBoxEXELocation.Text);
+                Call(item.textBoxEXELocation, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 1, 1, 0));
+                Assert.Equal("http://localhost/", opened);
+                opened = null;
+                Call(item.buttonGOTOURL, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, 1, 1, 0));
+                Assert.Equal("http://localhost/", opened);
+
                 other.btnDelete.PerformClick();
                 Assert.Equal(new[] { "launch-test,Launch test," + program + ",http://localhost/" }, File.ReadAllLines(Path.Combine(form.appDataPath, "AppList.csv")));
+                Assert.Equal("launch-test,Launch test," + program + ",http://localhost/", $"{item.setting}");
             }
         }
     }

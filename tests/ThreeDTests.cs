@@ -163,6 +163,10 @@ namespace SurferBuddy.Tests
                 Mouse(viewer, "MouseMove", MouseButtons.Right, 340, 250);
                 Assert.NotEqual(before.X, stl.offset.X);
                 Assert.Equal(before.Z, stl.offset.Z);
+
+                // Closing the viewer releases its GL control too.
+                viewer.Dispose();
+                Assert.True(Field<GLControl>(viewer, "glControl").IsDisposed);
             });
         }
 

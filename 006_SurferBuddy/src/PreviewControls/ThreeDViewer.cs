@@ -151,6 +151,7 @@ public class ThreeDViewer : UserControl
 		{
 			components.Dispose();
 		}
+		base.Dispose(disposing);
 	}
 
 	public void EnableGLLighting()

@@ -228,19 +228,50 @@ namespace SurferBuddy.Tests
             {
                 var viewer = new ThreeDViewer();
                 page.Controls.Add(viewer);
-                viewer.LoadFile(Write("bad.stl", "solid x\n facet normal 0 0 1\n  vertex 0 0 zero\n"));
+                // Two good facets, then a bad number: nothing of the file is shown.
+                viewer.LoadFile(Write("bad.stl", AsciiCube.Replace("vertex 0 0 5", "vertex 0 0 zero")));
                 WaitForLoad(viewer);
-                Assert.Empty(((StlActionObject)viewer.actionObject).vertices);
+                Assert.Null(viewer.actionObject);
                 Assert.Contains(Render(viewer), pixel => (pixel & 0xFFFFFF) != 0);
                 page.Controls.Remove(viewer);
 
                 var dxf = new DxfViewer();
                 page.Controls.Add(dxf);
-                dxf.LoadFile(Write("bad.dxf", "0\nSECTION\nabc\nENTITIES\n"));
+                dxf.LoadFile(Write("bad.dxf", "0\nSECTION\n2\nENTITIES\n0\nLINE\n10\n0\n20\n0\n11\n400\n21\n0\n0\nLINE\nabc\n0\n"));
                 WaitForLoad(dxf);
-                Assert.Empty(dxf.actionObject.segments);
+                Assert.Null(dxf.actionObject);
                 dxf.Refresh();
             });
+        }
+
+        /// <summary>
+        /// The file comes through a pipe in two parts: until the last has been read, the viewer
+        /// holds nothing that its paint could find half filled.
+        /// </summary>
+        [Theory]
+        [InlineData("slow.gcode", "G1 X10 Y10\nG1 X300\n", "G1 Y300\n", 3)]
+        [InlineData("slow.dxf", "0\nSECTION\n2\nENTITIES\n0\nLINE\n10\n0\n20\n0\n11\n400\n21\n0\n", "0\nENDSEC\n0\nEOF\n", 1)]
+        public void TheViewersTakeAFileOnlyWhenItIsWhollyRead(string name, string first, string rest, int lines)
+        {
+            string pipe = Path.Combine(LibraryTests.NewFolder(), name);
+            System.Diagnostics.Process.Start("mkfifo", "\"" + pipe + "\"").WaitForExit();
+            var writer = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("sh", "-c \"cat > '" + pipe + "'\"") { RedirectStandardInput = true, UseShellExecute = false });
+            writer.StandardInput.Write(first);
+            writer.StandardInput.Flush();
+            OnUiThread(page =>
+            {
+                Control viewer = name.EndsWith(".dxf") ? new DxfViewer() : new ThreeDViewer();
+                page.Controls.Add(viewer);
+                Call(viewer, "LoadFile", pipe);
+                SynchronizationContext.SetSynchronizationContext(new ThisThread());
+                Pump(1000);
+                Assert.Null(Field<ActionObject>(viewer, "actionObject"));
+                writer.StandardInput.Write(rest);
+                writer.StandardInput.Close();
+                WaitForLoad(viewer);
+                Assert.Equal(lines, Field<ActionObject>(viewer, "actionObject").segments.Sum(s => s.lines.Count));
+            });
+            writer.WaitForExit(5000);
         }
 
         // ---- The loaders' rules ----

@@ -140,6 +140,11 @@ namespace SurferBuddy.PreviewControls
                 // The flag is cleared before starting, so a LoadFile call made during this load
                 // queues another one.
                 RequestLoadFile = false;
+                // The drawing shown so far is released here, on the UI thread that paints it, so
+                // the view stays empty until the worker hands over the next one.
+                if (actionObject != null)
+                    actionObject.Dispose();
+                actionObject = null;
                 backgroundWorker.RunWorkerAsync();
             }
             else
@@ -157,18 +162,21 @@ namespace SurferBuddy.PreviewControls
         {
             string ext = Path.GetExtension(SourceFilePath).ToUpper();
 
-			actionObject = new DxfActionObject();
+			// The drawing is read apart and handed over whole, so the paint never finds it half
+			// filled, and a file that cannot be read leaves the view empty.
+			DxfActionObject loaded = new DxfActionObject();
 
-			actionObject.LoadFile(SourceFilePath);
-			actionObject.PrepareDrawObjectForGdiplus();
+			loaded.LoadFile(SourceFilePath);
+			loaded.PrepareDrawObjectForGdiplus();
 
             // Find fit zoom
-            float w = actionObject.XMax - actionObject.XMin;
-            float h = actionObject.YMax - actionObject.YMin;
+            float w = loaded.XMax - loaded.XMin;
+            float h = loaded.YMax - loaded.YMin;
             float maxSide = (w > h) ? w : h;
             // The longer side is fitted to the view minus a 100 px margin. Example: a 2000 x 500
             // drawing in a 622 px wide control gives zoom = 522 / 2000 = 0.261.
             zoom = ((w > h) ? this.Width - 100 : this.Height - 100) / maxSide;
+            actionObject = loaded;
 
             // displayScrollbar must come first, because setScrollbarValues reads the canvasSize
             // and view sizes that it sets.

@@ -515,6 +515,10 @@ public class ThreeDViewer : UserControl
 				return;
 			}
 			RequestLoadFile = false;
+			// The object shown so far is released here, on the UI thread that paints it, so the
+			// view stays empty until the worker hands over the next one.
+			actionObject?.Dispose();
+			actionObject = null;
 			backgroundWorker.RunWorkerAsync();
 		}
 		else if (backgroundWorker.IsBusy)
@@ -534,44 +538,47 @@ public class ThreeDViewer : UserControl
 	}
 
 	/// <summary>
-	/// Runs on the worker thread when started from DoWork. The extension match ignores case. An
-	/// unknown extension leaves actionObject as it was and returns false. STL files also receive
-	/// the bed width and depth.
+	/// Runs on the worker thread when started from DoWork. The extension match ignores case. The
+	/// object is built apart and becomes actionObject only once its file is wholly read, so the
+	/// paint never draws it half filled; a file that cannot be read, or an unknown extension (which
+	/// returns false), leaves actionObject as it was. STL files also receive the bed width and depth.
 	/// </summary>
 	public bool ProcessLoadFile()
 	{
 		string extension = Path.GetExtension(SourceFilePath).ToUpper();
 		bool result = false;
+		ActionObject loaded = null;
 		switch (extension)
 		{
 		case ".DXF":
-			actionObject = new DxfActionObject();
-			actionObject.LoadFile(SourceFilePath);
+			loaded = new DxfActionObject();
+			loaded.LoadFile(SourceFilePath);
 			result = true;
 			break;
 		case ".SVG":
-			actionObject = new SvgActionObject();
-			actionObject.LoadFile(SourceFilePath);
+			loaded = new SvgActionObject();
+			loaded.LoadFile(SourceFilePath);
 			result = true;
 			break;
 		case ".STL":
-			actionObject = new StlActionObject();
-			actionObject.LoadFile(SourceFilePath, PrintAreaWidth, PrintAreaDepth);
+			loaded = new StlActionObject();
+			loaded.LoadFile(SourceFilePath, PrintAreaWidth, PrintAreaDepth);
 			result = true;
 			break;
 		case ".GCODE":
-			actionObject = new GCodeActionObject();
-			actionObject.LoadFile(SourceFilePath);
+			loaded = new GCodeActionObject();
+			loaded.LoadFile(SourceFilePath);
 			result = true;
 			break;
 		case ".PCD":
-			actionObject = new PointCloudActionObject();
-			actionObject.LoadFile(SourceFilePath);
+			loaded = new PointCloudActionObject();
+			loaded.LoadFile(SourceFilePath);
 			result = true;
 			break;
 		}
 		if (result)
 		{
+			actionObject = loaded;
 			// Set from the worker thread and picked up by the UI timer, which repaints on the UI
 			// thread.
 			RequestRedraw = true;

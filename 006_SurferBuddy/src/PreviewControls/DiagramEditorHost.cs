@@ -177,8 +177,9 @@ namespace SurferBuddy.PreviewControls
             if (json == null || !json.StartsWith("{")) return false;
 
             JsonElement message;
-            // Clone makes the element independent of the JsonDocument it came from.
-            try { message = JsonDocument.Parse(json).RootElement.Clone(); }
+            // Clone makes the element independent of the JsonDocument it came from, which is
+            // then disposed.
+            try { using (JsonDocument parsed = JsonDocument.Parse(json)) message = parsed.RootElement.Clone(); }
             catch (JsonException) { return false; }
 
             if (message.ValueKind != JsonValueKind.Object ||
@@ -604,8 +605,9 @@ namespace SurferBuddy.PreviewControls
                 // ExecuteScriptAsync returns the script's result JSON-encoded. HarvestScript
                 // returns a string, so the result is a JSON string holding JSON. It is decoded
                 // once into that string, then parsed into the harvest object.
-                JsonElement harvest = JsonDocument.Parse(
-                    JsonSerializer.Deserialize<string>(await printView.ExecuteScriptAsync(HarvestScript))).RootElement;
+                using JsonDocument harvested = JsonDocument.Parse(
+                    JsonSerializer.Deserialize<string>(await printView.ExecuteScriptAsync(HarvestScript)));
+                JsonElement harvest = harvested.RootElement;
                 if (harvest.TryGetProperty("errors", out JsonElement errors))
                     return (false, "Diagram checks failed, nothing built:\n" + errors.GetString(), null);
                 if (harvest.GetProperty("svg").GetInt32() == 0)

@@ -58,7 +58,8 @@ namespace SurferBuddy.PreviewControls
                 return false;
             try
             {
-                var msg = JsonDocument.Parse(json).RootElement;
+                using var document = JsonDocument.Parse(json);
+                var msg = document.RootElement;
                 if (msg.ValueKind != JsonValueKind.Object || !msg.TryGetProperty("sb", out var kind))
                     return false;
                 switch (kind.GetString())
@@ -156,8 +157,9 @@ namespace SurferBuddy.PreviewControls
                 Buffer.BlockCopy(preamble, 0, output, 0, preamble.Length);
                 Buffer.BlockCopy(payload, 0, output, preamble.Length, payload.Length);
                 // The backup is taken before anything is written, so it holds the previous
-                // content, and if it throws the original stays untouched.
-                string backup = BackupFile();
+                // content, and if it throws the original stays untouched. A file no longer on
+                // disk has nothing to back up.
+                string backup = File.Exists(dxfPath) ? BackupFile() : null;
                 string tempPath = dxfPath + ".sbtmp";
                 // The file is written to a temporary file and then moved over the original, so a
                 // failed write leaves the original intact.
@@ -167,8 +169,8 @@ namespace SurferBuddy.PreviewControls
                 // against this write.
                 loadedWriteTime = File.GetLastWriteTimeUtc(dxfPath);
                 PageDirty = false;
-                Reply(new { sb = "saved", ok = true, text = "Saved " + Path.GetFileName(dxfPath)
-                    + " (backup " + Path.GetFileName(Path.GetDirectoryName(backup)) + "\\" + Path.GetFileName(backup) + ")" });
+                Reply(new { sb = "saved", ok = true, text = "Saved " + Path.GetFileName(dxfPath) + (backup == null ? ""
+                    : " (backup " + Path.GetFileName(Path.GetDirectoryName(backup)) + "\\" + Path.GetFileName(backup) + ")") });
             }
             catch (Exception ex)
             {

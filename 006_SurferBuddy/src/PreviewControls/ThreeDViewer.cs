@@ -541,7 +541,7 @@ public class ThreeDViewer : UserControl
 	/// Runs on the worker thread when started from DoWork. The extension match ignores case. The
 	/// object is built apart and becomes actionObject only once its file is wholly read, so the
 	/// paint never draws it half filled; a file that cannot be read, or an unknown extension (which
-	/// returns false), leaves actionObject as it was. STL files also receive the bed width and depth.
+	/// returns false), leaves the view empty. STL files also receive the bed width and depth.
 	/// </summary>
 	public bool ProcessLoadFile()
 	{

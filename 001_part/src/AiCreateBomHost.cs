@@ -247,9 +247,10 @@ internal static class AiCreateBomHost
     {
         string name = StripInstance(occurrenceName);
         // "T1407-R306.PRT <1>" or "T1407.AD_PRT <1>": the extension is no description.
-        int extension = name.LastIndexOf('.');
-        if (extension >= 0 && (name.Substring(extension).Equals(".PRT", StringComparison.OrdinalIgnoreCase) || name.Substring(extension).StartsWith(".AD_", StringComparison.OrdinalIgnoreCase)))
-            name = name.Substring(0, extension);
+        int dot = name.LastIndexOf('.');
+        string extension = dot < 0 ? "" : name.Substring(dot);
+        if (extension.Equals(".PRT", StringComparison.OrdinalIgnoreCase) || extension.StartsWith(".AD_", StringComparison.OrdinalIgnoreCase))
+            name = name.Substring(0, dot);
         // For example "T1407-R306.Motor.Mount <1>" with part number "T1407-R306" leaves
         // ".Motor.Mount", then "Motor.Mount", and finally "Motor Mount". When the name does not
         // start with the part number, the whole name is kept.

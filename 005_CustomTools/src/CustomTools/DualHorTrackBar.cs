@@ -712,8 +712,7 @@ namespace CustomTools
                 stringSize = e.Graphics.MeasureString(LabelText, Font);
 
                 int width = base.Width / 2;
-                ForeBrush.Dispose();
-                ForeBrush = new SolidBrush(ForeColor);
+                ForeBrush.Color = ForeColor;
 
                 // In Label style the label is drawn centred at the top in place of the hidden
                 // checkbox.

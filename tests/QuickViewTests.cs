@@ -89,18 +89,6 @@ namespace SurferBuddy.Tests
             Script(view, "var t = document.getElementById('text'); t.value = t.value.replace('" + from + "', '" + to + "'); t.dispatchEvent(new Event('input')); ''");
         }
 
-        /// <summary>Answers the next message box with the answer given and returns its caption.</summary>
-        private static Func<string> Answer(DialogResult answer)
-        {
-            string text = null;
-            OnDialog<Form>(box =>
-            {
-                text = box.Text;
-                box.DialogResult = answer;
-            }, box => box.GetType().Name.Contains("MessageBox"));
-            return () => text;
-        }
-
         [Fact]
         public void Image_OpensInAnImagePaneTurnedByItsExifOrientation()
         {

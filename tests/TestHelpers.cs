@@ -114,6 +114,18 @@ namespace SurferBuddy.Tests
             return timer;
         }
 
+        /// <summary>Answers the next message box with the answer given and returns its caption.</summary>
+        internal static Func<string> Answer(DialogResult answer)
+        {
+            string text = null;
+            OnDialog<Form>(box =>
+            {
+                text = box.Text;
+                box.DialogResult = answer;
+            }, box => box.GetType().Name.Contains("MessageBox"));
+            return () => text;
+        }
+
         internal static int FreePort()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);

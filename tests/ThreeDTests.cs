@@ -222,23 +222,29 @@ namespace SurferBuddy.Tests
         }
 
         [Fact]
-        public void MalformedFilesLeaveTheViewersEmptyAndTheyGoOn()
+        public void MalformedFilesLeaveTheViewersEmptyAreReportedAndTheyGoOn()
         {
             OnUiThread(page =>
             {
                 var viewer = new ThreeDViewer();
                 page.Controls.Add(viewer);
-                // Two good facets, then a bad number: nothing of the file is shown.
+                // Two good facets, then a bad number: nothing of the file is shown, and the user is told.
+                Func<string> report = Answer(DialogResult.OK);
                 viewer.LoadFile(Write("bad.stl", AsciiCube.Replace("vertex 0 0 5", "vertex 0 0 zero")));
                 WaitForLoad(viewer);
+                Until(() => report() != null);
+                Assert.Equal("This file can't open!", report());
                 Assert.Null(viewer.actionObject);
                 Assert.Contains(Render(viewer), pixel => (pixel & 0xFFFFFF) != 0);
                 page.Controls.Remove(viewer);
 
                 var dxf = new DxfViewer();
                 page.Controls.Add(dxf);
+                report = Answer(DialogResult.OK);
                 dxf.LoadFile(Write("bad.dxf", "0\nSECTION\n2\nENTITIES\n0\nLINE\n10\n0\n20\n0\n11\n400\n21\n0\n0\nLINE\nabc\n0\n"));
                 WaitForLoad(dxf);
+                Until(() => report() != null);
+                Assert.Equal("This file can't open!", report());
                 Assert.Null(dxf.actionObject);
                 dxf.Refresh();
             });

@@ -115,6 +115,15 @@ namespace SurferBuddy.PreviewControls
             ProcessLoadFile();
         }
 
+        /// <summary>
+        /// A file that could not be read is reported here, on the UI thread; the view stays empty.
+        /// </summary>
+        private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+                MessageBox.Show(e.Error.Message, "This file can't open!");
+        }
+
         private void timer_Tick(object sender, EventArgs e)
         {
             if (RequestRedraw == true)
@@ -543,6 +552,7 @@ namespace SurferBuddy.PreviewControls
             // backgroundWorker
             // 
             this.backgroundWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.backgroundWorker_DoWork);
+            this.backgroundWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.backgroundWorker_RunWorkerCompleted);
             // 
             // timer
             // 

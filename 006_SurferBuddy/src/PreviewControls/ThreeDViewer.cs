@@ -492,6 +492,17 @@ public class ThreeDViewer : UserControl
 	}
 
 	/// <summary>
+	/// A file that could not be read is reported here, on the UI thread; the view stays empty.
+	/// </summary>
+	private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+	{
+		if (e.Error != null)
+		{
+			MessageBox.Show(e.Error.Message, "This file can't open!");
+		}
+	}
+
+	/// <summary>
 	/// This only queues the load, and always returns true. The file is read later on the worker
 	/// thread by ProcessLoadFile.
 	/// </summary>
@@ -880,6 +891,7 @@ public class ThreeDViewer : UserControl
 		this.toolStripButtonCenter.ToolTipText = "Object Center Move";
 		this.toolStripButtonCenter.Click += new System.EventHandler(toolStripButtonCenter_Click);
 		this.backgroundWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(backgroundWorker_DoWork);
+		this.backgroundWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
 		this.timerRequest.Tick += new System.EventHandler(timerRequest_Tick);
 		this.waitControl.Anchor = System.Windows.Forms.AnchorStyles.None;
 		this.waitControl.BackColor = System.Drawing.Color.DarkRed;

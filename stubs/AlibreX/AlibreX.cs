@@ -1,5 +1,5 @@
 // Stand-in for Alibre Design's automation interfaces (AlibreX), which cannot be had here. It holds
-// only the members AiCreateBom.exe and AiExplosion3D.exe (002) call, and it opens an
+// only the members AiCreateBom.exe and AiExplosion3D.exe call, and it opens an
 // assembly from a plain text description instead of an Alibre file. It only reads files: it never
 // writes to an assembly, and Close never saves.
 //

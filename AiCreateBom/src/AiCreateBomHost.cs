@@ -111,7 +111,7 @@ internal static class AiCreateBomHost
                     // An empty designPath makes PartNumberFrom take the part number from the
                     // occurrence name.
                     if (occurrence.DesignSession != null)
-                        designPath = ((IADSession)occurrence.DesignSession).FilePath;
+                        designPath = occurrence.DesignSession.FilePath;
                 }
                 catch (Exception) { designPath = ""; }
 
@@ -163,7 +163,7 @@ internal static class AiCreateBomHost
             // A session that was open before this run is never closed here.
             if (openedHere)
             {
-                try { ((IADSession)assembly).Close(false); }
+                try { assembly.Close(false); }
                 catch (Exception) { }
             }
         }

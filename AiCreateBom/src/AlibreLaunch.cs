@@ -141,7 +141,7 @@ internal static class AlibreLaunch
         // Only reached after a timeout; closes just the session this call opened.
         if (result != null)
         {
-            try { ((IADSession)result).Close(false); }
+            try { result.Close(false); }
             catch (Exception) { }
         }
         problem = "Alibre did not open the assembly.";

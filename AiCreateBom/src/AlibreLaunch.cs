@@ -85,7 +85,7 @@ internal static class AlibreLaunch
             return null;
         }
 
-        IADAssemblySession result = null;
+        IADAssemblySession opened = null;
         bool openRequested = false;
         int attempts = _startedHere ? 180 : 40;
 
@@ -119,7 +119,7 @@ internal static class AlibreLaunch
                     open = root.OpenFileEx(assemblyPath, false) as IADAssemblySession;
                     openRequested = true;
                     // Kept so the session can be closed if it never becomes ready.
-                    if (open != null) result = open;
+                    if (open != null) opened = open;
                 }
                 catch (Exception e)
                 {
@@ -139,9 +139,9 @@ internal static class AlibreLaunch
         }
 
         // Only reached after a timeout; closes just the session this call opened.
-        if (result != null)
+        if (opened != null)
         {
-            try { result.Close(false); }
+            try { opened.Close(false); }
             catch (Exception) { }
         }
         problem = "Alibre did not open the assembly.";

@@ -316,9 +316,8 @@ internal static class AiCreateBomHost
         }
         if (!File.Exists(listPath)) return rows;
 
-        string[] text = File.ReadAllLines(listPath);
         bool header = false;
-        foreach (string line in text)
+        foreach (string line in File.ReadAllLines(listPath))
         {
             // The first line is always skipped as the header, whatever it holds.
             if (!header) { header = true; continue; }

@@ -638,7 +638,7 @@ internal class AiExplosion3DHost
 
         // Files beginning with "solid" are read as ASCII STL; everything else as binary. A binary
         // header may begin with "solid" too, so a file whose size matches its triangle count is binary.
-        bool ascii = bytes.Length > 5 && bytes[0] == (byte)'s' && bytes[1] == (byte)'o' && bytes[2] == (byte)'l' && bytes[3] == (byte)'i' && bytes[4] == (byte)'d'
+        bool ascii = bytes.Length > 5 && bytes[0] == 's' && bytes[1] == 'o' && bytes[2] == 'l' && bytes[3] == 'i' && bytes[4] == 'd'
             && 84 + 50L * BitConverter.ToUInt32(bytes, 80) != bytes.Length;
         SourceMesh mesh = new SourceMesh();
 
@@ -680,9 +680,9 @@ internal class AiExplosion3DHost
             int offset = 84 + tri * 50 + 12;
             for (int i = 0; i < 3; i++)
             {
-                mesh.Positions.Add((double)BitConverter.ToSingle(bytes, offset));
-                mesh.Positions.Add((double)BitConverter.ToSingle(bytes, offset + 4));
-                mesh.Positions.Add((double)BitConverter.ToSingle(bytes, offset + 8));
+                mesh.Positions.Add(BitConverter.ToSingle(bytes, offset));
+                mesh.Positions.Add(BitConverter.ToSingle(bytes, offset + 4));
+                mesh.Positions.Add(BitConverter.ToSingle(bytes, offset + 8));
                 offset += 12;
             }
         }

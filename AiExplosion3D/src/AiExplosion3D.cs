@@ -596,10 +596,9 @@ internal class AiExplosion3DHost
         string stlPath = Path.Combine(Path.GetTempPath(), "sb3d-" + Guid.NewGuid().ToString("N") + ".stl");
         try
         {
-            AlibreX.IADDesignSession designSession = partSession;
-            if (designSession == null)
+            if (partSession == null)
                 return null;
-            designSession.ExportSTL(stlPath, 0.08, 15, 0.02);
+            partSession.ExportSTL(stlPath, 0.08, 15, 0.02);
             if (!File.Exists(stlPath))
                 return null;
 

@@ -1016,10 +1016,10 @@ internal class AiExplosion3DHost
     private static double[] MatrixFrom(AlibreX.IADTransformation transform)
     {
         Array data = transform.Array();
-        double[] columnMajor = new double[16];
+        double[] values = new double[16];
         int count = Math.Min(16, data.Length);
         for (int index = 0; index < count; index++)
-            columnMajor[index] = Convert.ToDouble(data.GetValue(index));
+            values[index] = Convert.ToDouble(data.GetValue(index));
         // Fewer than 16 values leaves the occurrence at its parent's placement.
         if (count < 16)
             return Identity();
@@ -1028,16 +1028,16 @@ internal class AiExplosion3DHost
         double tx = decomposed.TranslateX;
         double ty = decomposed.TranslateY;
         double tz = decomposed.TranslateZ;
-        double rowMajorError = Math.Abs(columnMajor[12] - tx) + Math.Abs(columnMajor[13] - ty) + Math.Abs(columnMajor[14] - tz);
-        double columnMajorError = Math.Abs(columnMajor[3] - tx) + Math.Abs(columnMajor[7] - ty) + Math.Abs(columnMajor[11] - tz);
+        double columnMajorError = Math.Abs(values[12] - tx) + Math.Abs(values[13] - ty) + Math.Abs(values[14] - tz);
+        double rowMajorError = Math.Abs(values[3] - tx) + Math.Abs(values[7] - ty) + Math.Abs(values[11] - tz);
 
         // The translation from Decompose shows which layout Array returned. When it sits in slots
         // 12–14 the data is transposed, so the result always carries translation in 3, 7 and 11,
         // which is where TransformPositions and Multiply read it. A tie also goes to the
         // transpose.
-        if (rowMajorError <= columnMajorError)
-            return ColumnMajorToRow(columnMajor);
-        return columnMajor;
+        if (columnMajorError <= rowMajorError)
+            return ColumnMajorToRow(values);
+        return values;
     }
 
     private static double[] ColumnMajorToRow(double[] columnMajor)

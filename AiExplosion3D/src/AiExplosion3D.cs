@@ -83,7 +83,7 @@ internal static class AlibreLaunch
         // Same wait budget as ConnectRoot, chosen by whether EnsureRunning launched the host.
         int attempts = _startedHere ? 180 : 40;
         AlibreX.IADAssemblySession opened = null;
-        bool tryOpen = false;
+        bool openRequested = false;
 
         for (int attempt = 0; attempt < attempts; attempt++)
         {
@@ -96,7 +96,7 @@ internal static class AlibreLaunch
             }
 
             AlibreX.IADAssemblySession assembly = FindOpen(sessions, assemblyPath);
-            if (assembly == null && !tryOpen)
+            if (assembly == null && !openRequested)
             {
                 // Checked again because the file can disappear while waiting for the host.
                 if (!File.Exists(assemblyPath))
@@ -106,10 +106,10 @@ internal static class AlibreLaunch
                 }
                 try
                 {
-                    // Reached at most once because tryOpen is set; later passes only poll until
+                    // Reached at most once because openRequested is set; later passes only poll until
                     // the occurrence tree is ready.
                     assembly = root.OpenFileEx(assemblyPath, false) as AlibreX.IADAssemblySession;
-                    tryOpen = true;
+                    openRequested = true;
                     if (assembly != null)
                         opened = assembly;
                 }
@@ -124,7 +124,7 @@ internal static class AlibreLaunch
             {
                 // True whenever OpenFileEx was called, even if the session that became ready was
                 // later found by FindOpen, so the caller will close it.
-                openedHere = tryOpen;
+                openedHere = openRequested;
                 return assembly;
             }
 

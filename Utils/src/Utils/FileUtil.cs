@@ -12,7 +12,7 @@ namespace Utils
       /// Compared against whole lower-cased names, so "Backup" is skipped but "backup.zip" is
       /// copied.
       /// </summary>
-      public static string[] copyIgnroeFiles = new[] { "archive.zip", "archive", "backup" };
+      public static string[] copyIgnoreFiles = new[] { "archive.zip", "archive", "backup" };
 
       /// <summary>
       /// Missing parent folders are created first, including nested levels.
@@ -65,7 +65,7 @@ namespace Utils
          foreach (string file in Directory.GetFiles(sourceDir))
          {
             string filename = Path.GetFileName(file);
-            if (ignore && copyIgnroeFiles.Where(x => filename.ToLower() == x).ToArray().Length > 0)
+            if (ignore && copyIgnoreFiles.Where(x => filename.ToLower() == x).ToArray().Length > 0)
             {
                if (swlog != null)
                   swlog.WriteLine($"{DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss")} Ignore {file}");
@@ -103,7 +103,7 @@ namespace Utils
          foreach (string folder in Directory.GetDirectories(sourceDir))
          {
             string foldername = Path.GetFileName(folder);
-            if (ignore && copyIgnroeFiles.Where(x => foldername.ToLower() == x).ToArray().Length > 0)
+            if (ignore && copyIgnoreFiles.Where(x => foldername.ToLower() == x).ToArray().Length > 0)
             {
                if (swlog != null)
                   swlog.WriteLine($"{DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss")} ingore {folder} ");

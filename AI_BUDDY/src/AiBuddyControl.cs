@@ -251,7 +251,7 @@ public partial class AiBuddyControl : UserControl
     protected override void WndProc(ref Message message)
     {
         // Keys forwarded by the console key hook: WParam is the key, LParam the guest window.
-        if (message.Msg == 0x8029)
+        if (message.Msg == ConsoleKeyHook.ForwardMessage)
         {
             nint guest = message.LParam;
             Keys key = (Keys)message.WParam.ToInt32();
@@ -262,7 +262,7 @@ public partial class AiBuddyControl : UserControl
             return;
         }
         // A click in a guest window, reported by the mouse hook.
-        if (message.Msg == 0x802A)
+        if (message.Msg == GuestMouseHook.ClickMessage)
         {
             nint guest = message.WParam;
             foreach (ConsoleSessionHost session in _openSessions)

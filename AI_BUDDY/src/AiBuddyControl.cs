@@ -863,13 +863,13 @@ public partial class AiBuddyControl : UserControl
         tableLaunch.RowCount = _providers.Count + 1;
         _btnOpenProject = new Button { Name = "btnOpenProject", Dock = DockStyle.Fill, Margin = new Padding(0, 4, 0, 4) };
         _btnOpenProject.Click += btnOpenProject_Click;
-        tableLaunch.RowStyles.Add(new RowStyle(SizeType.Absolute, 56f));
+        tableLaunch.RowStyles.Add(new RowStyle(SizeType.Absolute, LaunchRowHeight));
         tableLaunch.Controls.Add(_btnOpenProject, 0, 0);
         tableLaunch.SetColumnSpan(_btnOpenProject, 2);
         for (int row = 1; row <= _providers.Count; row++)
         {
             IAiProvider provider = _providers[row - 1];
-            tableLaunch.RowStyles.Add(new RowStyle(SizeType.Absolute, 56f));
+            tableLaunch.RowStyles.Add(new RowStyle(SizeType.Absolute, LaunchRowHeight));
             Button launchButton = new()
             {
                 Name = "btnLaunch_" + provider.Id,

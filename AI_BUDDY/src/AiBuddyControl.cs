@@ -2902,9 +2902,8 @@ public partial class AiBuddyControl : UserControl
             string owners = string.Join(", ", _providers
                 .Where(provider => string.Equals(provider.HomeRulesPath, path, StringComparison.OrdinalIgnoreCase))
                 .Select(provider => provider.ShortName));
-            string filePath = path;
-            ToolStripMenuItem item = new(owners + " - " + filePath);
-            item.Click += (_, _) => OpenEditor(filePath, owners + " global SOP", null);
+            ToolStripMenuItem item = new(owners + " - " + path);
+            item.Click += (_, _) => OpenEditor(path, owners + " global SOP", null);
             allSops.DropDownItems.Add(item);
         }
         menu.Items.Add(allSops);

@@ -394,9 +394,9 @@ partial class AiBuddyControl
     // to a skill job, when they exist and are not listed yet.
     private static void AddSbJobFolders(List<string> extraFolders, string partFolder)
     {
-        string? userHome = Directory.GetParent(Path.GetFullPath(partFolder).TrimEnd('\\'))?.FullName;
-        string claudeHome = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".claude", "skills");
-        foreach (string candidate in new[] { userHome, claudeHome })
+        string? parentFolder = Directory.GetParent(Path.GetFullPath(partFolder).TrimEnd('\\'))?.FullName;
+        string claudeSkills = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".claude", "skills");
+        foreach (string candidate in new[] { parentFolder, claudeSkills })
         {
             if (candidate == null || !Directory.Exists(candidate)) continue;
             if (!extraFolders.Any(existing => string.Equals(existing.TrimEnd('\\'), candidate.TrimEnd('\\'),

@@ -449,8 +449,8 @@ partial class AiBuddyControl
         int id = ++_nextSessionId;
         string tabLabel = ProjectSettings.NameOf(folder) + " · " + provider.ShortName;
         List<string> extraFolders = _settings.TrustedFolders.ToList();
-        string recentChain = Path.GetFullPath(folder).TrimEnd('\\') + '\\';
-        if (sbJob && fileFolder != null && !(Path.GetFullPath(fileFolder).TrimEnd('\\') + '\\').StartsWith(recentChain, StringComparison.OrdinalIgnoreCase))
+        string folderPrefix = Path.GetFullPath(folder).TrimEnd('\\') + '\\';
+        if (sbJob && fileFolder != null && !(Path.GetFullPath(fileFolder).TrimEnd('\\') + '\\').StartsWith(folderPrefix, StringComparison.OrdinalIgnoreCase))
             extraFolders.Add(fileFolder);
         // A skill job has to reach folders outside the project folder.
         if (sbJob) AddSbJobFolders(extraFolders, folder);

@@ -420,13 +420,12 @@ partial class AiBuddyControl
         }
 
         ConsoleSessionHost? sender = SenderOf(request);
-        string? resolvedFolder = ResolveTargetFolder(request, folderText, wantedFolder, sender);
-        if (resolvedFolder == null || !Directory.Exists(resolvedFolder))
+        string? folder = ResolveTargetFolder(request, folderText, wantedFolder, sender);
+        if (folder == null || !Directory.Exists(folder))
         {
             note = "Folder not found for '" + to + "'.";
             return null;
         }
-        string folder = resolvedFolder;
 
         ConsoleSessionHost? existing = FindOpenSession(folder, provider);
         if (existing != null)

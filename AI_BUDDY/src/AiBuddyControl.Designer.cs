@@ -467,10 +467,9 @@ partial class AiBuddyControl
             return Path.GetFullPath(folderText);
 
         // 2. the sender's group or own folder, else the folder the caller sent
-        string? baseFolder = sender != null
+        string? masterFolder = sender != null
             ? (GroupFolderOf(sender.TabPage) ?? sender.FolderPath)
             : request.Folder;
-        string? masterFolder = baseFolder;
 
         // 3. plain send: the sender's own folder
         if (folderName == null)

@@ -1099,14 +1099,14 @@ namespace AI_BUDDY
             // bits there.
             if (IntPtr.Size == 8)
                 return GetWindowLongPtr64(windowHandle, index);
-            return (nint)(GetWindowLong32(windowHandle, index));
+            return GetWindowLong32(windowHandle, index);
         }
 
         private static nint SetWindowLongPtr(nint windowHandle, int index, nint newValue)
         {
             if (IntPtr.Size == 8)
                 return SetWindowLongPtr64(windowHandle, index, newValue);
-            return (nint)(SetWindowLong32(windowHandle, index, newValue.ToInt32()));
+            return SetWindowLong32(windowHandle, index, newValue.ToInt32());
         }
 
         private delegate bool EnumWindowsProc(nint windowHandle, nint lParam);

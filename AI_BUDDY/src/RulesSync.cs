@@ -52,7 +52,7 @@ internal static class RulesSync
             try
             {
                 CreateClaudeMemoryIfMissing();
-                CopySopToPluginsIfMissing(providers);
+                CopySopToProvidersIfMissing(providers);
             }
             catch (Exception e) { AppLog.Write(LogName, "provider rules fail " + e.Message); }
         });
@@ -167,7 +167,7 @@ internal static class RulesSync
     /// paths, sop.md itself and Claude's memory file are skipped by plain case-insensitive string
     /// comparison; the memory file is handled by AddClaudeImport.
     /// </summary>
-    private static void CopySopToPluginsIfMissing(IReadOnlyList<IAiProvider> providers)
+    private static void CopySopToProvidersIfMissing(IReadOnlyList<IAiProvider> providers)
     {
         if (!File.Exists(SopPath))
             return;

@@ -1102,18 +1102,17 @@ internal sealed class ConsoleSessionHost : Panel
         var stripped = new StringBuilder(line.Length);
         foreach (var ch in line)
         {
-            var code = ch;
             // U+2500 to U+259F covers the Unicode box drawing and block element characters, and
             // U+2190 to U+21FF covers the arrows.
-            if (code >= 0x2500 && code <= 0x259F)
+            if (ch >= 0x2500 && ch <= 0x259F)
             {
                 continue;
             }
-            if (code is (char)0x2666 or (char)0x25C6)
+            if (ch is (char)0x2666 or (char)0x25C6)
             {
                 continue;
             }
-            if (code >= 0x2190 && code <= 0x21FF)
+            if (ch >= 0x2190 && ch <= 0x21FF)
             {
                 continue;
             }

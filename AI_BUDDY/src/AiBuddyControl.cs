@@ -476,10 +476,10 @@ public partial class AiBuddyControl : UserControl
         try
         {
             int projectWidth = MeasureRecentColumn(0, "Project");
-            int changedWidth = MeasureRecentColumn(1, "Last changed");
+            int changedWidth = MeasureRecentColumn(LastChangedColumnIndex, "Last changed");
             int folderWidth = MeasureRecentColumn(2, "Folder");
             lstRecent.Columns[0].Width = projectWidth;
-            lstRecent.Columns[1].Width = changedWidth;
+            lstRecent.Columns[LastChangedColumnIndex].Width = changedWidth;
             int room = lstRecent.ClientSize.Width - projectWidth - changedWidth - 8;
             if (room > folderWidth) folderWidth = room;
             if (folderWidth < 40) folderWidth = 40;

@@ -394,9 +394,9 @@ partial class AiBuddyControl
     // to a skill job, when they exist and are not listed yet.
     private static void AddSbJobFolders(List<string> extraFolders, string partFolder)
     {
-        string? userHome = Directory.GetParent(Path.GetFullPath(partFolder).TrimEnd('\\'))?.FullName;
-        string claudeHome = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".claude", "skills");
-        foreach (string candidate in new[] { userHome, claudeHome })
+        string? parentFolder = Directory.GetParent(Path.GetFullPath(partFolder).TrimEnd('\\'))?.FullName;
+        string claudeSkills = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".claude", "skills");
+        foreach (string candidate in new[] { parentFolder, claudeSkills })
         {
             if (candidate == null || !Directory.Exists(candidate)) continue;
             if (!extraFolders.Any(existing => string.Equals(existing.TrimEnd('\\'), candidate.TrimEnd('\\'),
@@ -420,13 +420,12 @@ partial class AiBuddyControl
         }
 
         ConsoleSessionHost? sender = SenderOf(request);
-        string? resolvedFolder = ResolveTargetFolder(request, folderText, wantedFolder, sender);
-        if (resolvedFolder == null || !Directory.Exists(resolvedFolder))
+        string? folder = ResolveTargetFolder(request, folderText, wantedFolder, sender);
+        if (folder == null || !Directory.Exists(folder))
         {
             note = "Folder not found for '" + to + "'.";
             return null;
         }
-        string folder = resolvedFolder;
 
         ConsoleSessionHost? existing = FindOpenSession(folder, provider);
         if (existing != null)
@@ -449,8 +448,8 @@ partial class AiBuddyControl
         int id = ++_nextSessionId;
         string tabLabel = ProjectSettings.NameOf(folder) + " · " + provider.ShortName;
         List<string> extraFolders = _settings.TrustedFolders.ToList();
-        string recentChain = Path.GetFullPath(folder).TrimEnd('\\') + '\\';
-        if (sbJob && fileFolder != null && !(Path.GetFullPath(fileFolder).TrimEnd('\\') + '\\').StartsWith(recentChain, StringComparison.OrdinalIgnoreCase))
+        string folderPrefix = Path.GetFullPath(folder).TrimEnd('\\') + '\\';
+        if (sbJob && fileFolder != null && !(Path.GetFullPath(fileFolder).TrimEnd('\\') + '\\').StartsWith(folderPrefix, StringComparison.OrdinalIgnoreCase))
             extraFolders.Add(fileFolder);
         // A skill job has to reach folders outside the project folder.
         if (sbJob) AddSbJobFolders(extraFolders, folder);
@@ -468,10 +467,9 @@ partial class AiBuddyControl
             return Path.GetFullPath(folderText);
 
         // 2. the sender's group or own folder, else the folder the caller sent
-        string? baseFolder = sender != null
+        string? masterFolder = sender != null
             ? (GroupFolderOf(sender.TabPage) ?? sender.FolderPath)
             : request.Folder;
-        string? masterFolder = baseFolder;
 
         // 3. plain send: the sender's own folder
         if (folderName == null)

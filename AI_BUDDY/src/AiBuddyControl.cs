@@ -251,7 +251,7 @@ public partial class AiBuddyControl : UserControl
     protected override void WndProc(ref Message message)
     {
         // Keys forwarded by the console key hook: WParam is the key, LParam the guest window.
-        if (message.Msg == 0x8029)
+        if (message.Msg == ConsoleKeyHook.ForwardMessage)
         {
             nint guest = message.LParam;
             Keys key = (Keys)message.WParam.ToInt32();
@@ -262,7 +262,7 @@ public partial class AiBuddyControl : UserControl
             return;
         }
         // A click in a guest window, reported by the mouse hook.
-        if (message.Msg == 0x802A)
+        if (message.Msg == GuestMouseHook.ClickMessage)
         {
             nint guest = message.WParam;
             foreach (ConsoleSessionHost session in _openSessions)
@@ -476,10 +476,10 @@ public partial class AiBuddyControl : UserControl
         try
         {
             int projectWidth = MeasureRecentColumn(0, "Project");
-            int changedWidth = MeasureRecentColumn(1, "Last changed");
+            int changedWidth = MeasureRecentColumn(LastChangedColumnIndex, "Last changed");
             int folderWidth = MeasureRecentColumn(2, "Folder");
             lstRecent.Columns[0].Width = projectWidth;
-            lstRecent.Columns[1].Width = changedWidth;
+            lstRecent.Columns[LastChangedColumnIndex].Width = changedWidth;
             int room = lstRecent.ClientSize.Width - projectWidth - changedWidth - 8;
             if (room > folderWidth) folderWidth = room;
             if (folderWidth < 40) folderWidth = 40;
@@ -863,13 +863,13 @@ public partial class AiBuddyControl : UserControl
         tableLaunch.RowCount = _providers.Count + 1;
         _btnOpenProject = new Button { Name = "btnOpenProject", Dock = DockStyle.Fill, Margin = new Padding(0, 4, 0, 4) };
         _btnOpenProject.Click += btnOpenProject_Click;
-        tableLaunch.RowStyles.Add(new RowStyle(SizeType.Absolute, 56f));
+        tableLaunch.RowStyles.Add(new RowStyle(SizeType.Absolute, LaunchRowHeight));
         tableLaunch.Controls.Add(_btnOpenProject, 0, 0);
         tableLaunch.SetColumnSpan(_btnOpenProject, 2);
         for (int row = 1; row <= _providers.Count; row++)
         {
             IAiProvider provider = _providers[row - 1];
-            tableLaunch.RowStyles.Add(new RowStyle(SizeType.Absolute, 56f));
+            tableLaunch.RowStyles.Add(new RowStyle(SizeType.Absolute, LaunchRowHeight));
             Button launchButton = new()
             {
                 Name = "btnLaunch_" + provider.Id,
@@ -2902,9 +2902,8 @@ public partial class AiBuddyControl : UserControl
             string owners = string.Join(", ", _providers
                 .Where(provider => string.Equals(provider.HomeRulesPath, path, StringComparison.OrdinalIgnoreCase))
                 .Select(provider => provider.ShortName));
-            string filePath = path;
-            ToolStripMenuItem item = new(owners + " - " + filePath);
-            item.Click += (_, _) => OpenEditor(filePath, owners + " global SOP", null);
+            ToolStripMenuItem item = new(owners + " - " + path);
+            item.Click += (_, _) => OpenEditor(path, owners + " global SOP", null);
             allSops.DropDownItems.Add(item);
         }
         menu.Items.Add(allSops);

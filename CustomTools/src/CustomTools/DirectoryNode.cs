@@ -53,15 +53,15 @@ namespace CustomTools
         /// </summary>
         private void Virtualize()
         {
-            int val = 0;
+            int fileCount = 0;
             try
             {
                 if (TreeView.ShowFiles)
                 {
-                    val = _directoryInfo.GetFiles().Length;
+                    fileCount = _directoryInfo.GetFiles().Length;
                 }
 
-                if (val + _directoryInfo.GetDirectories().Length > 0)
+                if (fileCount + _directoryInfo.GetDirectories().Length > 0)
                 {
                     new FakeChildNode(this);
                 }

@@ -529,11 +529,11 @@ namespace CustomTools
 
             // Dragging left increases the scroll value, so the content follows the pointer.
             int hDelta = this.MouseStartPoint.X - e.X;
-            int vDelta = this.MouseStartPoint.Y - e.Y + vscrollbarStartPoint;
+            int vWant = this.MouseStartPoint.Y - e.Y + vscrollbarStartPoint;
 
             int hWant = hDelta + this.hscrollbarStartPoint;
-            if (vDelta < 0)
-                vDelta = 0;
+            if (vWant < 0)
+                vWant = 0;
             // Both positions are clamped to 0 and to Maximum, and applied only when the zoomed
             // canvas is larger than the control on that axis.
             if (hWant < 0)
@@ -543,8 +543,8 @@ namespace CustomTools
                 hWant = this.hScrollBar1.Maximum;
 
 
-            if (this.Height < canvasSize.Height * zoom && vDelta > this.vScrollBar1.Maximum)
-                vDelta = this.vScrollBar1.Maximum;
+            if (this.Height < canvasSize.Height * zoom && vWant > this.vScrollBar1.Maximum)
+                vWant = this.vScrollBar1.Maximum;
 
 
 
@@ -552,8 +552,8 @@ namespace CustomTools
             if (this.Width < canvasSize.Width * zoom && this.hScrollBar1.Maximum >= hWant)
                 this.hScrollBar1.Value = hWant;
 
-            if (this.Height < canvasSize.Height * zoom && this.vScrollBar1.Maximum >= vDelta)
-                this.vScrollBar1.Value = vDelta;
+            if (this.Height < canvasSize.Height * zoom && this.vScrollBar1.Maximum >= vWant)
+                this.vScrollBar1.Value = vWant;
 
             this.setScrollbarValues();
             this.Invalidate();

@@ -75,8 +75,8 @@ namespace Vt100Emulator
 		
 		public void processInputString(string InputString)
 		{
-			string charIndex = "";
-			string parms = "";
+			string parameters = "";
+			string textToPaste = "";
 			char code;
 			string s = "";
 			int i = 0;
@@ -99,15 +99,15 @@ namespace Vt100Emulator
 								code = s[i];
 								// Holds the text between '[' and the command letter. For "[2;1H"
 								// it is "2;1".
-								charIndex = s.Substring(1, i - 1);
-								this.ProcessCommandString(code, charIndex);
+								parameters = s.Substring(1, i - 1);
+								this.ProcessCommandString(code, parameters);
 								// Text after the command letter is drawn at the cursor set by that
 								// command. For "[2;1HHi", "Hi" lands at row 2, column 1.
 								if (s.Length > i)
 								{
 									//there is still characters to paste
-									parms = s.Substring(i + 1);
-									this.pasteText(parms);
+									textToPaste = s.Substring(i + 1);
+									this.pasteText(textToPaste);
 								}
 								break;
 							}

@@ -78,12 +78,10 @@ namespace Vt100Emulator
 			string parameters = "";
 			string textToPaste = "";
 			char code;
-			string s = "";
 			int i = 0;
 			// A leading ESC yields an empty first piece, which is skipped.
-			foreach (string s_in in InputString.Split('\u001B'))
+			foreach (string s in InputString.Split('\u001B'))
 			{
-				s = s_in;
 				if (s.Length > 0)
 				{
 					if (s[0] == '[')
@@ -287,10 +285,8 @@ namespace Vt100Emulator
 		/// </summary>
 		protected void ProcessSGR(string param)
 		{
-			string code;
-			foreach (string tempLoopVar_code in param.Split(';'))
+			foreach (string code in param.Split(';'))
 			{
-				code = tempLoopVar_code;
 				switch (code.Length == 0 ? 0 : Convert.ToInt32(code))
 				{
 					case 0: //reset graphics to normal 

@@ -63,14 +63,14 @@ namespace Vt100Emulator
 		{
 			// Writes 25 lines of 80 spaces. The fixed layout is what lets a row and column map
 			// straight to a character offset.
-			sbyte num = 0;
+			sbyte lineCount = 0;
 			this.richTextBox1.Clear();
 			do
 			{
 				this.richTextBox1.AppendText("                                                                                \n");
-				num++;
+				lineCount++;
 			}
-			while (!(num >= 25));
+			while (!(lineCount >= 25));
 		}
 		
 		public void processInputString(string InputString)

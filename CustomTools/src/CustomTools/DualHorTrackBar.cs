@@ -711,12 +711,12 @@ namespace CustomTools
                 Valuestrformat.Alignment = StringAlignment.Center;
                 stringSize = e.Graphics.MeasureString(LabelText, Font);
 
-                int width = base.Width / 2;
+                int centerX = base.Width / 2;
                 ForeBrush.Color = ForeColor;
 
                 // In Label style the label is drawn centred at the top in place of the hidden
                 // checkbox.
-                e.Graphics.DrawString(LabelText, Font, ForeBrush, width, -3, Valuestrformat);
+                e.Graphics.DrawString(LabelText, Font, ForeBrush, centerX, -3, Valuestrformat);
             }
         }
 

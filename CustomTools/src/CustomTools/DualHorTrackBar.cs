@@ -598,7 +598,7 @@ namespace CustomTools
                 // Draws numAxisDivision + 1 ticks from XPosMin to XPosMax. At width 344 the span
                 // is 335 - 9 = 326, so 10 divisions step 32.6 px, giving ticks at 9, 42, 74 ...
                 // 335. One division or fewer draws no ticks.
-                double Xstep = (double)(this.XPosMax - this.XPosMin) / (double)this.numAxisDivision;
+                double Xstep = (double)(this.XPosMax - this.XPosMin) / this.numAxisDivision;
                 for (int i = 0; i < this.numAxisDivision + 1; i++)
                 {
                     int xtick = (int)Math.Round(i * Xstep) + XPOS;
@@ -846,7 +846,7 @@ namespace CustomTools
             // MarkWidth 8, Length is 326 and XPosMin is 9, so Value1 100 in 0..255 gives 9 +
             // round(127.8) = 137. XPosMin is only assigned in OnPaint, so positions computed
             // before the first paint start from 0.
-            PosL = XPosMin + (int)Math.Round((double)(Length * (this.Value1 - Minimum1) / (this.Maximum1 - Minimum1)));
+            PosL = XPosMin + (int)Math.Round(Length * (this.Value1 - Minimum1) / (this.Maximum1 - Minimum1));
             PosR = XPosMin + (int)Math.Round(Length * (this.Value2 - Minimum2) / (this.Maximum2 - this.Minimum2));
         }
 

@@ -47,14 +47,12 @@ namespace SurferBuddy
         public static System.Drawing.Icon GetSmallIcon(string fileName)
         {
             ShellIcon.SHFILEINFO info = new ShellIcon.SHFILEINFO();
-            uint SHGFI_ICON = 0x100;
-            uint SHGFI_SMALLICON = 0x1;    // 'Small icon
 
             // The return value is not checked; a failed lookup leaves hIcon zero, which is tested
             // next.
             ShellIcon.Win32.SHGetFileInfo(fileName, 0, ref info,
                 (uint)System.Runtime.InteropServices.Marshal.SizeOf(info),
-                SHGFI_ICON | SHGFI_SMALLICON);
+                ShellIcon.Win32.SHGFI_ICON | ShellIcon.Win32.SHGFI_SMALLICON);
 
             if (info.hIcon == IntPtr.Zero)
             {
@@ -105,12 +103,10 @@ namespace SurferBuddy
         public static System.Drawing.Icon GetLargeIcon(string fileName)
         {
             ShellIcon.SHFILEINFO info = new ShellIcon.SHFILEINFO();
-            uint SHGFI_ICON = 0x100;
-            uint SHGFI_LARGEICON = 0x0;    // 'Large icon
 
             ShellIcon.Win32.SHGetFileInfo(fileName, 0, ref info,
                 (uint)System.Runtime.InteropServices.Marshal.SizeOf(info),
-                SHGFI_ICON | SHGFI_LARGEICON);
+                ShellIcon.Win32.SHGFI_ICON | ShellIcon.Win32.SHGFI_LARGEICON);
 
             if (info.hIcon == IntPtr.Zero)
             {

@@ -20,10 +20,10 @@ namespace CustomTools
             }
         }
 
-        public DirectoryNode(DirectoryNode parent, DirectoryInfo directoryInfo, SortBy sortBy, bool order) : base(directoryInfo.Name)
+        public DirectoryNode(DirectoryNode parent, DirectoryInfo directoryInfo, SortBy sortBy, bool descending) : base(directoryInfo.Name)
         {
             _directoryInfo = directoryInfo;
-            _orderDsc = order;
+            _orderDsc = descending;
             _sortBy = sortBy;
             this.ImageIndex = FileSystemTreeView.Folder;
             this.SelectedImageIndex = this.ImageIndex;
@@ -34,10 +34,10 @@ namespace CustomTools
             Virtualize();
         }
 
-        public DirectoryNode(FileSystemTreeView treeView, DirectoryInfo directoryInfo, SortBy sortBy, bool order) : base(directoryInfo.Name)
+        public DirectoryNode(FileSystemTreeView treeView, DirectoryInfo directoryInfo, SortBy sortBy, bool descending) : base(directoryInfo.Name)
         {
             _directoryInfo = directoryInfo;
-            _orderDsc = order;
+            _orderDsc = descending;
             _sortBy = sortBy;
             this.ImageIndex = FileSystemTreeView.Folder;
             this.SelectedImageIndex = this.ImageIndex;

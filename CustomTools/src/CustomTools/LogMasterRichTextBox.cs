@@ -660,43 +660,43 @@ namespace CustomTools
 				numberofcharcterstoadd = dataToAdd.Length;
 			}
 			int num = 0;
-			string text = "";
-			string text2 = "";
+			string hexRow = "";
+			string charRow = "";
 			while (num < numberofcharcterstoadd)
 			{
 				// Each byte becomes two lower-case hex digits and a space. The side column shows
 				// bytes 32 to 127 as characters and everything else as '.'.
-				text = text + $"{(int)dataToAdd[num]:x2} ";
-				text2 = ((dataToAdd[num] < 32 || dataToAdd[num] > 127) ? (text2 + ".") : (text2 + (char)dataToAdd[num]));
+				hexRow = hexRow + $"{(int)dataToAdd[num]:x2} ";
+				charRow = ((dataToAdd[num] < 32 || dataToAdd[num] > 127) ? (charRow + ".") : (charRow + (char)dataToAdd[num]));
 				num++;
 				// Every 8 bytes a row is flushed: 24 hex characters, one extra space, then the
 				// character column in Cyan.
 				if ((num & 7) == 0)
 				{
-					text += " ";
-					addColorText(text, TextColor);
-					if (text2.Length > 8)
+					hexRow += " ";
+					addColorText(hexRow, TextColor);
+					if (charRow.Length > 8)
 					{
-						text2 += text2.Length;
+						charRow += charRow.Length;
 					}
-					addColorText(text2 + "\n", Color.Cyan);
-					text = "";
-					text2 = "";
+					addColorText(charRow + "\n", Color.Cyan);
+					hexRow = "";
+					charRow = "";
 				}
 			}
 			// Pads the last partial row with dashes so the character column lines up. Example: 5
 			// bytes left gives 3*(8-5) = 9, so 8 dashes plus two spaces. When the count is a
 			// multiple of 8, including zero, a full row of 23 dashes is written.
-			int num2 = 3 * (8 - (num & 7));
+			int padWidth = 3 * (8 - (num & 7));
 			num = 0;
-			while (num < num2 - 1)
+			while (num < padWidth - 1)
 			{
-				text += "-";
+				hexRow += "-";
 				num++;
 			}
-			text += "  ";
-			addColorText(text, TextColor);
-			addColorText(text2 + "\n", Color.Cyan);
+			hexRow += "  ";
+			addColorText(hexRow, TextColor);
+			addColorText(charRow + "\n", Color.Cyan);
 		}
 
 		public void addDataToListBox(string dataString, Color TextColor)
@@ -716,33 +716,33 @@ namespace CustomTools
 				return;
 			}
 			int num = 0;
-			string text = "";
-			string text2 = "";
+			string hexRow = "";
+			string charRow = "";
 			while (num < dataString.Length)
 			{
 				// Characters above 255 print as more than two hex digits, which widens that row.
-				text = text + $"{(int)dataString[num]:x2} ";
-				text2 = ((dataString[num] < ' ' || dataString[num] > '\u007f') ? (text2 + ".") : (text2 + dataString[num]));
+				hexRow = hexRow + $"{(int)dataString[num]:x2} ";
+				charRow = ((dataString[num] < ' ' || dataString[num] > '\u007f') ? (charRow + ".") : (charRow + dataString[num]));
 				num++;
 				if ((num & 7) == 0)
 				{
-					text += " ";
-					addColorText(text, TextColor);
-					addColorText(text2 + "\n", Color.Cyan);
-					text = "";
-					text2 = "";
+					hexRow += " ";
+					addColorText(hexRow, TextColor);
+					addColorText(charRow + "\n", Color.Cyan);
+					hexRow = "";
+					charRow = "";
 				}
 			}
-			int num2 = 3 * (8 - (num & 7));
+			int padWidth = 3 * (8 - (num & 7));
 			num = 0;
-			while (num < num2 - 1)
+			while (num < padWidth - 1)
 			{
-				text += "-";
+				hexRow += "-";
 				num++;
 			}
-			text += "  ";
-			addColorText(text, TextColor);
-			addColorText(text2 + "\n", Color.Cyan);
+			hexRow += "  ";
+			addColorText(hexRow, TextColor);
+			addColorText(charRow + "\n", Color.Cyan);
 		}
 
 		public bool WORD_WRAP

@@ -1070,25 +1070,25 @@ namespace CustomTools
 				Directory.CreateDirectory(DefaultLogDirectory);
 			}
 			// Creates each missing level in turn. The file itself is created by AppendToLogFile.
-			string text = YEAR.ToString();
-			string text2 = MONTH.ToString();
-			string text3 = DAY.ToString();
+			string year = YEAR.ToString();
+			string month = MONTH.ToString();
+			string day = DAY.ToString();
 			string path = DefaultLogDirectory;
 			if (!Directory.Exists(path))
 			{
 				Directory.CreateDirectory(path);
 			}
-			path = path + "\\" + text;
+			path = path + "\\" + year;
 			if (!Directory.Exists(path))
 			{
 				Directory.CreateDirectory(path);
 			}
-			path = path + "\\" + text2;
+			path = path + "\\" + month;
 			if (!Directory.Exists(path))
 			{
 				Directory.CreateDirectory(path);
 			}
-			_ = path + "\\" + text3 + ".txt";
+			_ = path + "\\" + day + ".txt";
 		}
 
 		public void AppendToLogFile(string MessageToLog)
@@ -1096,14 +1096,14 @@ namespace CustomTools
 			// Must run before the path is built. Both callers call it first, so the field
 			// initialisers never reach a path.
 			getDateTime();
-			string text = YEAR.ToString();
-			string text2 = MONTH.ToString();
-			string text3 = DAY.ToString();
+			string year = YEAR.ToString();
+			string month = MONTH.ToString();
+			string day = DAY.ToString();
 			// The path is DefaultLogDirectory\year\month\day.txt without zero padding, so month 3
 			// is folder "3". A new file starts each day.
-			string text4 = DefaultLogDirectory + "\\" + text + "\\" + text2;
-			string path = text4 + "\\" + text3 + ".txt";
-			if (!Directory.Exists(text4))
+			string monthDirectory = DefaultLogDirectory + "\\" + year + "\\" + month;
+			string path = monthDirectory + "\\" + day + ".txt";
+			if (!Directory.Exists(monthDirectory))
 			{
 				CreateLogFileDirectory();
 			}

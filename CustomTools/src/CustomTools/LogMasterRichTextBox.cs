@@ -1208,16 +1208,16 @@ namespace CustomTools
 						{
 							// Only .rtf, .txt, .htm and .html are loaded, with case ignored. Any
 							// other extension loads nothing.
-							string text2 = Path.GetExtension(ofd1.FileName).ToLower();
-							if (text2 == ".rtf")
+							string extension = Path.GetExtension(ofd1.FileName).ToLower();
+							if (extension == ".rtf")
 							{
 								Rtb.LoadFile(ofd1.FileName, RichTextBoxStreamType.RichText);
 							}
-							else if (text2 == ".txt")
+							else if (extension == ".txt")
 							{
 								Rtb.LoadFile(ofd1.FileName, RichTextBoxStreamType.PlainText);
 							}
-							else if (text2 == ".htm" || text2 == ".html")
+							else if (extension == ".htm" || extension == ".html")
 							{
 								StreamReader streamReader = File.OpenText(ofd1.FileName);
 								string htmlString = streamReader.ReadToEnd();
@@ -1240,27 +1240,27 @@ namespace CustomTools
 						{
 							break;
 						}
-						string text = Path.GetExtension(sfd1.FileName).ToLower();
-						if (text == ".rtf")
+						string extension = Path.GetExtension(sfd1.FileName).ToLower();
+						if (extension == ".rtf")
 						{
 							// The one-argument SaveFile writes rich text format.
 							Rtb.SaveFile(sfd1.FileName);
 							break;
 						}
-						if (text == ".txt")
+						if (extension == ".txt")
 						{
 							Rtb.SaveFile(sfd1.FileName, RichTextBoxStreamType.PlainText);
 							break;
 						}
 						// Other extensions save nothing and show no message.
-						if (!(text == ".htm") && !(text == ".html"))
+						if (!(extension == ".htm") && !(extension == ".html"))
 						{
 							break;
 						}
 						try
 						{
-							string text3 = Rtb.GetHTML(true, true);
-							FileUtil.FileWriteAllText(sfd1.FileName, text3);
+							string html = Rtb.GetHTML(true, true);
+							FileUtil.FileWriteAllText(sfd1.FileName, html);
 						}
 						catch
 						{

@@ -1782,12 +1782,12 @@ namespace CustomTools
 			{
 				return;
 			}
-			int num = Math.Max(1, array[0].Length == 0 ? 1 : Convert.ToInt32(array[0]));
-			int num2 = Math.Max(1, array[1].Length == 0 ? 1 : Convert.ToInt32(array[1]));
+			int row = Math.Max(1, array[0].Length == 0 ? 1 : Convert.ToInt32(array[0]));
+			int column = Math.Max(1, array[1].Length == 0 ? 1 : Convert.ToInt32(array[1]));
 			// Row and column are 1-based (an empty or 0 one counts as 1), and each screen row takes
 			// 81 characters: 80 cells plus the newline written by ClearTerminalScreen. Example:
 			// "2;5" gives (2-1)*81 + 5-1 = 85.
-			int num3 = (num - 1) * NumberOfCharactersPerLine + num2 - 1;
+			int num3 = (row - 1) * NumberOfCharactersPerLine + column - 1;
 			insertIndex = num3;
 			cursorLinePosition = array[0];
 			cursorRowPosition = array[1];

@@ -1787,8 +1787,7 @@ namespace CustomTools
 			// Row and column are 1-based (an empty or 0 one counts as 1), and each screen row takes
 			// 81 characters: 80 cells plus the newline written by ClearTerminalScreen. Example:
 			// "2;5" gives (2-1)*81 + 5-1 = 85.
-			int num3 = (row - 1) * NumberOfCharactersPerLine + column - 1;
-			insertIndex = num3;
+			insertIndex = (row - 1) * NumberOfCharactersPerLine + column - 1;
 			cursorLinePosition = array[0];
 			cursorRowPosition = array[1];
 		}

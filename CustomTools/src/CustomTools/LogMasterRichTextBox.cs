@@ -1496,34 +1496,34 @@ namespace CustomTools
 		{
 			// Text before the first ESC is pasted as plain text. Empty segments are skipped.
 			string[] array = InputString.Split('\u001b');
-			string S = "";
-			string text = "";
+			string parameters = "";
+			string textToPaste = "";
 			char command = '\u0001';
 			string[] array2 = array;
-			foreach (string text2 in array2)
+			foreach (string segment in array2)
 			{
-				text = text2;
-				if (text2.Length == 0)
+				textToPaste = segment;
+				if (segment.Length == 0)
 				{
 					continue;
 				}
-				if (text2[0] == '[')
+				if (segment[0] == '[')
 				{
-					for (int j = 1; j < text2.Length; j++)
+					for (int j = 1; j < segment.Length; j++)
 					{
 						// The first character above '@' ends a CSI sequence, and everything
 						// between '[' and it is the parameter list. Example: "[1;31mHello" gives
 						// command 'm' and parameters "1;31", then pastes "Hello". A '[' segment
 						// with no such character is dropped whole.
-						if (text2[j] > '@')
+						if (segment[j] > '@')
 						{
-							command = text2[j];
-							S = text2.Substring(1, j - 1);
-							ProcessCommandString(command, S);
-							if (text2.Length > j)
+							command = segment[j];
+							parameters = segment.Substring(1, j - 1);
+							ProcessCommandString(command, parameters);
+							if (segment.Length > j)
 							{
-								text = text2.Substring(j + 1);
-								pasteText(text);
+								textToPaste = segment.Substring(j + 1);
+								pasteText(textToPaste);
 							}
 							break;
 						}
@@ -1531,7 +1531,7 @@ namespace CustomTools
 				}
 				else
 				{
-					pasteText(text2);
+					pasteText(segment);
 				}
 			}
 		}

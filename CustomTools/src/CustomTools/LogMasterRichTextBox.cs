@@ -1499,8 +1499,7 @@ namespace CustomTools
 			string parameters = "";
 			string textToPaste = "";
 			char command = '\u0001';
-			string[] array2 = array;
-			foreach (string segment in array2)
+			foreach (string segment in array)
 			{
 				textToPaste = segment;
 				if (segment.Length == 0)
@@ -1659,8 +1658,7 @@ namespace CustomTools
 		{
 			string[] array = param.Split(';');
 			int num = 0;
-			string[] array2 = array;
-			foreach (string s in array2)
+			foreach (string s in array)
 			{
 				// Each ';'-separated value must parse as an integer; Convert.ToInt32 throws on
 				// anything else. An empty value counts as 0.

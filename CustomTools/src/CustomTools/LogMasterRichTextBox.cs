@@ -1657,13 +1657,13 @@ namespace CustomTools
 		protected void ProcessSGR(string param)
 		{
 			string[] array = param.Split(';');
-			int num = 0;
+			int code = 0;
 			foreach (string s in array)
 			{
 				// Each ';'-separated value must parse as an integer; Convert.ToInt32 throws on
 				// anything else. An empty value counts as 0.
-				num = s.Length == 0 ? 0 : Convert.ToInt32(s);
-				switch (num)
+				code = s.Length == 0 ? 0 : Convert.ToInt32(s);
+				switch (code)
 				{
 					case 0:
 						resetDisplayDefaults();

@@ -1377,28 +1377,28 @@ namespace CustomTools
 
 		public void ParseRtbAndColorize()
 		{
-			string[] array = Rtb.Text.Split('\n');
+			string[] lines = Rtb.Text.Split('\n');
 			// A single line is left untouched. Otherwise the box is cleared and rebuilt line by
 			// line.
-			if (array.Length < 2)
+			if (lines.Length < 2)
 			{
 				return;
 			}
 			Rtb.Clear();
 			_ = Rtb.SelectionStart;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < lines.Length; i++)
 			{
-				int num = array[i].IndexOf("<title>");
-				// Because the test is num > 0, a line that starts with "<title>" goes to
+				int titleIndex = lines[i].IndexOf("<title>");
+				// Because the test is titleIndex > 0, a line that starts with "<title>" goes to
 				// reformatlines instead.
-				if (num > 0)
+				if (titleIndex > 0)
 				{
-					ColorPaste(array[i].Substring(0, num), Color.White);
+					ColorPaste(lines[i].Substring(0, titleIndex), Color.White);
 					Rtb.AppendText("\n");
 				}
 				else
 				{
-					reformatlines(array[i]);
+					reformatlines(lines[i]);
 				}
 			}
 		}

@@ -1405,16 +1405,16 @@ namespace CustomTools
 
 		public void reformatlines(string stringToParse)
 		{
-			string[] array = stringToParse.Split(';');
+			string[] fields = stringToParse.Split(';');
 			// Only lines with exactly five ';' fields and a four-character first field are written
 			// back. Every other line, and one whose first field is not a number, is dropped from
 			// the rebuilt text.
-			if (array.Length == 5 && array[0].Length == 4 && int.TryParse(array[0], out int num))
+			if (fields.Length == 5 && fields[0].Length == 4 && int.TryParse(fields[0], out int num))
 			{
-				string item = array[2];
-				string item2 = array[3];
-				string item3 = array[4];
-				string item4 = array[1];
+				string item = fields[2];
+				string item2 = fields[3];
+				string item3 = fields[4];
+				string item4 = fields[1];
 				// Fields are written in source order, each in its own colour, with '>' after the
 				// fourth.
 				ColorPaste(num + " ", Color.Lime);

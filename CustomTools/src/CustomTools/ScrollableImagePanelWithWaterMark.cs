@@ -98,8 +98,8 @@ namespace CustomTools
             float x = 0;
             float y = 0;
             using StringFormat drawFormat = new StringFormat();
-            using SolidBrush brush = new SolidBrush(this.waterMarkBackColor);
-            using SolidBrush backBrush = new SolidBrush(this.waterMarkForeColor);
+            using SolidBrush backBrush = new SolidBrush(this.waterMarkBackColor);
+            using SolidBrush foreBrush = new SolidBrush(this.waterMarkForeColor);
 
             // Runs at least once, so without wallpaper a single label sits at the top-left. With
             // wallpaper, labels tile row by row, wrapping when x passes Width, until y reaches
@@ -110,9 +110,9 @@ namespace CustomTools
                 RectangleF drawArea = new RectangleF(x, y, areaSize.Width, areaSize.Height);
                 // The box is filled with WaterMarkBackColor and the text is drawn in
                 // WaterMarkForeColor.
-                e.Graphics.FillRectangle(brush, drawArea);
+                e.Graphics.FillRectangle(backBrush, drawArea);
 
-                e.Graphics.DrawString(text, drawFont, backBrush, x, y, drawFormat);
+                e.Graphics.DrawString(text, drawFont, foreBrush, x, y, drawFormat);
                 x += areaSize.Width;
                 if (x > this.Width)
                 {

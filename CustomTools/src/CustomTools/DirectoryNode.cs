@@ -20,10 +20,10 @@ namespace CustomTools
             }
         }
 
-        public DirectoryNode(DirectoryNode parent, DirectoryInfo directoryInfo, SortBy sortBy, bool order) : base(directoryInfo.Name)
+        public DirectoryNode(DirectoryNode parent, DirectoryInfo directoryInfo, SortBy sortBy, bool descending) : base(directoryInfo.Name)
         {
             _directoryInfo = directoryInfo;
-            _orderDsc = order;
+            _orderDsc = descending;
             _sortBy = sortBy;
             this.ImageIndex = FileSystemTreeView.Folder;
             this.SelectedImageIndex = this.ImageIndex;
@@ -34,10 +34,10 @@ namespace CustomTools
             Virtualize();
         }
 
-        public DirectoryNode(FileSystemTreeView treeView, DirectoryInfo directoryInfo, SortBy sortBy, bool order) : base(directoryInfo.Name)
+        public DirectoryNode(FileSystemTreeView treeView, DirectoryInfo directoryInfo, SortBy sortBy, bool descending) : base(directoryInfo.Name)
         {
             _directoryInfo = directoryInfo;
-            _orderDsc = order;
+            _orderDsc = descending;
             _sortBy = sortBy;
             this.ImageIndex = FileSystemTreeView.Folder;
             this.SelectedImageIndex = this.ImageIndex;
@@ -53,15 +53,15 @@ namespace CustomTools
         /// </summary>
         private void Virtualize()
         {
-            int val = 0;
+            int fileCount = 0;
             try
             {
                 if (TreeView.ShowFiles)
                 {
-                    val = _directoryInfo.GetFiles().Length;
+                    fileCount = _directoryInfo.GetFiles().Length;
                 }
 
-                if (val + _directoryInfo.GetDirectories().Length > 0)
+                if (fileCount + _directoryInfo.GetDirectories().Length > 0)
                 {
                     new FakeChildNode(this);
                 }

@@ -660,43 +660,43 @@ namespace CustomTools
 				numberofcharcterstoadd = dataToAdd.Length;
 			}
 			int num = 0;
-			string text = "";
-			string text2 = "";
+			string hexRow = "";
+			string charRow = "";
 			while (num < numberofcharcterstoadd)
 			{
 				// Each byte becomes two lower-case hex digits and a space. The side column shows
 				// bytes 32 to 127 as characters and everything else as '.'.
-				text = text + $"{(int)dataToAdd[num]:x2} ";
-				text2 = ((dataToAdd[num] < 32 || dataToAdd[num] > 127) ? (text2 + ".") : (text2 + (char)dataToAdd[num]));
+				hexRow = hexRow + $"{(int)dataToAdd[num]:x2} ";
+				charRow = ((dataToAdd[num] < 32 || dataToAdd[num] > 127) ? (charRow + ".") : (charRow + (char)dataToAdd[num]));
 				num++;
 				// Every 8 bytes a row is flushed: 24 hex characters, one extra space, then the
 				// character column in Cyan.
 				if ((num & 7) == 0)
 				{
-					text += " ";
-					addColorText(text, TextColor);
-					if (text2.Length > 8)
+					hexRow += " ";
+					addColorText(hexRow, TextColor);
+					if (charRow.Length > 8)
 					{
-						text2 += text2.Length;
+						charRow += charRow.Length;
 					}
-					addColorText(text2 + "\n", Color.Cyan);
-					text = "";
-					text2 = "";
+					addColorText(charRow + "\n", Color.Cyan);
+					hexRow = "";
+					charRow = "";
 				}
 			}
 			// Pads the last partial row with dashes so the character column lines up. Example: 5
 			// bytes left gives 3*(8-5) = 9, so 8 dashes plus two spaces. When the count is a
 			// multiple of 8, including zero, a full row of 23 dashes is written.
-			int num2 = 3 * (8 - (num & 7));
+			int padWidth = 3 * (8 - (num & 7));
 			num = 0;
-			while (num < num2 - 1)
+			while (num < padWidth - 1)
 			{
-				text += "-";
+				hexRow += "-";
 				num++;
 			}
-			text += "  ";
-			addColorText(text, TextColor);
-			addColorText(text2 + "\n", Color.Cyan);
+			hexRow += "  ";
+			addColorText(hexRow, TextColor);
+			addColorText(charRow + "\n", Color.Cyan);
 		}
 
 		public void addDataToListBox(string dataString, Color TextColor)
@@ -716,33 +716,33 @@ namespace CustomTools
 				return;
 			}
 			int num = 0;
-			string text = "";
-			string text2 = "";
+			string hexRow = "";
+			string charRow = "";
 			while (num < dataString.Length)
 			{
 				// Characters above 255 print as more than two hex digits, which widens that row.
-				text = text + $"{(int)dataString[num]:x2} ";
-				text2 = ((dataString[num] < ' ' || dataString[num] > '\u007f') ? (text2 + ".") : (text2 + dataString[num]));
+				hexRow = hexRow + $"{(int)dataString[num]:x2} ";
+				charRow = ((dataString[num] < ' ' || dataString[num] > '\u007f') ? (charRow + ".") : (charRow + dataString[num]));
 				num++;
 				if ((num & 7) == 0)
 				{
-					text += " ";
-					addColorText(text, TextColor);
-					addColorText(text2 + "\n", Color.Cyan);
-					text = "";
-					text2 = "";
+					hexRow += " ";
+					addColorText(hexRow, TextColor);
+					addColorText(charRow + "\n", Color.Cyan);
+					hexRow = "";
+					charRow = "";
 				}
 			}
-			int num2 = 3 * (8 - (num & 7));
+			int padWidth = 3 * (8 - (num & 7));
 			num = 0;
-			while (num < num2 - 1)
+			while (num < padWidth - 1)
 			{
-				text += "-";
+				hexRow += "-";
 				num++;
 			}
-			text += "  ";
-			addColorText(text, TextColor);
-			addColorText(text2 + "\n", Color.Cyan);
+			hexRow += "  ";
+			addColorText(hexRow, TextColor);
+			addColorText(charRow + "\n", Color.Cyan);
 		}
 
 		public bool WORD_WRAP
@@ -1070,25 +1070,25 @@ namespace CustomTools
 				Directory.CreateDirectory(DefaultLogDirectory);
 			}
 			// Creates each missing level in turn. The file itself is created by AppendToLogFile.
-			string text = YEAR.ToString();
-			string text2 = MONTH.ToString();
-			string text3 = DAY.ToString();
+			string year = YEAR.ToString();
+			string month = MONTH.ToString();
+			string day = DAY.ToString();
 			string path = DefaultLogDirectory;
 			if (!Directory.Exists(path))
 			{
 				Directory.CreateDirectory(path);
 			}
-			path = path + "\\" + text;
+			path = path + "\\" + year;
 			if (!Directory.Exists(path))
 			{
 				Directory.CreateDirectory(path);
 			}
-			path = path + "\\" + text2;
+			path = path + "\\" + month;
 			if (!Directory.Exists(path))
 			{
 				Directory.CreateDirectory(path);
 			}
-			_ = path + "\\" + text3 + ".txt";
+			_ = path + "\\" + day + ".txt";
 		}
 
 		public void AppendToLogFile(string MessageToLog)
@@ -1096,14 +1096,14 @@ namespace CustomTools
 			// Must run before the path is built. Both callers call it first, so the field
 			// initialisers never reach a path.
 			getDateTime();
-			string text = YEAR.ToString();
-			string text2 = MONTH.ToString();
-			string text3 = DAY.ToString();
+			string year = YEAR.ToString();
+			string month = MONTH.ToString();
+			string day = DAY.ToString();
 			// The path is DefaultLogDirectory\year\month\day.txt without zero padding, so month 3
 			// is folder "3". A new file starts each day.
-			string text4 = DefaultLogDirectory + "\\" + text + "\\" + text2;
-			string path = text4 + "\\" + text3 + ".txt";
-			if (!Directory.Exists(text4))
+			string monthDirectory = DefaultLogDirectory + "\\" + year + "\\" + month;
+			string path = monthDirectory + "\\" + day + ".txt";
+			if (!Directory.Exists(monthDirectory))
 			{
 				CreateLogFileDirectory();
 			}
@@ -1208,16 +1208,16 @@ namespace CustomTools
 						{
 							// Only .rtf, .txt, .htm and .html are loaded, with case ignored. Any
 							// other extension loads nothing.
-							string text2 = Path.GetExtension(ofd1.FileName).ToLower();
-							if (text2 == ".rtf")
+							string extension = Path.GetExtension(ofd1.FileName).ToLower();
+							if (extension == ".rtf")
 							{
 								Rtb.LoadFile(ofd1.FileName, RichTextBoxStreamType.RichText);
 							}
-							else if (text2 == ".txt")
+							else if (extension == ".txt")
 							{
 								Rtb.LoadFile(ofd1.FileName, RichTextBoxStreamType.PlainText);
 							}
-							else if (text2 == ".htm" || text2 == ".html")
+							else if (extension == ".htm" || extension == ".html")
 							{
 								StreamReader streamReader = File.OpenText(ofd1.FileName);
 								string htmlString = streamReader.ReadToEnd();
@@ -1240,27 +1240,27 @@ namespace CustomTools
 						{
 							break;
 						}
-						string text = Path.GetExtension(sfd1.FileName).ToLower();
-						if (text == ".rtf")
+						string extension = Path.GetExtension(sfd1.FileName).ToLower();
+						if (extension == ".rtf")
 						{
 							// The one-argument SaveFile writes rich text format.
 							Rtb.SaveFile(sfd1.FileName);
 							break;
 						}
-						if (text == ".txt")
+						if (extension == ".txt")
 						{
 							Rtb.SaveFile(sfd1.FileName, RichTextBoxStreamType.PlainText);
 							break;
 						}
 						// Other extensions save nothing and show no message.
-						if (!(text == ".htm") && !(text == ".html"))
+						if (!(extension == ".htm") && !(extension == ".html"))
 						{
 							break;
 						}
 						try
 						{
-							string text3 = Rtb.GetHTML(true, true);
-							FileUtil.FileWriteAllText(sfd1.FileName, text3);
+							string html = Rtb.GetHTML(true, true);
+							FileUtil.FileWriteAllText(sfd1.FileName, html);
 						}
 						catch
 						{
@@ -1377,44 +1377,44 @@ namespace CustomTools
 
 		public void ParseRtbAndColorize()
 		{
-			string[] array = Rtb.Text.Split('\n');
+			string[] lines = Rtb.Text.Split('\n');
 			// A single line is left untouched. Otherwise the box is cleared and rebuilt line by
 			// line.
-			if (array.Length < 2)
+			if (lines.Length < 2)
 			{
 				return;
 			}
 			Rtb.Clear();
 			_ = Rtb.SelectionStart;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < lines.Length; i++)
 			{
-				int num = array[i].IndexOf("<title>");
-				// Because the test is num > 0, a line that starts with "<title>" goes to
+				int titleIndex = lines[i].IndexOf("<title>");
+				// Because the test is titleIndex > 0, a line that starts with "<title>" goes to
 				// reformatlines instead.
-				if (num > 0)
+				if (titleIndex > 0)
 				{
-					ColorPaste(array[i].Substring(0, num), Color.White);
+					ColorPaste(lines[i].Substring(0, titleIndex), Color.White);
 					Rtb.AppendText("\n");
 				}
 				else
 				{
-					reformatlines(array[i]);
+					reformatlines(lines[i]);
 				}
 			}
 		}
 
 		public void reformatlines(string stringToParse)
 		{
-			string[] array = stringToParse.Split(';');
+			string[] fields = stringToParse.Split(';');
 			// Only lines with exactly five ';' fields and a four-character first field are written
 			// back. Every other line, and one whose first field is not a number, is dropped from
 			// the rebuilt text.
-			if (array.Length == 5 && array[0].Length == 4 && int.TryParse(array[0], out int num))
+			if (fields.Length == 5 && fields[0].Length == 4 && int.TryParse(fields[0], out int num))
 			{
-				string item = array[2];
-				string item2 = array[3];
-				string item3 = array[4];
-				string item4 = array[1];
+				string item = fields[2];
+				string item2 = fields[3];
+				string item3 = fields[4];
+				string item4 = fields[1];
 				// Fields are written in source order, each in its own colour, with '>' after the
 				// fourth.
 				ColorPaste(num + " ", Color.Lime);
@@ -1496,34 +1496,33 @@ namespace CustomTools
 		{
 			// Text before the first ESC is pasted as plain text. Empty segments are skipped.
 			string[] array = InputString.Split('\u001b');
-			string S = "";
-			string text = "";
+			string parameters = "";
+			string textToPaste = "";
 			char command = '\u0001';
-			string[] array2 = array;
-			foreach (string text2 in array2)
+			foreach (string segment in array)
 			{
-				text = text2;
-				if (text2.Length == 0)
+				textToPaste = segment;
+				if (segment.Length == 0)
 				{
 					continue;
 				}
-				if (text2[0] == '[')
+				if (segment[0] == '[')
 				{
-					for (int j = 1; j < text2.Length; j++)
+					for (int j = 1; j < segment.Length; j++)
 					{
 						// The first character above '@' ends a CSI sequence, and everything
 						// between '[' and it is the parameter list. Example: "[1;31mHello" gives
 						// command 'm' and parameters "1;31", then pastes "Hello". A '[' segment
 						// with no such character is dropped whole.
-						if (text2[j] > '@')
+						if (segment[j] > '@')
 						{
-							command = text2[j];
-							S = text2.Substring(1, j - 1);
-							ProcessCommandString(command, S);
-							if (text2.Length > j)
+							command = segment[j];
+							parameters = segment.Substring(1, j - 1);
+							ProcessCommandString(command, parameters);
+							if (segment.Length > j)
 							{
-								text = text2.Substring(j + 1);
-								pasteText(text);
+								textToPaste = segment.Substring(j + 1);
+								pasteText(textToPaste);
 							}
 							break;
 						}
@@ -1531,7 +1530,7 @@ namespace CustomTools
 				}
 				else
 				{
-					pasteText(text2);
+					pasteText(segment);
 				}
 			}
 		}
@@ -1658,14 +1657,13 @@ namespace CustomTools
 		protected void ProcessSGR(string param)
 		{
 			string[] array = param.Split(';');
-			int num = 0;
-			string[] array2 = array;
-			foreach (string s in array2)
+			int code = 0;
+			foreach (string s in array)
 			{
 				// Each ';'-separated value must parse as an integer; Convert.ToInt32 throws on
 				// anything else. An empty value counts as 0.
-				num = s.Length == 0 ? 0 : Convert.ToInt32(s);
-				switch (num)
+				code = s.Length == 0 ? 0 : Convert.ToInt32(s);
+				switch (code)
 				{
 					case 0:
 						resetDisplayDefaults();
@@ -1782,13 +1780,12 @@ namespace CustomTools
 			{
 				return;
 			}
-			int num = Math.Max(1, array[0].Length == 0 ? 1 : Convert.ToInt32(array[0]));
-			int num2 = Math.Max(1, array[1].Length == 0 ? 1 : Convert.ToInt32(array[1]));
+			int row = Math.Max(1, array[0].Length == 0 ? 1 : Convert.ToInt32(array[0]));
+			int column = Math.Max(1, array[1].Length == 0 ? 1 : Convert.ToInt32(array[1]));
 			// Row and column are 1-based (an empty or 0 one counts as 1), and each screen row takes
 			// 81 characters: 80 cells plus the newline written by ClearTerminalScreen. Example:
 			// "2;5" gives (2-1)*81 + 5-1 = 85.
-			int num3 = (num - 1) * NumberOfCharactersPerLine + num2 - 1;
-			insertIndex = num3;
+			insertIndex = (row - 1) * NumberOfCharactersPerLine + column - 1;
 			cursorLinePosition = array[0];
 			cursorRowPosition = array[1];
 		}

@@ -63,27 +63,25 @@ namespace Vt100Emulator
 		{
 			// Writes 25 lines of 80 spaces. The fixed layout is what lets a row and column map
 			// straight to a character offset.
-			sbyte num = 0;
+			sbyte lineCount = 0;
 			this.richTextBox1.Clear();
 			do
 			{
 				this.richTextBox1.AppendText("                                                                                \n");
-				num++;
+				lineCount++;
 			}
-			while (!(num >= 25));
+			while (!(lineCount >= 25));
 		}
 		
 		public void processInputString(string InputString)
 		{
-			string charIndex = "";
-			string parms = "";
+			string parameters = "";
+			string textToPaste = "";
 			char code;
-			string s = "";
 			int i = 0;
 			// A leading ESC yields an empty first piece, which is skipped.
-			foreach (string s_in in InputString.Split('\u001B'))
+			foreach (string s in InputString.Split('\u001B'))
 			{
-				s = s_in;
 				if (s.Length > 0)
 				{
 					if (s[0] == '[')
@@ -99,15 +97,15 @@ namespace Vt100Emulator
 								code = s[i];
 								// Holds the text between '[' and the command letter. For "[2;1H"
 								// it is "2;1".
-								charIndex = s.Substring(1, i - 1);
-								this.ProcessCommandString(code, charIndex);
+								parameters = s.Substring(1, i - 1);
+								this.ProcessCommandString(code, parameters);
 								// Text after the command letter is drawn at the cursor set by that
 								// command. For "[2;1HHi", "Hi" lands at row 2, column 1.
 								if (s.Length > i)
 								{
 									//there is still characters to paste
-									parms = s.Substring(i + 1);
-									this.pasteText(parms);
+									textToPaste = s.Substring(i + 1);
+									this.pasteText(textToPaste);
 								}
 								break;
 							}
@@ -287,10 +285,8 @@ namespace Vt100Emulator
 		/// </summary>
 		protected void ProcessSGR(string param)
 		{
-			string code;
-			foreach (string tempLoopVar_code in param.Split(';'))
+			foreach (string code in param.Split(';'))
 			{
-				code = tempLoopVar_code;
 				switch (code.Length == 0 ? 0 : Convert.ToInt32(code))
 				{
 					case 0: //reset graphics to normal 

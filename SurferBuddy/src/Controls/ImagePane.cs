@@ -1,7 +1,7 @@
 namespace SurferBuddy.Controls
 {
     /// <summary>
-    /// QuickView's and the web part form's image view: 005's scrollable image panel with its
+    /// QuickView's and the web part form's image view: CustomTools' scrollable image panel with its
     /// watermark, whose rotation these callers name Rotate.
     /// </summary>
     public class ImagePane : CustomTools.ScrollableImagePanelWithWaterMark

@@ -309,7 +309,7 @@ namespace SurferBuddy.PreviewControls
         }
         public void SelectTab(int index)
         {
-            // The guard at 298 is needed because RemoveTab can leave SelectedTabIndex one past the
+            // The count check is needed because RemoveTab can leave SelectedTabIndex one past the
             // end of the list.
             if (SelectedTabIndex == index)
                 return;

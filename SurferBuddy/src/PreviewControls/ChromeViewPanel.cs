@@ -20,8 +20,8 @@ namespace SurferBuddy.PreviewControls
     public partial class ChromeViewPanel : UserControl
     {
 
-        public delegate void stringDelegate(string abc);
-        public delegate void galleryDelegate(GalleryImage abc);
+        public delegate void stringDelegate(string path);
+        public delegate void galleryDelegate(GalleryImage image);
         public stringDelegate SendFileToUsb;
         public galleryDelegate SendToGallery;
         private string bookmarkcsvfile = frmMain.main.appDataPath + "bookmark.csv";

@@ -28,9 +28,9 @@ namespace SurferBuddy.PreviewControls
         /// </summary>
         private HtmlWheelHookProc htmlWheelHookProc;
 
-        public delegate void stringDelegate(string abc);
+        public delegate void stringDelegate(string path);
         public stringDelegate SendFileToUsb;
-        public delegate void galleryDelegate(GalleryImage abc);
+        public delegate void galleryDelegate(GalleryImage image);
         public galleryDelegate SendToGallery;
         private Bitmap MemoryImage; //used to copy images to clipboard
         private Image CloseImage;   //small icon to show mouse has select tab

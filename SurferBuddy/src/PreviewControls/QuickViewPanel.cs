@@ -332,16 +332,16 @@ namespace SurferBuddy.PreviewControls
 
             Point clientPoint = htmlView.PointToClient(screenPoint);
             // Converts device pixels to CSS pixels for the page script. At 144 DPI with ZoomFactor
-            // 1, q is 1/1.5, so client X 300 becomes 200. A ZoomFactor of zero or less counts as
+            // 1, cssPerDevicePixel is 1/1.5, so client X 300 becomes 200. A ZoomFactor of zero or less counts as
             // 1. The script replaces these coordinates with the last pointermove position whenever
             // it has one.
-            double q = 1.0 / ((ScaleForDpi(96) / 96.0) * (htmlView.ZoomFactor > 0 ? htmlView.ZoomFactor : 1.0));
+            double cssPerDevicePixel = 1.0 / ((ScaleForDpi(96) / 96.0) * (htmlView.ZoomFactor > 0 ? htmlView.ZoomFactor : 1.0));
             // Numbers are written with the invariant culture so the script always gets '.'
             // decimals. A comma decimal would split one argument into two.
             string script = "window.__sbHtmlZoom&&window.__sbHtmlZoom("
                 + notches.ToString(System.Globalization.CultureInfo.InvariantCulture) + ","
-                + (clientPoint.X * q).ToString(System.Globalization.CultureInfo.InvariantCulture) + ","
-                + (clientPoint.Y * q).ToString(System.Globalization.CultureInfo.InvariantCulture) + ");";
+                + (clientPoint.X * cssPerDevicePixel).ToString(System.Globalization.CultureInfo.InvariantCulture) + ","
+                + (clientPoint.Y * cssPerDevicePixel).ToString(System.Globalization.CultureInfo.InvariantCulture) + ");";
             htmlView.CoreWebView2.ExecuteScriptAsync(script);
         }
         private void TabControl_DrawItem(object sender, DrawItemEventArgs drawArgs)

@@ -476,7 +476,7 @@ namespace SurferBuddy.PreviewControls
         private void SendDiagram()
         {
             try { Reply(new { sb = "load", json = File.ReadAllText(diagramPath, Encoding.UTF8), file = Path.GetFileName(diagramPath) }); }
-            catch (Exception structure) { Reply(new { sb = "built", ok = false, text = "Could not read " + diagramPath + ": " + structure.Message }); }
+            catch (Exception failure) { Reply(new { sb = "built", ok = false, text = "Could not read " + diagramPath + ": " + failure.Message }); }
         }
 
         private void SaveDiagram(string text)
@@ -493,7 +493,7 @@ namespace SurferBuddy.PreviewControls
                 PageDirty = false;
                 Reply(new { sb = "saved", ok = true, text = "Saved " + Path.GetFileName(diagramPath) });
             }
-            catch (Exception structure) { Reply(new { sb = "saved", ok = false, text = "Save failed: " + structure.Message }); }
+            catch (Exception failure) { Reply(new { sb = "saved", ok = false, text = "Save failed: " + failure.Message }); }
         }
 
         // Save the diagram with one backup beside it, never half-writing the original.

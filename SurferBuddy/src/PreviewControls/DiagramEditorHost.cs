@@ -424,7 +424,7 @@ namespace SurferBuddy.PreviewControls
             var fields = new string[22];
             fields[0] = number;
             fields[1] = partTitle;
-            for (int wire = 2; wire <= 16; wire++) fields[wire] = "-";
+            for (int field = 2; field <= 16; field++) fields[field] = "-";
             fields[17] = "0"; fields[18] = "1"; fields[19] = "1"; fields[20] = ""; fields[21] = "";
 
             string backupFolder = Path.Combine(Path.GetTempPath(), "SurferBuddyPro");

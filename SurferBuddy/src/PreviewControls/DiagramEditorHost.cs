@@ -282,16 +282,16 @@ namespace SurferBuddy.PreviewControls
                     ["output"] = newBase,
                     ["copyTo"] = copyTo
                 };
-                var sourceDiagram = new JsonObject
+                var newDiagram = new JsonObject
                 {
                     ["format"] = "sb-diagram 1",
                     ["doc"] = newDoc,
                     ["netClasses"] = source["netClasses"]?.DeepClone() ?? new JsonObject()
                 };
-                if (source["wireColours"] != null) sourceDiagram["wireColours"] = source["wireColours"].DeepClone();
-                sourceDiagram["sheets"] = new JsonArray(carried);
+                if (source["wireColours"] != null) newDiagram["wireColours"] = source["wireColours"].DeepClone();
+                newDiagram["sheets"] = new JsonArray(carried);
                 string newPath = Path.Combine(newFolder, number + "_diagram.json");
-                File.WriteAllText(newPath, JsonText(sourceDiagram), new UTF8Encoding(false));
+                File.WriteAllText(newPath, JsonText(newDiagram), new UTF8Encoding(false));
 
                 var builder = new DiagramEditorHost(editorView, newPath, number, uiOwner);
                 // An empty revision makes Build leave the rev, the date and the file just written

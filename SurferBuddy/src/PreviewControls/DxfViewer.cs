@@ -282,20 +282,20 @@ namespace SurferBuddy.PreviewControls
 					// Lines whose start equals the previous end join the current figure. A gap
 					// starts a new figure. In the path types, 0 starts a figure and 1 draws a line
 					// to the point.
-					bool flag = true;
+					bool firstLine = true;
 					foreach (GLLine line in seg.lines)
 					{
 						pt1 = new PointF(line.p1.X * zoom - pts.X, (actionObject.YMax - line.p1.Y + actionObject.YMin) * zoom - pts.Y);
 						pt2 = new PointF(line.p2.X * zoom - pts.X, (actionObject.YMax - line.p2.Y + actionObject.YMin) * zoom - pts.Y);
 
-						if (flag == true)
+						if (firstLine == true)
 						{
 							lstPoints.Add(pt1);
 							lstByteTypes.Add(0);
 							lstPoints.Add(pt2);
 							lstByteTypes.Add(1);
 
-							flag = false;
+							firstLine = false;
 						}
 						else
 						{

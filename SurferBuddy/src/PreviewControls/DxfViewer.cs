@@ -273,7 +273,7 @@ namespace SurferBuddy.PreviewControls
 				}
 				else    //For Fill
 				{
-					PointF init_pt1 = new PointF();
+					PointF previousEnd = new PointF();
 					PointF pt1, pt2;
 
 					List<PointF> lstPoints = new List<PointF>();
@@ -300,7 +300,7 @@ namespace SurferBuddy.PreviewControls
 						else
 						{
 							// This is an exact float comparison of the already transformed points.
-							if (init_pt1 == pt1)
+							if (previousEnd == pt1)
 							{
 								lstPoints.Add(pt2);
 								lstByteTypes.Add(1);
@@ -314,7 +314,7 @@ namespace SurferBuddy.PreviewControls
 							}
 						}
 
-						init_pt1 = pt2;
+						previousEnd = pt2;
 					}
 
 					if (lstPoints.Count() > 0)

@@ -82,24 +82,24 @@ namespace SurferBuddy.PreviewControls
             return snapshot;
         }
 
-        public ChromePreview(string _url = "")
+        public ChromePreview(string url = "")
         {
             InitializeComponent();
             AppPaths.UseWritableWebView2Folder(webView2);
-            InitializeWebView2(_url);
+            InitializeWebView2(url);
             MouseWheel += Chrome_MouseWheel;
         }
 
-        private async void InitializeWebView2(string _url = "")
+        private async void InitializeWebView2(string url = "")
         {
             await webView2.EnsureCoreWebView2Async();
             webView2.CoreWebView2.NavigationCompleted += CoreWebView2_NavigationCompletedAsync;
             webView2.CoreWebView2.DocumentTitleChanged += CoreWebView2_DocumentTitleChanged;
             webView2.CoreWebView2.FaviconChanged += CoreWebView2_FaviconChanged;
             webView2.CoreWebView2.SourceChanged += CoreWebView2_SourceChanged;
-            if (_url.StartsWith("http"))
+            if (url.StartsWith("http"))
             {
-                LoadUrl(_url);
+                LoadUrl(url);
             }
         }
 

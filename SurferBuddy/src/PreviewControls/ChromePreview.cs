@@ -115,8 +115,8 @@ namespace SurferBuddy.PreviewControls
             favicon_url = webView2.CoreWebView2.FaviconUri;
             if (!favicon_url.StartsWith("http"))
             {
-                Uri uri2 = new Uri(webView2.CoreWebView2.Source);
-                string domain = uri2.Host;
+                Uri sourceUri = new Uri(webView2.CoreWebView2.Source);
+                string domain = sourceUri.Host;
                 favicon_url = "http://www.google.com/s2/favicons?domain=" + domain;
             }
             try
@@ -249,8 +249,8 @@ namespace SurferBuddy.PreviewControls
         private void btnAddPart_Click(object sender, EventArgs e)
         {
             Progressor frmProgressor = new();
-            Uri uri1 = new Uri(this.Url);
-            string baseUrl = uri1.Scheme + "://" + uri1.Authority;
+            Uri pageUri = new Uri(this.Url);
+            string baseUrl = pageUri.Scheme + "://" + pageUri.Authority;
             var imageUrls = GetImageLinksFromHtml(baseUrl, HTML);
             var curlPath = Application.StartupPath + "\\curl.exe";
             string h1Content = GetH1TagContent(HTML);

@@ -151,12 +151,12 @@ public class CreateWebPartForm : Form
 
 
 
-    private void SelectImage(string path)
+    private void SelectImage(string fileName)
     {
         
         // defaultImagePath holds only the file name; the folder is joined again when the part is
         // created.
-        var file = folder+"\\"+ path;
+        var file = folder+"\\"+ fileName;
         
        if (!File.Exists(file)) return;
         // It's a file, show image preview
@@ -170,7 +170,7 @@ public class CreateWebPartForm : Form
             {
                 // Set before decoding, so a file that fails to load still becomes the default.
                 // The pane gets a copy that does not need the stream, which closes here.
-                defaultImagePath = path;
+                defaultImagePath = fileName;
                 using (var bitmap = new Bitmap(fs))
                     imagePane1.Image = new Bitmap(bitmap);
 

@@ -126,7 +126,7 @@ namespace SurferBuddy.Panels
                 OpenWebBrowserWithURL(setting.url);
                 return;
             }
-            OpenFileDialog form2 = new OpenFileDialog();
+            OpenFileDialog openFileDialog = new OpenFileDialog();
             if (!string.IsNullOrEmpty(textBoxEXELocation.Text))
             {
                 // GetDirectoryName throws on characters that are not allowed in a path. The error
@@ -134,13 +134,13 @@ namespace SurferBuddy.Panels
                 try
                 {
                     string directory = Path.GetDirectoryName(textBoxEXELocation.Text);
-                    form2.InitialDirectory = directory;
+                    openFileDialog.InitialDirectory = directory;
                 }
                 catch (Exception) { }
             }
-            if (DialogResult.OK == form2.ShowDialog())
+            if (DialogResult.OK == openFileDialog.ShowDialog())
             {
-                setting.path = form2.FileName;
+                setting.path = openFileDialog.FileName;
                 // key is the file name without extension and identifies the row to OnDeleteItem.
                 setting.key = Path.GetFileNameWithoutExtension(setting.path);
                 setting.label = GetFileDecription(setting.path);

@@ -195,8 +195,8 @@ namespace SurferBuddy.Panels
                     if (File.Exists(textBoxEXELocation.Text))
                     {
                         //THIS EXE should only have 1 running instance
-                        Process[] p = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(textBoxEXELocation.Text));
-                        if (p.Length != 0)
+                        Process[] running = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(textBoxEXELocation.Text));
+                        if (running.Length != 0)
                         {
                             MessageBox.Show("An instance of the selected application is already running/starting up.  Please use that instance.");
                         }

@@ -38,12 +38,12 @@ namespace SurferBuddy.Panels
             InitializeComponent();
         }
 
-        public void SetSetting(AppItemObject obj)
+        public void SetSetting(AppItemObject itemSetting)
         {
-            setting = obj;
-            LabelApplicationName.Text = obj.label;
-            textBoxEXELocation.Text = obj.path;
-            buttonExecute.Image = GetIconWithPath(obj.path);
+            setting = itemSetting;
+            LabelApplicationName.Text = itemSetting.label;
+            textBoxEXELocation.Text = itemSetting.path;
+            buttonExecute.Image = GetIconWithPath(itemSetting.path);
         }
 
         /// <summary>

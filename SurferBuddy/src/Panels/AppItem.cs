@@ -85,9 +85,6 @@ namespace SurferBuddy.Panels
             WebURLIsBeingShown = true;
             textBoxEXELocation.Text = setting.url;
 
-            TimeSpan timeClick = DateTime.Now.Subtract(lastWEBClick);
-            _ = timeClick.TotalMilliseconds;
-
             lastWEBClick = DateTime.Now;
         }
 

@@ -30,10 +30,10 @@ namespace SurferBuddy
             table.Columns.Add("html");
             table.Columns.Add("bom.csv");
             table.Columns.Add("Label");
-            bool first = false;
+            bool headerSkipped = false;
             foreach (string line in lines)
             {
-                if (!first) { first = true; continue; }
+                if (!headerSkipped) { headerSkipped = true; continue; }
                 if (line.Trim().Length == 0) continue;
                 List<string> fields = ParseCsvLine(line);
                 string part = Field(fields, 0);

@@ -233,15 +233,15 @@ public class ThreeDViewer : UserControl
 				// A 16-segment disc of radius 2.5 standing on the back wall, 20 in from the right
 				// and 8 below the bed.
 				GL.Vertex3(width - 20f, depth, -8f);
-				GL.Vertex3(radius * Math.Sin((double)i * angleStep) + (double)width - 20.0, depth, radius * Math.Cos((double)i * angleStep) - 8.0);
-				GL.Vertex3(radius * Math.Sin((double)(i + 1) * angleStep) + (double)width - 20.0, depth, radius * Math.Cos((double)(i + 1) * angleStep) - 8.0);
+				GL.Vertex3(radius * Math.Sin(i * angleStep) + width - 20.0, depth, radius * Math.Cos(i * angleStep) - 8.0);
+				GL.Vertex3(radius * Math.Sin((i + 1) * angleStep) + width - 20.0, depth, radius * Math.Cos((i + 1) * angleStep) - 8.0);
 			}
 			SetGLolor(BedGridColor);
 			for (int j = 0; j < 16; j++)
 			{
 				GL.Vertex3(0, 0, 0);
-				GL.Vertex3(radius * Math.Sin((double)j * angleStep), radius * Math.Cos((double)j * angleStep), 0.0);
-				GL.Vertex3(radius * Math.Sin((double)(j + 1) * angleStep), radius * Math.Cos((double)(j + 1) * angleStep), 0.0);
+				GL.Vertex3(radius * Math.Sin(j * angleStep), radius * Math.Cos(j * angleStep), 0.0);
+				GL.Vertex3(radius * Math.Sin((j + 1) * angleStep), radius * Math.Cos((j + 1) * angleStep), 0.0);
 			}
 		}
 		GL.End();
@@ -267,7 +267,7 @@ public class ThreeDViewer : UserControl
 			GL.Vertex3(0f, 0f, height);
 			GL.Vertex3(0f, depth, -15f);
 			GL.Vertex3(width, depth, -15f);
-			float gridSpaceX = (float)PrintBedGridSpace;
+			float gridSpaceX = PrintBedGridSpace;
 			float gridSpaceY = gridSpaceX;
 			float lineLimit = depth - 20f;
 			// The index of the line at the bed middle. A 400 width with spacing 10 gives 20, so x
@@ -276,9 +276,9 @@ public class ThreeDViewer : UserControl
 			int centerRow = (int)(depth / (gridSpaceY + gridSpaceY));
 			// The loop normally ends through the break once x reaches the width, and the column at
 			// x == width is not emitted here. The bound on k only caps the count.
-			for (int k = 0; (float)k < lineLimit; k++)
+			for (int k = 0; k < lineLimit; k++)
 			{
-				float x = (float)k * gridSpaceX;
+				float x = k * gridSpaceX;
 				if (x >= width)
 				{
 					x = width;
@@ -305,9 +305,9 @@ public class ThreeDViewer : UserControl
 					break;
 				}
 			}
-			for (int l = 0; (float)l < depth; l++)
+			for (int l = 0; l < depth; l++)
 			{
-				float y = (float)l * gridSpaceY;
+				float y = l * gridSpaceY;
 				// A spacing that does not divide the depth still ends with a row at the far edge.
 				// With spacing 30, y = 330 is clamped to 320.
 				if (y > depth)
@@ -535,7 +535,7 @@ public class ThreeDViewer : UserControl
 		else if (backgroundWorker.IsBusy)
 		{
 			// Re-centred every tick so the indicator follows resizes.
-			waitControl.Location = new Point((int)((float)(base.Width - waitControl.Width) / 2f), (int)((float)(base.Height - waitControl.Height) / 2f));
+			waitControl.Location = new Point((int)((base.Width - waitControl.Width) / 2f), (int)((base.Height - waitControl.Height) / 2f));
 			waitControl.Show();
 		}
 		else
@@ -627,8 +627,8 @@ public class ThreeDViewer : UserControl
 		switch (mode)
 		{
 		case ACTION_MODE.MOVE:
-			speedX = (float)(e.X - xDown) / (float)glControl.Width;
-			speedY = (float)(e.Y - yDown) / (float)glControl.Height;
+			speedX = (e.X - xDown) / glControl.Width;
+			speedY = (e.Y - yDown) / glControl.Height;
 			// Dragging the full control width pans by 800 × zoom. The view centre follows the eye,
 			// so the view direction does not change.
 			userPosition.X = startUserPosition.X - speedX * 800f * zoom;
@@ -637,8 +637,8 @@ public class ThreeDViewer : UserControl
 			viewCenter.Z = userPosition.Z;
 			break;
 		case ACTION_MODE.ROTATION:
-			speedX = (float)(e.X - xDown) / rotationScale;
-			speedY = (float)(e.Y - yDown) / rotationScale;
+			speedX = (e.X - xDown) / rotationScale;
+			speedY = (e.Y - yDown) / rotationScale;
 			// Rotation is absolute from the angles stored at mouse down, not accumulated per
 			// event.
 			rotZ = startRotZ + speedX * 50f;
@@ -647,11 +647,11 @@ public class ThreeDViewer : UserControl
 		case ACTION_MODE.SCALE:
 			zoom *= 1f - speedY;
 			speedY = 0f;
-			if ((double)zoom < 0.01)
+			if (zoom < 0.01)
 			{
 				zoom = 0.01f;
 			}
-			if ((double)zoom > 5.9)
+			if (zoom > 5.9)
 			{
 				zoom = 5.9f;
 			}
@@ -748,12 +748,12 @@ public class ThreeDViewer : UserControl
 		}
 		// One wheel notch (Delta 120) multiplies zoom by 0.88. Scrolling forward narrows the field
 		// of view, which zooms in.
-		zoom *= 1f - (float)e.Delta / 1000f;
-		if ((double)zoom < 0.0025)
+		zoom *= 1f - e.Delta / 1000f;
+		if (zoom < 0.0025)
 		{
 			zoom = 0.0025f;
 		}
-		if ((double)zoom > 2.9)
+		if (zoom > 2.9)
 		{
 			zoom = 2.9f;
 		}

@@ -316,8 +316,7 @@ public class ThreeDViewer : UserControl
 				}
 				if (l == centerRow)
 				{
-					Color centerColor2 = Color.Yellow;
-					SetGLolor(centerColor2);
+					SetGLolor(Color.Yellow);
 					GL.Vertex3(0f, y, 0f);
 					GL.Vertex3(width, y, 0f);
 					GL.Vertex3(0f, y + 0.1f, 0f);

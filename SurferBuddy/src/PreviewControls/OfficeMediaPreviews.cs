@@ -130,9 +130,9 @@ namespace SurferBuddy.PreviewControls
         private void ConvertDocument(Guid g, string fileName)
         {
             object missing = System.Reflection.Missing.Value;
-            // Despite its name, this holds the file name; it fills Documents.Open's first
+            // This holds the file name; it fills Documents.Open's first
             // argument.
-            object fileFormat = fileName;
+            object fileToOpen = fileName;
             // Also passed to Quit as SaveChanges, so Word closes the document without saving it.
             object readOnly = false;
             Microsoft.Office.Interop.Word.Application app = null;
@@ -141,7 +141,7 @@ namespace SurferBuddy.PreviewControls
             {
                 app = new Microsoft.Office.Interop.Word.ApplicationClass();
                 Microsoft.Office.Interop.Word.Document doc = app.Documents.Open
-                (ref fileFormat,
+                (ref fileToOpen,
                 ref missing, ref readOnly, ref missing, ref missing,
                 ref missing, ref missing, ref missing, ref missing,
                 ref missing, ref missing, ref missing, ref missing,

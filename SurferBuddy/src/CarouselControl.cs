@@ -28,7 +28,7 @@ namespace SurferBuddy
         /// <summary>
         /// When true, the running animation ends by stepping currentIndex back one.
         /// </summary>
-        private bool direction;
+        private bool stepBackWhenDone;
         /// <summary>
         /// An X of 0 means no press is pending; it is cleared after every release and every drag
         /// start.
@@ -122,7 +122,7 @@ namespace SurferBuddy
                 this.DoubleBuffered = false;
                 // On arrival the view snaps to rest. A left step becomes currentIndex-1 with
                 // status 0, which draws the same picture as status 100 at the old index.
-                if (direction)
+                if (stepBackWhenDone)
                 {
                     currentIndex--;
                 }
@@ -168,7 +168,7 @@ namespace SurferBuddy
                 refreshImages();
                 status = 0;
             }
-            direction = true;
+            stepBackWhenDone = true;
             target = 100;
             this.DoubleBuffered = true;
             timer1.Start();
@@ -194,7 +194,7 @@ namespace SurferBuddy
                 currentIndex++;
                 refreshImages();
             }
-            direction = false;
+            stepBackWhenDone = false;
             target = 0;
             this.DoubleBuffered = true;
             timer1.Start();

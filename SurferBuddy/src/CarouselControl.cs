@@ -115,7 +115,7 @@ namespace SurferBuddy
         /// </summary>
         private void timer1_Tick(object sender, EventArgs e)
         {
-            float r = 10;
+            float stepPerTick = 10;
             if (status == target)
             {
                 timer1.Stop();
@@ -133,7 +133,7 @@ namespace SurferBuddy
             }
             if (status < target)
             {
-                status += r;
+                status += stepPerTick;
                 if (status > target)
                 {
                     status = target;
@@ -141,7 +141,7 @@ namespace SurferBuddy
             }
             else
             {
-                status -= r;
+                status -= stepPerTick;
                 if (status < target)
                 {
                     status = target;

@@ -78,19 +78,19 @@ namespace SurferBuddy
             {
                 return;
             }
-            currentIndex = roundedIndex(currentIndex);
+            currentIndex = clampedIndex(currentIndex);
             if (currentIndex >= 2)
             {
-                benchImage = listGallery[roundedIndex(currentIndex - 2)];
+                benchImage = listGallery[clampedIndex(currentIndex - 2)];
             }
             if (currentIndex >= 1)
             {
-                leftImage = listGallery[roundedIndex(currentIndex - 1)];
+                leftImage = listGallery[clampedIndex(currentIndex - 1)];
             }
-            centerImage = listGallery[roundedIndex(currentIndex)];
+            centerImage = listGallery[clampedIndex(currentIndex)];
             if (currentIndex + 1 < listGallery.Count)
             {
-                rightImage = listGallery[roundedIndex(currentIndex + 1)];
+                rightImage = listGallery[clampedIndex(currentIndex + 1)];
             }
         }
 
@@ -98,7 +98,7 @@ namespace SurferBuddy
         /// Clamps to 0..Count-1. On an empty list the result is not a valid index, so callers check
         /// Count first.
         /// </summary>
-        private int roundedIndex(int i)
+        private int clampedIndex(int i)
         {
             if (i < 0)
             {

@@ -75,12 +75,12 @@ namespace SurferBuddy.PreviewControls
                 return;
             }
             var datas = File.ReadAllLines(bookmarkcsvfile);
-            int de = 0;
+            int lineIndex = 0;
             foreach (var d in datas)
             {
                 // Row 0 is the "Title,URL,ICON" header that SaveBookmarks writes, so only later
                 // rows are read as bookmarks.
-                if (de > 0)
+                if (lineIndex > 0)
                 {
                     var s = d.Split(',');
                     // Rows are split on every comma, so a row with fewer than three fields is
@@ -93,7 +93,7 @@ namespace SurferBuddy.PreviewControls
                     bm.favicon_url = s[2];
                     BookMarks.Add(bm);
                 }
-                de++;
+                lineIndex++;
             }
         }
         public void AddBookmark(ChromePreview chromePreview)

@@ -108,15 +108,15 @@ namespace SurferBuddy.Panels {
             string[] lines = File.ReadAllLines(filePath);
 
             foreach (var line in lines) {
-                ToolStripMenuItem main = new ToolStripMenuItem()
+                ToolStripMenuItem printerItem = new ToolStripMenuItem()
                 {                 
                     Text = line.Split(new char[]{','})[0],                    
                     Font = new Font(FontFamily.GenericSansSerif, 18, FontStyle.Bold)
                 };
                 
                 
-                main.Click += new EventHandler(PrinterItem_Click);
-                TSMI3dPrinterList.DropDownItems.Add(main);                
+                printerItem.Click += new EventHandler(PrinterItem_Click);
+                TSMI3dPrinterList.DropDownItems.Add(printerItem);                
             }
 
             ToolStripSeparator sep = new ToolStripSeparator();

@@ -162,8 +162,8 @@ namespace SurferBuddy.PreviewControls
                 case "dirty":
                     // Only a literal true marks the page dirty. A missing value or the string
                     // "true" counts as clean.
-                    PageDirty = message.TryGetProperty("value", out JsonElement v)
-                        && v.ValueKind == JsonValueKind.True;
+                    PageDirty = message.TryGetProperty("value", out JsonElement dirty)
+                        && dirty.ValueKind == JsonValueKind.True;
                     return true;
                 case "save":
                     SaveFiles(message);

@@ -28,7 +28,7 @@ namespace SurferBuddy
         /// <summary>
         /// When true, the running animation ends by stepping currentIndex back one.
         /// </summary>
-        private bool direction;
+        private bool stepBackWhenDone;
         /// <summary>
         /// An X of 0 means no press is pending; it is cleared after every release and every drag
         /// start.
@@ -78,19 +78,19 @@ namespace SurferBuddy
             {
                 return;
             }
-            currentIndex = roundedIndex(currentIndex);
+            currentIndex = clampedIndex(currentIndex);
             if (currentIndex >= 2)
             {
-                benchImage = listGallery[roundedIndex(currentIndex - 2)];
+                benchImage = listGallery[clampedIndex(currentIndex - 2)];
             }
             if (currentIndex >= 1)
             {
-                leftImage = listGallery[roundedIndex(currentIndex - 1)];
+                leftImage = listGallery[clampedIndex(currentIndex - 1)];
             }
-            centerImage = listGallery[roundedIndex(currentIndex)];
+            centerImage = listGallery[clampedIndex(currentIndex)];
             if (currentIndex + 1 < listGallery.Count)
             {
-                rightImage = listGallery[roundedIndex(currentIndex + 1)];
+                rightImage = listGallery[clampedIndex(currentIndex + 1)];
             }
         }
 
@@ -98,7 +98,7 @@ namespace SurferBuddy
         /// Clamps to 0..Count-1. On an empty list the result is not a valid index, so callers check
         /// Count first.
         /// </summary>
-        private int roundedIndex(int i)
+        private int clampedIndex(int i)
         {
             if (i < 0)
             {
@@ -115,14 +115,14 @@ namespace SurferBuddy
         /// </summary>
         private void timer1_Tick(object sender, EventArgs e)
         {
-            float r = 10;
+            float stepPerTick = 10;
             if (status == target)
             {
                 timer1.Stop();
                 this.DoubleBuffered = false;
                 // On arrival the view snaps to rest. A left step becomes currentIndex-1 with
                 // status 0, which draws the same picture as status 100 at the old index.
-                if (direction)
+                if (stepBackWhenDone)
                 {
                     currentIndex--;
                 }
@@ -133,7 +133,7 @@ namespace SurferBuddy
             }
             if (status < target)
             {
-                status += r;
+                status += stepPerTick;
                 if (status > target)
                 {
                     status = target;
@@ -141,7 +141,7 @@ namespace SurferBuddy
             }
             else
             {
-                status -= r;
+                status -= stepPerTick;
                 if (status < target)
                 {
                     status = target;
@@ -168,7 +168,7 @@ namespace SurferBuddy
                 refreshImages();
                 status = 0;
             }
-            direction = true;
+            stepBackWhenDone = true;
             target = 100;
             this.DoubleBuffered = true;
             timer1.Start();
@@ -194,7 +194,7 @@ namespace SurferBuddy
                 currentIndex++;
                 refreshImages();
             }
-            direction = false;
+            stepBackWhenDone = false;
             target = 0;
             this.DoubleBuffered = true;
             timer1.Start();

@@ -38,12 +38,12 @@ namespace SurferBuddy.Panels
             InitializeComponent();
         }
 
-        public void SetSetting(AppItemObject obj)
+        public void SetSetting(AppItemObject itemSetting)
         {
-            setting = obj;
-            LabelApplicationName.Text = obj.label;
-            textBoxEXELocation.Text = obj.path;
-            buttonExecute.Image = GetIconWithPath(obj.path);
+            setting = itemSetting;
+            LabelApplicationName.Text = itemSetting.label;
+            textBoxEXELocation.Text = itemSetting.path;
+            buttonExecute.Image = GetIconWithPath(itemSetting.path);
         }
 
         /// <summary>
@@ -85,9 +85,6 @@ namespace SurferBuddy.Panels
             WebURLIsBeingShown = true;
             textBoxEXELocation.Text = setting.url;
 
-            TimeSpan timeClick = DateTime.Now.Subtract(lastWEBClick);
-            _ = timeClick.TotalMilliseconds;
-
             lastWEBClick = DateTime.Now;
         }
 
@@ -126,7 +123,7 @@ namespace SurferBuddy.Panels
                 OpenWebBrowserWithURL(setting.url);
                 return;
             }
-            OpenFileDialog form2 = new OpenFileDialog();
+            OpenFileDialog openFileDialog = new OpenFileDialog();
             if (!string.IsNullOrEmpty(textBoxEXELocation.Text))
             {
                 // GetDirectoryName throws on characters that are not allowed in a path. The error
@@ -134,13 +131,13 @@ namespace SurferBuddy.Panels
                 try
                 {
                     string directory = Path.GetDirectoryName(textBoxEXELocation.Text);
-                    form2.InitialDirectory = directory;
+                    openFileDialog.InitialDirectory = directory;
                 }
                 catch (Exception) { }
             }
-            if (DialogResult.OK == form2.ShowDialog())
+            if (DialogResult.OK == openFileDialog.ShowDialog())
             {
-                setting.path = form2.FileName;
+                setting.path = openFileDialog.FileName;
                 // key is the file name without extension and identifies the row to OnDeleteItem.
                 setting.key = Path.GetFileNameWithoutExtension(setting.path);
                 setting.label = GetFileDecription(setting.path);
@@ -195,8 +192,8 @@ namespace SurferBuddy.Panels
                     if (File.Exists(textBoxEXELocation.Text))
                     {
                         //THIS EXE should only have 1 running instance
-                        Process[] p = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(textBoxEXELocation.Text));
-                        if (p.Length != 0)
+                        Process[] running = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(textBoxEXELocation.Text));
+                        if (running.Length != 0)
                         {
                             MessageBox.Show("An instance of the selected application is already running/starting up.  Please use that instance.");
                         }

@@ -20,8 +20,8 @@ namespace SurferBuddy.PreviewControls
     public partial class ChromeViewPanel : UserControl
     {
 
-        public delegate void stringDelegate(string abc);
-        public delegate void galleryDelegate(GalleryImage abc);
+        public delegate void stringDelegate(string path);
+        public delegate void galleryDelegate(GalleryImage image);
         public stringDelegate SendFileToUsb;
         public galleryDelegate SendToGallery;
         private string bookmarkcsvfile = frmMain.main.appDataPath + "bookmark.csv";
@@ -75,12 +75,12 @@ namespace SurferBuddy.PreviewControls
                 return;
             }
             var datas = File.ReadAllLines(bookmarkcsvfile);
-            int de = 0;
+            int lineIndex = 0;
             foreach (var d in datas)
             {
                 // Row 0 is the "Title,URL,ICON" header that SaveBookmarks writes, so only later
                 // rows are read as bookmarks.
-                if (de > 0)
+                if (lineIndex > 0)
                 {
                     var s = d.Split(',');
                     // Rows are split on every comma, so a row with fewer than three fields is
@@ -93,7 +93,7 @@ namespace SurferBuddy.PreviewControls
                     bm.favicon_url = s[2];
                     BookMarks.Add(bm);
                 }
-                de++;
+                lineIndex++;
             }
         }
         public void AddBookmark(ChromePreview chromePreview)
@@ -309,7 +309,7 @@ namespace SurferBuddy.PreviewControls
         }
         public void SelectTab(int index)
         {
-            // The guard at 298 is needed because RemoveTab can leave SelectedTabIndex one past the
+            // The count check is needed because RemoveTab can leave SelectedTabIndex one past the
             // end of the list.
             if (SelectedTabIndex == index)
                 return;

@@ -282,16 +282,16 @@ namespace SurferBuddy.PreviewControls
                     ["output"] = newBase,
                     ["copyTo"] = copyTo
                 };
-                var sourceDiagram = new JsonObject
+                var newDiagram = new JsonObject
                 {
                     ["format"] = "sb-diagram 1",
                     ["doc"] = newDoc,
                     ["netClasses"] = source["netClasses"]?.DeepClone() ?? new JsonObject()
                 };
-                if (source["wireColours"] != null) sourceDiagram["wireColours"] = source["wireColours"].DeepClone();
-                sourceDiagram["sheets"] = new JsonArray(carried);
+                if (source["wireColours"] != null) newDiagram["wireColours"] = source["wireColours"].DeepClone();
+                newDiagram["sheets"] = new JsonArray(carried);
                 string newPath = Path.Combine(newFolder, number + "_diagram.json");
-                File.WriteAllText(newPath, JsonText(sourceDiagram), new UTF8Encoding(false));
+                File.WriteAllText(newPath, JsonText(newDiagram), new UTF8Encoding(false));
 
                 var builder = new DiagramEditorHost(editorView, newPath, number, uiOwner);
                 // An empty revision makes Build leave the rev, the date and the file just written
@@ -424,7 +424,7 @@ namespace SurferBuddy.PreviewControls
             var fields = new string[22];
             fields[0] = number;
             fields[1] = partTitle;
-            for (int wire = 2; wire <= 16; wire++) fields[wire] = "-";
+            for (int field = 2; field <= 16; field++) fields[field] = "-";
             fields[17] = "0"; fields[18] = "1"; fields[19] = "1"; fields[20] = ""; fields[21] = "";
 
             string backupFolder = Path.Combine(Path.GetTempPath(), "SurferBuddyPro");
@@ -476,7 +476,7 @@ namespace SurferBuddy.PreviewControls
         private void SendDiagram()
         {
             try { Reply(new { sb = "load", json = File.ReadAllText(diagramPath, Encoding.UTF8), file = Path.GetFileName(diagramPath) }); }
-            catch (Exception structure) { Reply(new { sb = "built", ok = false, text = "Could not read " + diagramPath + ": " + structure.Message }); }
+            catch (Exception failure) { Reply(new { sb = "built", ok = false, text = "Could not read " + diagramPath + ": " + failure.Message }); }
         }
 
         private void SaveDiagram(string text)
@@ -493,7 +493,7 @@ namespace SurferBuddy.PreviewControls
                 PageDirty = false;
                 Reply(new { sb = "saved", ok = true, text = "Saved " + Path.GetFileName(diagramPath) });
             }
-            catch (Exception structure) { Reply(new { sb = "saved", ok = false, text = "Save failed: " + structure.Message }); }
+            catch (Exception failure) { Reply(new { sb = "saved", ok = false, text = "Save failed: " + failure.Message }); }
         }
 
         // Save the diagram with one backup beside it, never half-writing the original.

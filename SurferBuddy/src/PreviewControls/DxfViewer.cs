@@ -273,7 +273,7 @@ namespace SurferBuddy.PreviewControls
 				}
 				else    //For Fill
 				{
-					PointF init_pt1 = new PointF();
+					PointF previousEnd = new PointF();
 					PointF pt1, pt2;
 
 					List<PointF> lstPoints = new List<PointF>();
@@ -282,25 +282,25 @@ namespace SurferBuddy.PreviewControls
 					// Lines whose start equals the previous end join the current figure. A gap
 					// starts a new figure. In the path types, 0 starts a figure and 1 draws a line
 					// to the point.
-					bool flag = true;
+					bool firstLine = true;
 					foreach (GLLine line in seg.lines)
 					{
 						pt1 = new PointF(line.p1.X * zoom - pts.X, (actionObject.YMax - line.p1.Y + actionObject.YMin) * zoom - pts.Y);
 						pt2 = new PointF(line.p2.X * zoom - pts.X, (actionObject.YMax - line.p2.Y + actionObject.YMin) * zoom - pts.Y);
 
-						if (flag == true)
+						if (firstLine == true)
 						{
 							lstPoints.Add(pt1);
 							lstByteTypes.Add(0);
 							lstPoints.Add(pt2);
 							lstByteTypes.Add(1);
 
-							flag = false;
+							firstLine = false;
 						}
 						else
 						{
 							// This is an exact float comparison of the already transformed points.
-							if (init_pt1 == pt1)
+							if (previousEnd == pt1)
 							{
 								lstPoints.Add(pt2);
 								lstByteTypes.Add(1);
@@ -314,7 +314,7 @@ namespace SurferBuddy.PreviewControls
 							}
 						}
 
-						init_pt1 = pt2;
+						previousEnd = pt2;
 					}
 
 					if (lstPoints.Count() > 0)
